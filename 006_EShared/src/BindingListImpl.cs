@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 
-namespace BRAVAVO.Logic
+namespace EShared
 {
     [Serializable]
     public class BindingListImpl<T> : BindingList<T>
