@@ -199,7 +199,7 @@ namespace BRAVAVO
             ADXOlForm form = this.EncryptMessageEditor.GetForm(inspector);
             if (form != null)
             {
-                (form as MessageStatusBar).Result(summary);
+                (form as MessageStatusBar).Result = summary;
                 if (inspector != null)
                 {
                     Marshal.ReleaseComObject(inspector);
@@ -243,7 +243,7 @@ namespace BRAVAVO
 
                 if (pendingForm != null)
                 {
-                    (pendingForm as MessageStatusBar).Result(pendingSettings);
+                    (pendingForm as MessageStatusBar).Result = pendingSettings;
 
                     logger.DebugFormat(ResourceStrings.u());
 
@@ -805,7 +805,7 @@ namespace BRAVAVO
                 // so nothing is displayed later, and the item is deleted after the discard.
                 if (stopProcessing)
                 {
-                    if (settings.Verification().Success)
+                    if (settings.Verification.Success)
                     {
                         mailItem.Delete();
 

@@ -201,11 +201,11 @@ namespace BRAVAVO
                     {
                         if (mo.Verification.Verified.Value)
                         {
-                            ShowReport(mo.BuildReport(), ResourceStrings.ValidSignatureLong());
+                            ShowReport(mo.BuildReport, ResourceStrings.ValidSignatureLong());
                         }
                         else
                         {
-                            ShowReport(mo.Verification.Message + ResourceStrings.Separator() + mo.BuildReport(), ResourceStrings.SecurityPrompt());
+                            ShowReport(mo.Verification.Message + ResourceStrings.Separator() + mo.BuildReport, ResourceStrings.SecurityPrompt());
                         }
                     }
                     else
@@ -227,11 +227,11 @@ namespace BRAVAVO
                 {
                     if (mo.Verification.Verified.Value)
                     {
-                        ShowReport(mo.BuildReport(), ResourceStrings.ValidSignatureLong());
+                        ShowReport(mo.BuildReport, ResourceStrings.ValidSignatureLong());
                     }
                     else
                     {
-                        ShowReport(mo.Verification.Message + ResourceStrings.Separator() + mo.BuildReport(), ResourceStrings.SecurityPrompt());
+                        ShowReport(mo.Verification.Message + ResourceStrings.Separator() + mo.BuildReport, ResourceStrings.SecurityPrompt());
                     }
                 }
             }

@@ -32,12 +32,12 @@ namespace BRAVAVO.GUI
 
             // The default is flagged by exact, case-sensitive string equality, so a default that
             // differs only in case or whitespace flags no entry.
-            foreach (string address in Options.Default.KeyServers)
+            foreach (string address in BRAVAVO.Options.Default.KeyServers)
             {
                 lst.Add(
                     new KeyServerEntry()
                     {
-                        Default = (address == Options.Default.DefaultKeyServer),
+                        Default = (address == BRAVAVO.Options.Default.DefaultKeyServer),
                         KeyServerAddress = address
                     });
             }

@@ -72,13 +72,13 @@ namespace BRAVAVO.GUI
         /// </summary>
         private void PassphrasePromptDialog_Load(object sender, EventArgs e)
         {
-            if (!Options.Default.RememberPassphrase)
+            if (!BRAVAVO.Options.Default.RememberPassphrase)
             {
                 this.PassphraseField.Text = string.Empty;
             }
 
             if ((DateTime.Now - lastTimeOk).TotalMinutes >
-                Options.Default.RememberPassphraseMinutes)
+                BRAVAVO.Options.Default.RememberPassphraseMinutes)
             {
                 this.PassphraseField.Text = string.Empty;
             }

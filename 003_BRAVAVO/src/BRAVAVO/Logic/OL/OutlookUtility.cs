@@ -1165,7 +1165,7 @@ namespace BRAVAVO.Logic.OL
 
                 // msg is null when the message was neither encrypted nor signed. In that case this
                 // falls through to the flag recovery branch.
-                if (msg != null && msg.Verification().Success)
+                if (msg != null && msg.Verification.Success)
                     newMi.Display();
                 else
                 {
@@ -1211,7 +1211,7 @@ namespace BRAVAVO.Logic.OL
                     // A reply is built when the signature verifies, or when decryption succeeded
                     // even though verification did not. This way an encrypted message whose
                     // signature cannot be checked still opens.
-                    if (msg.Verification().Success || (msg.Verification().Decrypted.HasValue && msg.Verification().Decrypted.Value))
+                    if (msg.Verification.Success || (msg.Verification.Decrypted.HasValue && msg.Verification.Decrypted.Value))
                     {
                         // The reply is created from the decrypted copy, not from the original.
                         // Otherwise the quoted text would still be the protected content.
@@ -1233,7 +1233,7 @@ namespace BRAVAVO.Logic.OL
                     }
                     else
                     {
-                        if (msg.Verification().PassphraseError)
+                        if (msg.Verification.PassphraseError)
                         {
                             System.Windows.Forms.DialogResult r = System.Windows.Forms.MessageBox.Show(AddinModule.CurrentInstance.GetActiveWindow(), ResourceStrings.oh(), ResourceStrings.oI(), System.Windows.Forms.MessageBoxButtons.YesNoCancel, System.Windows.Forms.MessageBoxIcon.Error);
                             if (r == System.Windows.Forms.DialogResult.Yes)
@@ -1251,7 +1251,7 @@ namespace BRAVAVO.Logic.OL
 
                         // Cancel, or a run where no passphrase was given, stops further prompts.
                         // Choosing No alone does not stop them unless no passphrase was provided.
-                        if (!msg.Verification().PassphraseProvided)
+                        if (!msg.Verification.PassphraseProvided)
                             stopMessages = true;
                     }
                 }
