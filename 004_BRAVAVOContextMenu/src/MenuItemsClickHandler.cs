@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Sockets;
 using System.ServiceModel;
 using BRAVAVOContextMenu.ServiceReference1;
 
@@ -26,7 +27,7 @@ namespace BRAVAVOContextMenu {
         ConfigWCF();
         _client.ImportKeys(selectedItemPaths.ToArray());
       }
-      catch (EndpointNotFoundException) {
+      catch (Exception e) when (e is EndpointNotFoundException || e is SocketException) {
         DesktopAppController.Instance.ImportKeys(selectedItemPaths);
       }
       catch (Exception) {
@@ -42,7 +43,7 @@ namespace BRAVAVOContextMenu {
         // The service call takes no paths, but the fallback still passes them to the exe.
         _client.DisplayKeyManagementWindow();
       }
-      catch (EndpointNotFoundException) {
+      catch (Exception e) when (e is EndpointNotFoundException || e is SocketException) {
         DesktopAppController.Instance.DisplayKeyManagementWindow(selectedItemPaths);
       }
       catch (Exception) {
@@ -57,7 +58,7 @@ namespace BRAVAVOContextMenu {
         ConfigWCF();
         _client.SignEncrypt(selectedItemPaths.ToArray());
       }
-      catch (EndpointNotFoundException) {
+      catch (Exception e) when (e is EndpointNotFoundException || e is SocketException) {
         DesktopAppController.Instance.SignEncrypt(selectedItemPaths);
       }
       catch (Exception) {
@@ -72,7 +73,7 @@ namespace BRAVAVOContextMenu {
         ConfigWCF();
         _client.Encrypt(selectedItemPaths.ToArray());
       }
-      catch (EndpointNotFoundException) {
+      catch (Exception e) when (e is EndpointNotFoundException || e is SocketException) {
         DesktopAppController.Instance.Encrypt(selectedItemPaths);
       }
       catch (Exception) {
@@ -87,7 +88,7 @@ namespace BRAVAVOContextMenu {
         ConfigWCF();
         _client.Sign(selectedItemPaths.ToArray());
       }
-      catch (EndpointNotFoundException) {
+      catch (Exception e) when (e is EndpointNotFoundException || e is SocketException) {
         DesktopAppController.Instance.Sign(selectedItemPaths);
       }
       catch (Exception) {
@@ -102,7 +103,7 @@ namespace BRAVAVOContextMenu {
         ConfigWCF();
         _client.Decrypt(selectedItemPaths.ToArray());
       }
-      catch (EndpointNotFoundException) {
+      catch (Exception e) when (e is EndpointNotFoundException || e is SocketException) {
         DesktopAppController.Instance.Decrypt(selectedItemPaths);
       }
       catch (Exception) {
@@ -117,7 +118,7 @@ namespace BRAVAVOContextMenu {
         ConfigWCF();
         _client.Verify(selectedItemPaths.ToArray());
       }
-      catch (EndpointNotFoundException) {
+      catch (Exception e) when (e is EndpointNotFoundException || e is SocketException) {
         DesktopAppController.Instance.Verify(selectedItemPaths);
       }
       catch (Exception) {

@@ -121,4 +121,81 @@ namespace BRAVAVOContextMenu.ServiceReference1
         [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IDesktopService/GetDataUsingDataContract", ReplyAction="http://tempuri.org/IDesktopService/GetDataUsingDataContractResponse")]
         System.Threading.Tasks.Task<CompositeType> GetDataUsingDataContractAsync(CompositeType composite);
     }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public interface IDesktopServiceChannel : BRAVAVOContextMenu.ServiceReference1.IDesktopService, System.ServiceModel.IClientChannel {
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public partial class DesktopServiceClient : System.ServiceModel.ClientBase<BRAVAVOContextMenu.ServiceReference1.IDesktopService>, BRAVAVOContextMenu.ServiceReference1.IDesktopService {
+        
+        public DesktopServiceClient(System.ServiceModel.Channels.Binding binding, System.ServiceModel.EndpointAddress remoteAddress) : 
+                base(binding, remoteAddress) {
+        }
+        
+        public void DisplayKeyManagementWindow() {
+            base.Channel.DisplayKeyManagementWindow();
+        }
+        
+        public System.Threading.Tasks.Task DisplayKeyManagementWindowAsync() {
+            return base.Channel.DisplayKeyManagementWindowAsync();
+        }
+        
+        public void SignEncrypt(string[] listOfFiles) {
+            base.Channel.SignEncrypt(listOfFiles);
+        }
+        
+        public System.Threading.Tasks.Task SignEncryptAsync(string[] listOfFiles) {
+            return base.Channel.SignEncryptAsync(listOfFiles);
+        }
+        
+        public void Encrypt(string[] listOfFiles) {
+            base.Channel.Encrypt(listOfFiles);
+        }
+        
+        public System.Threading.Tasks.Task EncryptAsync(string[] listOfFiles) {
+            return base.Channel.EncryptAsync(listOfFiles);
+        }
+        
+        public void Decrypt(string[] listOfFiles) {
+            base.Channel.Decrypt(listOfFiles);
+        }
+        
+        public System.Threading.Tasks.Task DecryptAsync(string[] listOfFiles) {
+            return base.Channel.DecryptAsync(listOfFiles);
+        }
+        
+        public void Sign(string[] listOfFiles) {
+            base.Channel.Sign(listOfFiles);
+        }
+        
+        public System.Threading.Tasks.Task SignAsync(string[] listOfFiles) {
+            return base.Channel.SignAsync(listOfFiles);
+        }
+        
+        public void Verify(string[] listOfFiles) {
+            base.Channel.Verify(listOfFiles);
+        }
+        
+        public System.Threading.Tasks.Task VerifyAsync(string[] listOfFiles) {
+            return base.Channel.VerifyAsync(listOfFiles);
+        }
+        
+        public void ImportKeys(string[] listOfFiles) {
+            base.Channel.ImportKeys(listOfFiles);
+        }
+        
+        public System.Threading.Tasks.Task ImportKeysAsync(string[] listOfFiles) {
+            return base.Channel.ImportKeysAsync(listOfFiles);
+        }
+        
+        public BRAVAVOContextMenu.ServiceReference1.CompositeType GetDataUsingDataContract(BRAVAVOContextMenu.ServiceReference1.CompositeType composite) {
+            return base.Channel.GetDataUsingDataContract(composite);
+        }
+        
+        public System.Threading.Tasks.Task<BRAVAVOContextMenu.ServiceReference1.CompositeType> GetDataUsingDataContractAsync(BRAVAVOContextMenu.ServiceReference1.CompositeType composite) {
+            return base.Channel.GetDataUsingDataContractAsync(composite);
+        }
+    }
 }
