@@ -709,7 +709,7 @@ namespace BRAVAVO
 
             // The update check and key refresh run on a worker thread, so startup is not blocked
             // by network access.
-            if (BRAVAVO.Logic.Options.Default.CheckForUpdatesOnStart)
+            if (BRAVAVO.Options.Default.CheckForUpdatesOnStart)
                 backgroundWorkerUpdater.RunWorkerAsync();
 
             connectTimer.Enabled = true;
@@ -753,9 +753,9 @@ namespace BRAVAVO
                     // New inspectors pick up the always-on defaults as the inspector is created.
                     // Drafts reopened later get the on value again even if the user had turned it
                     // off before.
-                    if (BRAVAVO.Logic.Options.Default.AlwaysEncrypt)
+                    if (BRAVAVO.Options.Default.AlwaysEncrypt)
                         OutlookUtility.SetUserProperty(item, PGP_ENCRYPT_PROPERTY_NAME, ResourceStrings.Z());
-                    if (BRAVAVO.Logic.Options.Default.AlwaysSign)
+                    if (BRAVAVO.Options.Default.AlwaysSign)
                         OutlookUtility.SetUserProperty(item, PGP_SIGN_PROPERTY_NAME, ResourceStrings.Z());
 
                     this.adxRibbonTab1.Invalidate();
@@ -1196,7 +1196,7 @@ namespace BRAVAVO
 
         private void backgroundWorkerUpdater_DoWork(object sender, DoWorkEventArgs e)
         {
-            if (BRAVAVO.Logic.Options.Default.RefreshKeysOnStartup)
+            if (BRAVAVO.Options.Default.RefreshKeysOnStartup)
             {
                 string message = null;
                 KeyServerUtility.RefreshAllKeysFromServer(ref message);
@@ -1556,13 +1556,13 @@ namespace BRAVAVO
                     // Both missing and failed integrity checks are reported. Each warning is
                     // controlled by its own option, so a user who turns one off still sees the
                     // other.
-                    if (!attachmentDecryptionResult.DecryptionVerificationResult.IntegrityProtected && BRAVAVO.Logic.Options.Default.WarnNoMDC)
+                    if (!attachmentDecryptionResult.DecryptionVerificationResult.IntegrityProtected && BRAVAVO.Options.Default.WarnNoMDC)
                     {
                         hasWarnings = true;
                         warnings.Add(new SecurityWarningInfo(ResourceStrings.aS(), SecurityWaningKind.NoMDC));
                     }
 
-                    if (attachmentDecryptionResult.DecryptionVerificationResult.IntegrityProtected && !attachmentDecryptionResult.DecryptionVerificationResult.IntegrityVerified && BRAVAVO.Logic.Options.Default.WarnMDCInvalid)
+                    if (attachmentDecryptionResult.DecryptionVerificationResult.IntegrityProtected && !attachmentDecryptionResult.DecryptionVerificationResult.IntegrityVerified && BRAVAVO.Options.Default.WarnMDCInvalid)
                     {
                         hasWarnings = true;
                         warnings.Add(new SecurityWarningInfo(ResourceStrings.@as(), SecurityWaningKind.InvalidMDC));
@@ -1573,7 +1573,7 @@ namespace BRAVAVO
                     // warning. The two warnings never appear together.
                     if (attachmentDecryptionResult.DecryptionVerificationResult.Verified.HasValue)
                     {
-                        if (!attachmentDecryptionResult.DecryptionVerificationResult.Verified.Value && BRAVAVO.Logic.Options.Default.WarnSignatureInvalid)
+                        if (!attachmentDecryptionResult.DecryptionVerificationResult.Verified.Value && BRAVAVO.Options.Default.WarnSignatureInvalid)
                         {
                             hasWarnings = true;
                             warnings.Add(new SecurityWarningInfo(ResourceStrings.aT(), SecurityWaningKind.InvalidSignature));
@@ -1581,7 +1581,7 @@ namespace BRAVAVO
                     }
                     else
                     {
-                        if (BRAVAVO.Logic.Options.Default.WarnNoSignature)
+                        if (BRAVAVO.Options.Default.WarnNoSignature)
                         {
                             warnings.Add(new SecurityWarningInfo(ResourceStrings.at(), SecurityWaningKind.NoSignature));
                             hasWarnings = true;
@@ -1614,7 +1614,7 @@ namespace BRAVAVO
             {
                 bool hasWarnings = false;
                 List<SecurityWarningInfo> warnings = new List<SecurityWarningInfo>();
-                if (!attachmentDecryptionResult.DecryptionVerificationResult.Verified.Value && BRAVAVO.Logic.Options.Default.WarnSignatureInvalid)
+                if (!attachmentDecryptionResult.DecryptionVerificationResult.Verified.Value && BRAVAVO.Options.Default.WarnSignatureInvalid)
                 {
                     hasWarnings = true;
                     warnings.Add(new SecurityWarningInfo(ResourceStrings.aT(), SecurityWaningKind.InvalidSignature));
@@ -1758,7 +1758,7 @@ namespace BRAVAVO
 
         private void OnInboxNewItem(object sender, string entryID)
         {
-            if (!BRAVAVO.Logic.Options.Default.AutoImportKeysWhenReceived)
+            if (!BRAVAVO.Options.Default.AutoImportKeysWhenReceived)
                 return;
 
             MailItem mailItem = null;
@@ -2020,10 +2020,10 @@ namespace BRAVAVO
                 // The wizard appears only on first use and only when no keyring is found. FirstUse
                 // is saved as false before the wizard opens, so cancelling it does not bring it
                 // back at the next startup.
-                if (BRAVAVO.Logic.Options.Default.FirstUse && (KeysUtility.GetExistingKeyrings(false, true).Count <= 0))
+                if (BRAVAVO.Options.Default.FirstUse && (KeysUtility.GetExistingKeyrings(false, true).Count <= 0))
                 {
-                    BRAVAVO.Logic.Options.Default.FirstUse = false;
-                    BRAVAVO.Logic.Options.Default.Save();
+                    BRAVAVO.Options.Default.FirstUse = false;
+                    BRAVAVO.Options.Default.Save();
 
                     explorer = this.OutlookApp.ActiveExplorer();
 
@@ -2099,7 +2099,7 @@ namespace BRAVAVO
                 string errorMessage = null;
                 // An upload failure does not throw. It is reported only through the final status
                 // text, and the generated keys stay saved locally.
-                bool result = EHKP.Client.UploadKeyToServer(BRAVAVO.Logic.Options.Default.DefaultKeyServer, pubKeyBlock, ref errorMessage);
+                bool result = EHKP.Client.UploadKeyToServer(BRAVAVO.Options.Default.DefaultKeyServer, pubKeyBlock, ref errorMessage);
 
                 backgroundWorkerSetup.ReportProgress(100, result ? ResourceStrings.Bc() : string.Format(ResourceStrings.BC(), errorMessage));
             }

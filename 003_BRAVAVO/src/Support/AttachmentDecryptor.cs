@@ -516,6 +516,72 @@ namespace Support
 
         #endregion Decrypt
 
+        #region Decrypt and verify a whole mail
+
+        // The names the add-in's callers use.
+        internal AttachmentDecryptionResult A(Office.Attachment attachment) => ProcessAttachment(attachment);
+        internal MailSecurityInfo Analyze(Office.MailItem item) => ResolveMailContent(item);
+        internal DecryptionSummary Decrypt(Office.MailItem item, bool summaryOnly) => DecryptVerifyOutlookMessage(item, summaryOnly);
+        internal Office.MailItem GetDecryptedItem() => GetResultMail();
+        internal Office.MailItem DecryptedItemUI => GetResultMail();
+
+        /// <summary>
+        /// Decrypts and/or verifies the mail and, unless summaryOnly, saves the readable copy that
+        /// GetResultMail returns: when decryption succeeded, or when a signed mail was checked.
+        /// Null when the mail is neither encrypted nor signed.
+        /// </summary>
+        internal DecryptionSummary DecryptVerifyOutlookMessage(Office.MailItem item, bool summaryOnly)
+        {
+            MailSecurityInfo mailInfo = ResolveMailContent(item);
+            if (mailInfo == null)
+                return null;
+            if (mailInfo.Kind == MailKind.SmimeOpaqueEncrypted)
+                return DecryptMimeMessage(item, mailInfo, summaryOnly);
+
+            DecryptionSummary summary = mailInfo.IsPGPEncrypted ? DecryptMessageBody(item, mailInfo) : VerifySignedMessageBody(item, mailInfo);
+            DecryptionVerificationResult result = summary.Verification;
+            if (!summaryOnly && (result.Decrypted == true || (result.Decrypted == null && result.Verified != null)))
+            {
+                List<Tuple<string, bool, string>> files = new List<Tuple<string, bool, string>>();
+                // Only the files decrypted or verified here go into the copy (Operation holds the
+                // plain body).
+                foreach (AttachmentDecryptionResult attachmentResult in summary.Attachments ?? new List<AttachmentDecryptionResult>())
+                {
+                    if (attachmentResult.TempDecryptedFilePath != null && File.Exists(attachmentResult.TempDecryptedFilePath))
+                        files.Add(Tuple.Create(attachmentResult.TempDecryptedFilePath, false, (string)null));
+                }
+                SendEmail(item, summary.Operation, true, files, mailInfo);
+            }
+            return summary;
+        }
+
+        /// <summary>
+        /// PGP/MIME: the decrypted attachment is a whole MIME message, whose body, attachments and
+        /// (protected) subject make up the copy.
+        /// </summary>
+        private DecryptionSummary DecryptMimeMessage(Office.MailItem item, MailSecurityInfo mailInfo, bool summaryOnly)
+        {
+            DecryptionSummary summary = DecryptFile(item, mailInfo.TempFilePath);
+            if (summaryOnly || summary.Verification.Decrypted != true)
+                return summary;
+
+            // DecryptFile hands back the decrypted file's path as the summary's Signer.
+            MimeMessage message = MimeMessage.Load(summary.Signer);
+            List<Tuple<string, bool, string>> files = new List<Tuple<string, bool, string>>();
+            foreach (MimePart part in message.Attachments.OfType<MimePart>())
+            {
+                string path = Path.Combine(_tempPath, Path.GetFileName(part.FileName ?? Path.GetRandomFileName()));
+                using (FileStream fs = File.Create(path))
+                    part.Content.DecodeTo(fs);
+                files.Add(Tuple.Create(path, false, (string)null));
+            }
+            bool plainText = message.HtmlBody == null;
+            SendEmail(item, plainText ? message.TextBody : message.HtmlBody, plainText, files, mailInfo, !string.IsNullOrEmpty(message.Subject), message.Subject);
+            return summary;
+        }
+
+        #endregion
+
         #region Prepare Email
 
         /// <summary>
@@ -631,7 +697,7 @@ namespace Support
             // signature-end marker, both included.
             string ln = body.Substring(body.IndexOf(Constants.PGP_SIGNED_MESSAGE), (body.LastIndexOf(Constants.PGP_SIGNATURE_END) - body.IndexOf(Constants.PGP_SIGNED_MESSAGE) + Constants.PGP_SIGNATURE_END.Length));
 
-            string subln = ln.Substring(ln.IndexOf(Constants.PGP_HeaderEnd));
+            string subln = ln.Substring(ln.IndexOf(Constants.PGP_HeaderEnd) + 1);
 
             string headers = ln.Substring(0, ln.IndexOf(Constants.PGP_HeaderEnd) + 1);
 

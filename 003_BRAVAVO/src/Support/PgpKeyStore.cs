@@ -91,7 +91,7 @@ namespace Support
 				try
 				{
 					PacketTag tag;
-					tag = BcpgInputStream.Wrap(PgpUtilities.GetDecoderStream(inputStream)).NextPacketTag();
+					tag = new BcpgInputStream(PgpUtilities.GetDecoderStream(inputStream)).NextPacketTag();
 					long oldPosition = 0;
 					do
 					{
@@ -137,7 +137,7 @@ namespace Support
 							break;
 						}
 
-						tag = BcpgInputStream.Wrap(PgpUtilities.GetDecoderStream(inputStream)).NextPacketTag();
+						tag = new BcpgInputStream(PgpUtilities.GetDecoderStream(inputStream)).NextPacketTag();
 
 					} while (true);
 
@@ -181,7 +181,7 @@ namespace Support
 			inputStream.Position = 0;
 
 			PacketTag tag;
-			tag = BcpgInputStream.Wrap(PgpUtilities.GetDecoderStream(inputStream)).NextPacketTag();
+			tag = new BcpgInputStream(PgpUtilities.GetDecoderStream(inputStream)).NextPacketTag();
 			long oldPosition = 0;
 			do
 			{
@@ -221,7 +221,7 @@ namespace Support
 					break;
 				}
 
-				tag = BcpgInputStream.Wrap(PgpUtilities.GetDecoderStream(inputStream)).NextPacketTag();
+				tag = new BcpgInputStream(PgpUtilities.GetDecoderStream(inputStream)).NextPacketTag();
 
 			} while (true);
 

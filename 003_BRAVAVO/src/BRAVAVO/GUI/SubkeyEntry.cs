@@ -97,7 +97,7 @@ namespace BRAVAVO.GUI
       MasterKey = pubKey.IsMasterKey;
       // A key that can encrypt is labelled for encryption only; every other key is labelled for
       // signing, even when it cannot sign.
-      Usage = pubKey.IsEncryptionKey ? Logic.PGP.Utility.KeyUsageEncryption : Logic.PGP.Utility.KeyUsageSignature;
+      Usage = pubKey.IsEncryptionKey ? Localization.LocRm.GetString("KeyUsageEncryption") : Localization.LocRm.GetString("KeyUsageSignature");
       Encryption = pubKey.IsEncryptionKey;
     }
 

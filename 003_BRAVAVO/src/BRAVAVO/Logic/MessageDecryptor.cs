@@ -32,6 +32,12 @@ namespace BRAVAVO.Logic
         /// </summary>
         private Dictionary<long, char[]> _passphrases;
 
+        // The names the decryptors call these by.
+        internal DecryptionVerificationResult Decrypt(Stream input, List<Logic.PGP.KeyInfo> keys, Stream output, out string filename) => DecryptMessage(input, keys, output, out filename);
+        internal DecryptionVerificationResult DecryptStream(Stream input, List<Logic.PGP.KeyInfo> keys, Stream output, out string filename) => DecryptMessage(input, keys, output, out filename);
+        internal bool VerifyFile(Stream input, MemoryStream text, out Logic.PGP.SignatureInfo sigInfo, out string message) => VerifyClearSigned(input, text, out sigInfo, out message);
+        internal bool VerifyStream(Stream input, MemoryStream text, out Logic.PGP.SignatureInfo sigInfo, out string message) => VerifyClearSigned(input, text, out sigInfo, out message);
+
         internal DecryptionVerificationResult DecryptMessage(Stream encryptedStream, List<Logic.PGP.KeyInfo> keys, Stream resultStream, out string filename)
         {
             filename = null;

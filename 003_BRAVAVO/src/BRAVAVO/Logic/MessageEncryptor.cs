@@ -11,6 +11,7 @@ using Org.BouncyCastle.Bcpg.OpenPgp;
 using log4net;
 using BRAVAVO.Logic.QLM;
 using BRAVAVO.Res;
+using Exception = System.Exception;
 
 namespace BRAVAVO.Logic {
     public class MessageEncryptor {
@@ -181,7 +182,7 @@ namespace BRAVAVO.Logic {
                 } else if (sign) {
                     using (FileStream signingKeyStream = new FileStream(signingKey.FilePath, FileMode.Open, FileAccess.Read, FileShare.None)) {
                         using (FileStream outStream = new FileStream(tempFileName, FileMode.Create, FileAccess.Write, FileShare.None)) {
-                            Utility.SignFile(tempMailFile, System.IO.Path.GetFileName(tempMailFile), signingKeyStream, outStream, passphrase, true, true);
+                            Utility.SignFile(tempMailFile, System.IO.Path.GetFileName(tempMailFile), signingKeyStream, outStream, passphrase, true);
                         }
                     }
                 }

@@ -73,7 +73,7 @@ namespace BRAVAVO.Logic.Export
 				{ 
 					// The first packet tag decides whether the next ring is read as a public ring
 					// or a secret ring.
-					PacketTag tag = BcpgInputStream.Wrap(PgpUtilities.GetDecoderStream(inputStream)).NextPacketTag();
+					PacketTag tag = new BcpgInputStream(PgpUtilities.GetDecoderStream(inputStream)).NextPacketTag();
 					long ipos = 0;
 					while(true)
 					{ 
@@ -107,7 +107,7 @@ namespace BRAVAVO.Logic.Export
 						// Parsing stops once at most one byte is left, so a single trailing byte
 						// such as a newline is not read as another packet.
 						if (inputStream.Position >= inputStream.Length - 1) break;
-						tag = BcpgInputStream.Wrap(PgpUtilities.GetDecoderStream(inputStream)).NextPacketTag();
+						tag = new BcpgInputStream(PgpUtilities.GetDecoderStream(inputStream)).NextPacketTag();
 					}
 					inputStream.Close();
 				}
@@ -159,7 +159,7 @@ namespace BRAVAVO.Logic.Export
 			writer.Flush();
 			inputStream.Position = 0;
 
-			PacketTag tag = BcpgInputStream.Wrap(PgpUtilities.GetDecoderStream(inputStream)).NextPacketTag();
+			PacketTag tag = new BcpgInputStream(PgpUtilities.GetDecoderStream(inputStream)).NextPacketTag();
 			long ipos = 0;
 			while (true)
 			{
@@ -189,7 +189,7 @@ namespace BRAVAVO.Logic.Export
 
 				ipos = inputStream.Position;
 				if (inputStream.Position >= inputStream.Length - 1) break;
-				tag = BcpgInputStream.Wrap(PgpUtilities.GetDecoderStream(inputStream)).NextPacketTag();
+				tag = new BcpgInputStream(PgpUtilities.GetDecoderStream(inputStream)).NextPacketTag();
 			}
 			inputStream.Close();
 			return true;

@@ -4,8 +4,6 @@ using System;
 using log4net;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using BRAVAVO.UI;
-using BRAVAVO.Logic.Helpers;
 using System.Xml.XPath;
 using System.Xml.Xsl;
 

@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using System.Threading;
 
 using Microsoft.Office.Interop.Outlook;
+using Exception = System.Exception;
 
 using log4net;
 

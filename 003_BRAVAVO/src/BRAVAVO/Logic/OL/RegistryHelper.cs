@@ -2,6 +2,8 @@ using Microsoft.Win32;
 
 namespace BRAVAVO.Logic.OL
 {
+    using Localization = global::Localization;
+
     public class RegistryHelper
     {
         /// <summary>

@@ -20,6 +20,9 @@ namespace BRAVAVO.Logic.OL
 			_hwnd = handle;
 		}
 
+		// Callers that name the owner-window look-up here get OutlookUtility's.
+		public static WindowWrapper GetOutlookMainWindowHandle() => OutlookUtility.GetOutlookMainWindowHandle();
+
 		#region IWin32Window Members
 
 		/// <summary>

@@ -2,15 +2,32 @@ namespace BRAVAVO.Logic.PGP
 {
     using Org.BouncyCastle.Bcpg;
     using System;
+    using System.IO;
     using System.Reflection;
     using Support;
-    using Localization;
+    using global::Localization;
 
     /// <summary>
     /// Setter class for changing the first line in the ASCII armor
     /// </summary>
     public static class ArmoredOutputStreamHelper
     {
+        /// <summary>
+        /// The text of the armor's "Version:" header; null keeps the library's own.
+        /// </summary>
+        public static string Heading { get; private set; }
+
+        /// <summary>
+        /// An armored stream over output that carries the heading.
+        /// </summary>
+        public static ArmoredOutputStream Create(Stream output)
+        {
+            ArmoredOutputStream armored = new ArmoredOutputStream(output);
+            if (Heading != null)
+                armored.SetHeader(ArmoredOutputStream.HeaderVersion, Heading);
+            return armored;
+        }
+
         /// <summary>
         /// Changes the default ASCII Armor heading 
         /// </summary>
@@ -20,9 +37,9 @@ namespace BRAVAVO.Logic.PGP
             // A blank or whitespace title falls back to the product name and assembly version.
             if (!string.IsNullOrWhiteSpace(title))
             {
-                // The armor Version header is static, so this changes it for every armored output
-                // in the process.
-                ArmoredOutputStream.Version = title;
+                // The heading is static, so this changes it for every armored output in the
+                // process.
+                Heading = title;
             }
             else
             {
@@ -30,11 +47,11 @@ namespace BRAVAVO.Logic.PGP
                 {
                     // Any failure in building the default title, including a failed assembly
                     // lookup, falls back to the fixed text below.
-                    ArmoredOutputStream.Version = StringResources.LocalizedText01() + ResourceStrings.EI() + Assembly.GetAssembly(typeof(AddinModule)).GetName().Version?.ToString();
+                    Heading = StringResources.LocalizedText01() + ResourceStrings.EI() + Assembly.GetAssembly(typeof(AddinModule)).GetName().Version?.ToString();
                 }
                 catch (Exception)
                 {
-                    ArmoredOutputStream.Version = "Dalsavel 1.0.0.0";
+                    Heading = "Dalsavel 1.0.0.0";
                 }
             }
         }

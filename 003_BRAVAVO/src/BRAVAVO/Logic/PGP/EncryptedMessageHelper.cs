@@ -9,11 +9,8 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using BRAVAVO.Logic.OL;
-using BRAVAVO.Logic.PGP.Interfaces;
 using Org.BouncyCastle.Bcpg;
 using Org.BouncyCastle.Bcpg.OpenPgp;
-using Parameters = BRAVAVO.Logic.Export.Parameters;
-using BRAVAVO.Logic.PGP.Util;
 using Redemption;
 using Microsoft.Office.Interop.Outlook;
 using BRAVAVO.Logic.Export;
@@ -24,7 +21,6 @@ using MimeKit.Encodings;
 using MimeKit.Tnef;
 using MimeKit;
 using Attachments = Microsoft.Office.Interop.Outlook.Attachments;
-using Point = BRAVAVO.Logic.Export.Point;
 using Tuple = System.Tuple;
 
 namespace BRAVAVO.Logic.PGP

@@ -8,13 +8,10 @@ using BRAVAVO.Logic.OL;
 using Redemption;
 using log4net;
 using AddinExpress.OL;
-using BRAVAVO.UI;
 using Org.BouncyCastle.Bcpg.OpenPgp;
 using Org.BouncyCastle.Utilities.IO;
 using Org.BouncyCastle.Bcpg;
-using BRAVAVO.Logic.Helpers;
 using Org.BouncyCastle.Utilities;
-using Org.BouncyCastle.Utilities.Test;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.Bcpg.Sig;
 
@@ -184,6 +181,29 @@ namespace BRAVAVO.Logic.PGP
             return obj.KeyId.GetHashCode();
         }
         #endregion
+    }
+
+    public class EncryptedMessageProcessedEventArgs : EventArgs
+    {
+    }
+
+    /// <summary>
+    /// Random source that hands out the bytes it was given (BouncyCastle 2.x keeps its own one
+    /// among its tests).
+    /// </summary>
+    internal class FixedSecureRandom : SecureRandom
+    {
+        private readonly byte[] _data;
+
+        protected FixedSecureRandom(byte[] data)
+        {
+            _data = data;
+        }
+
+        public override void NextBytes(byte[] bytes)
+        {
+            Array.Copy(_data, bytes, bytes.Length);
+        }
     }
 
     /// <summary>

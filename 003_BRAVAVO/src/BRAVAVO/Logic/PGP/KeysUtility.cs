@@ -15,6 +15,7 @@ using Org.BouncyCastle.Bcpg;
 using Org.BouncyCastle.Bcpg.OpenPgp;
 using Org.BouncyCastle.Security;
 using Support;
+using Exception = System.Exception;
 
 namespace BRAVAVO.Logic.PGP
 {
@@ -318,7 +319,7 @@ namespace BRAVAVO.Logic.PGP
             using (var input =
                    new FileStream(keyRingPath, FileMode.Open, FileAccess.Read, FileShare.None))
             {
-                var pgpIn = BcpgInputStream.Wrap(PgpUtilities.GetDecoderStream(input));
+                var pgpIn = new BcpgInputStream(PgpUtilities.GetDecoderStream(input));
                 while (pgpIn.NextPacketTag() != PacketTag.UserId)
                 {
                     pgpIn.ReadPacket();
@@ -351,7 +352,7 @@ namespace BRAVAVO.Logic.PGP
                 new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None))
             {
                 Stream armoredOut;
-                armoredOut = new ArmoredOutputStream(outStream);
+                armoredOut = ArmoredOutputStreamHelper.Create(outStream);
                 if (ring is PgpPublicKeyRing)
                 {
                     (ring as PgpPublicKeyRing).Encode(armoredOut);
@@ -479,28 +480,15 @@ namespace BRAVAVO.Logic.PGP
             {
                 try
                 {
-                    PacketTag pt;
-                    var bin = BcpgInputStream.Wrap(PgpUtilities.GetDecoderStream((kin)));
-                    pt = bin.NextPacketTag();
-                    long pos = 0;
-                    do
+                    foreach (var ring in ReadKeyRings(kin))
                     {
-                        if (pt == PacketTag.PublicKey)
+                        if (ring is PgpPublicKeyRing pubRing)
                         {
-                            // The decoder used to peek at the packet tag may read ahead, so the
-                            // file is rewound to the start of the current ring before the ring
-                            // itself is parsed.
-                            kin.Position = pos;
-                            var pubRing = new PgpPublicKeyRing(PgpUtilities.GetDecoderStream(kin));
                             var pubKey = pubRing.GetPublicKey();
                             var path = SaveKeyRing(pubRing, pubKey.KeyId.ToString(ResourceStrings.TxHEX_FORMAT()), null);
                         }
-                        else if (pt == PacketTag.SecretKey)
+                        else if (ring is PgpSecretKeyRing secRing)
                         {
-                            kin.Position = pos;
-
-                            var secRing = new PgpSecretKeyRing(PgpUtilities.GetDecoderStream(kin));
-
                             var secKey = secRing.GetSecretKey();
 
                             var path = SaveKeyRing(secRing, secKey.KeyId.ToString(ResourceStrings.TxHEX_FORMAT()), null);
@@ -512,13 +500,7 @@ namespace BRAVAVO.Logic.PGP
                             kin.Close();
                             throw new ApplicationException(StringResources.LocalizedText32());
                         }
-
-                        // This records where the next ring begins. The loop stops once at most one
-                        // byte remains, which covers a trailing newline.
-                        pos = kin.Position;
-                        if (kin.Position >= kin.Length - 1) break;
-                        pt = BcpgInputStream.Wrap(PgpUtilities.GetDecoderStream(kin)).NextPacketTag();
-                    } while ((int)pt != -1);
+                    }
                     kin.Close();
                 }
                 catch (Exception e)
@@ -560,25 +542,15 @@ namespace BRAVAVO.Logic.PGP
             strWriter.Flush();
 
             memStream.Position = 0;
-            PacketTag pt;
-            var bin = BcpgInputStream.Wrap(PgpUtilities.GetDecoderStream((memStream)));
-            pt = bin.NextPacketTag();
-            long pos = 0;
-            while (true)
+            foreach (var ring in ReadKeyRings(memStream))
             {
-                // This rewinds to the start of the current ring because peeking at the tag may
-                // have consumed bytes. On the first pass pos is 0.
-                memStream.Position = pos;
-                if (pt == PacketTag.PublicKey)
+                if (ring is PgpPublicKeyRing pubRing)
                 {
-                    var pubRing = new PgpPublicKeyRing(PgpUtilities.GetDecoderStream(memStream));
                     var pubKey = pubRing.GetPublicKey();
                     var path = SaveKeyRing(pubRing, pubKey.KeyId.ToString(ResourceStrings.TxHEX_FORMAT()), null);
                 }
-                else if (pt == PacketTag.SecretKey)
+                else if (ring is PgpSecretKeyRing secRing)
                 {
-                    var secRing = new PgpSecretKeyRing(PgpUtilities.GetDecoderStream(memStream));
-
                     var secKey = secRing.GetSecretKey();
 
                     var path = SaveKeyRing(secRing, secKey.KeyId.ToString(ResourceStrings.TxHEX_FORMAT()), null);
@@ -593,15 +565,28 @@ namespace BRAVAVO.Logic.PGP
                     // though false is returned.
                     return false;
                 }
-
-                pos = memStream.Position;
-                // This stops when at most one byte is left, so trailing whitespace after the last
-                // block does not start another pass.
-                if (memStream.Position >= memStream.Length - 1) break;
-                pt = BcpgInputStream.Wrap(PgpUtilities.GetDecoderStream(memStream)).NextPacketTag();
             }
             memStream.Close();
             return true;
+        }
+
+        /// <summary>
+        /// Every object in a binary stream or in one or more armored blocks, in order; one null
+        /// when there is none, which the importers treat like an unknown packet.
+        /// </summary>
+        private static List<PgpObject> ReadKeyRings(Stream input)
+        {
+            var objects = new List<PgpObject>();
+            while (true)
+            {
+                int c;
+                while ((c = input.ReadByte()) >= 0 && char.IsWhiteSpace((char)c)) { }
+                if (c < 0) return objects.Count > 0 ? objects : new List<PgpObject> { null };
+                input.Position--;
+                var factory = new PgpObjectFactory(PgpUtilities.GetDecoderStream(input));
+                PgpObject obj;
+                while ((obj = factory.NextPgpObject()) != null) objects.Add(obj);
+            }
         }
 
         public static List<KeyInfo> GetSendersPrivateKey(MailItem sendingItemFromEvent, out string senderSmtpAddrees)

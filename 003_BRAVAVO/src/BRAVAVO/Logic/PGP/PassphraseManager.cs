@@ -8,6 +8,7 @@ namespace BRAVAVO.Logic.PGP
     using System.Collections.Generic;
     using System.Windows.Forms;
     using BRAVAVO.GUI;
+    using Options = BRAVAVO.Options;
 
     /// <summary>
     /// A class what is storing password in the memory for the duration of the "Options.Default.RememberPassphraseMinutes" property

@@ -8,7 +8,7 @@ namespace BRAVAVO.Logic.PGP
     using System.IO;
     using System.Windows.Forms;
     using log4net;
-    using Localization;
+    using global::Localization;
 
     public class PgpExampleUtilities
     {

@@ -41,7 +41,7 @@ namespace BRAVAVO.Logic.PGP
                     return ResourceStrings.SignatureTypeELGAMAL_ENCRYPT();
                 case PublicKeyAlgorithmTag.Dsa:
                     return ResourceStrings.SignatureTypeDSA();
-                case PublicKeyAlgorithmTag.EC:
+                case PublicKeyAlgorithmTag.ECDH:
                     return ResourceStrings.SignatureTypeEC();
                 // ECDsa is given the resource named ELGAMAL_ENCRYPT2, so its display text depends
                 // on whatever that resource holds.
@@ -160,7 +160,7 @@ namespace BRAVAVO.Logic.PGP
                 {
                     // The armor wrapper replaces the local reference only. It has to be closed
                     // below to write the armor footer, while the caller's stream stays open.
-                    outputStream = new ArmoredOutputStream(outputStream);
+                    outputStream = ArmoredOutputStreamHelper.Create(outputStream);
                 }
 
                 // A non-null buffer makes the generator write partial-length packets of up to 64
@@ -269,6 +269,25 @@ namespace BRAVAVO.Logic.PGP
         }
 
         /// <summary>
+        /// EncryptAndSignFile for callers that do not read the result: a failure is thrown as a
+        /// PgpException carrying the result's message.
+        /// </summary>
+        public static EncryptSignFileResult SignAndEncryptFile(string filePath, string embeddedFileName, Stream keyIn, Stream outputStream, char[] passphrase, bool armor, bool withIntegrityCheck, List<PgpPublicKey> encryptionKeys)
+        {
+            EncryptSignFileResult result = EncryptAndSignFile(filePath, embeddedFileName, keyIn, outputStream, passphrase, armor, withIntegrityCheck, encryptionKeys);
+            if (!result.Success)
+                throw new PgpException(result.ErrorMessage);
+            return result;
+        }
+
+        // Key look-ups that moved to KeysUtility, for the callers that still name them here.
+        public static List<KeyInfo> GetExistingKeyrings(bool filterSecretKeys, bool filterPublicKeys) => KeysUtility.GetExistingKeyrings(filterSecretKeys, filterPublicKeys);
+        public static List<PgpPublicKey> GetRecipientPublicKeys(Microsoft.Office.Interop.Outlook.MailItem item, out List<string> noKeyRecipients, bool includeExpired = false) => KeysUtility.GetRecipientPublicKeys(item, out noKeyRecipients, includeExpired);
+        public static List<KeyInfo> GetRecipientPrivateKeys(Microsoft.Office.Interop.Outlook.MailItem item, out List<string> noKeyRecipients, bool includeExpired = false) => KeysUtility.GetRecipientPrivateKeys(item, out noKeyRecipients, includeExpired);
+        public static PgpPublicKey GetSendersPublicKey(Microsoft.Office.Interop.Outlook.MailItem item, out string senderSmtpAddress) => KeysUtility.GetSendersPublicKey(item, out senderSmtpAddress);
+        public static List<KeyInfo> GetSendersPrivateKey(Microsoft.Office.Interop.Outlook.MailItem item, out string senderSmtpAddress) => KeysUtility.GetSendersPrivateKey(item, out senderSmtpAddress);
+
+        /// <summary>
         /// SignFile() Create signed stream
         /// </summary>
         /// <param name="inputFilePath">File path</param>
@@ -304,7 +323,7 @@ namespace BRAVAVO.Logic.PGP
             // caught here: all of them reach the caller.
             if (armor)
             {
-                outputStream = new ArmoredOutputStream(outputStream);
+                outputStream = ArmoredOutputStreamHelper.Create(outputStream);
             }
 
             PgpCompressedDataGenerator			cDataGenerator = new PgpCompressedDataGenerator(CompressionAlgorithmTag.Zip);
@@ -391,7 +410,7 @@ namespace BRAVAVO.Logic.PGP
 
             if (armor)
             {
-                outputStream = new ArmoredOutputStream(outputStream);
+                outputStream = ArmoredOutputStreamHelper.Create(outputStream);
             }
 
             Stream encryptedOut = encryptedDataGenerator.Open(outputStream, new byte[1 << 16]);

@@ -1,0 +1,11 @@
+namespace BRAVAVO.GUI
+{
+    public enum RuleConflictDialogResult
+    {
+        Cancel,
+        Sign,
+        Encrypt,
+        SignAndEncrypt,
+        SendUnsecured
+    }
+}
