@@ -337,9 +337,9 @@ namespace Localization
         internal static string Q() => "BRAVAVO/Logs";
         internal static string q() => "LogDir";
         internal static string R() => "****** BRAVAVO - LOG BEGIN ******";
-        internal static string r() => "outlook";
-        internal static string S() => "outlookhost";
-        internal static string s() => "testhost.net48";
+        internal static string r() => "regsvr32";
+        internal static string S() => "regasm";
+        internal static string s() => "adxregistrator";
         internal static string SecurityPrompt() => "Security warning";
         internal static string SendCleanupErrorLog() => "Cleaning the sent item failed";
         internal static string SendErrorLog() => "Sending failed";

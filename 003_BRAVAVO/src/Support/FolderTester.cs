@@ -96,7 +96,7 @@ namespace Support
 						// is kept and released in the outer finally.
 						if ((store != null) && (found == false))
 						{
-							System.Runtime.InteropServices.Marshal.ReleaseComObject(store);
+							Marshal.ReleaseComObject(store);
 							store = null;
 						}
 					}
@@ -138,49 +138,49 @@ namespace Support
 				// succeeded, so no interop objects stay pinned.
 				if (session != null)
 				{
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(session);
+					Marshal.ReleaseComObject(session);
 					session = null;
 				}
 
 				if (stores != null)
 				{
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(stores);
+					Marshal.ReleaseComObject(stores);
 					stores = null;
 				}
 
 				if (store != null)
 				{
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(store);
+					Marshal.ReleaseComObject(store);
 					store = null;
 				}
 
 				if (storeRootFolders != null)
 				{
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(storeRootFolders);
+					Marshal.ReleaseComObject(storeRootFolders);
 					storeRootFolders = null;
 				}
 
 				if (storeRootFolder != null)
 				{
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(storeRootFolder);
+					Marshal.ReleaseComObject(storeRootFolder);
 					storeRootFolder = null;
 				}
 
 				if (storeNewArtificialFolder != null)
 				{
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(storeNewArtificialFolder);
+					Marshal.ReleaseComObject(storeNewArtificialFolder);
 					storeNewArtificialFolder = null;
 				}
 
 				if (storeArtificalFolderItems != null)
 				{
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(storeArtificalFolderItems);
+					Marshal.ReleaseComObject(storeArtificalFolderItems);
 					storeArtificalFolderItems = null;
 				}
 
 				if (storeArtificalFolderItem != null)
 				{
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(storeArtificalFolderItem);
+					Marshal.ReleaseComObject(storeArtificalFolderItem);
 					storeArtificalFolderItem = null;
 				}
 			}
@@ -268,49 +268,49 @@ namespace Support
 			{
 				if (session1 != null)
 				{
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(session1);
+					Marshal.ReleaseComObject(session1);
 					session1 = null;
 				}
 
 				if (session2 != null)
 				{
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(session2);
+					Marshal.ReleaseComObject(session2);
 					session2 = null;
 				}
 
 				if (storeRootFolders != null)
 				{
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(storeRootFolders);
+					Marshal.ReleaseComObject(storeRootFolders);
 					storeRootFolders = null;
 				}
 
 				if (storeRootFolder != null)
 				{
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(storeRootFolder);
+					Marshal.ReleaseComObject(storeRootFolder);
 					storeRootFolder = null;
 				}
 
 				if (storeNewArtificialFolder != null)
 				{
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(storeNewArtificialFolder);
+					Marshal.ReleaseComObject(storeNewArtificialFolder);
 					storeNewArtificialFolder = null;
 				}
 
 				if (storeArtificalFolderItems != null)
 				{
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(storeArtificalFolderItems);
+					Marshal.ReleaseComObject(storeArtificalFolderItems);
 					storeArtificalFolderItems = null;
 				}
 
 				if (storeArtificalFolderItem != null)
 				{
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(storeArtificalFolderItem);
+					Marshal.ReleaseComObject(storeArtificalFolderItem);
 					storeArtificalFolderItem = null;
 				}
 
 				if (rdoPSTStore != null)
 				{
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoPSTStore);
+					Marshal.ReleaseComObject(rdoPSTStore);
 					rdoPSTStore = null;
 				}
 			}

@@ -58,8 +58,9 @@ namespace Support
                     if (!IsRoamingSetting(value.Property))
                         continue;
 
-                    // Null values are omitted, so they come back as defaults on load.
-                    if (value.SerializedValue == null)
+                    // Null and empty values are omitted, so they come back as defaults on load (an
+                    // empty element would stop the reader).
+                    if (value.SerializedValue == null || value.SerializedValue.Equals(string.Empty))
                         continue;
 
                     writer.WriteStartElement(value.Name);

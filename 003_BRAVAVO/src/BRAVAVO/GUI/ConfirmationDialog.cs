@@ -48,8 +48,9 @@ namespace BRAVAVO.GUI
 
         public DialogResult ShowDialogEx(IWin32Window owner)
         {
-            // A form that is shown non-modal cannot be shown modal.
+            // A form that is shown non-modal cannot be shown modal, nor be owned by the window it is modal to.
             Hide();
+            Owner = null;
             return ShowDialog(owner);
         }
 
@@ -78,6 +79,7 @@ namespace BRAVAVO.GUI
             this.yesButton = NewButton("Yes", DialogResult.Yes);
             this.okButton = NewButton("OK", DialogResult.OK);
             this.okButton.Click += (s, e) => { if (!Modal) Hide(); };
+            this.noButton.TabIndex = 2;
             this.ClientSize = new System.Drawing.Size(420, 140);
             this.Controls.Add(this.label);
             this.Controls.Add(this.panel);

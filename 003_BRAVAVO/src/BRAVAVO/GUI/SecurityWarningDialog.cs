@@ -54,6 +54,7 @@ namespace BRAVAVO.GUI
             this.panel = new FlowLayoutPanel() { Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft, Height = 40, Padding = new Padding(6) };
             this.abortButton = new Button() { Text = "Abort", DialogResult = DialogResult.Abort, Size = new System.Drawing.Size(75, 23), UseVisualStyleBackColor = true };
             this.continueButton = new Button() { Text = "Continue", DialogResult = DialogResult.OK, Size = new System.Drawing.Size(75, 23), UseVisualStyleBackColor = true };
+            this.abortButton.TabIndex = 1;
             this.panel.Controls.Add(this.abortButton);
             this.panel.Controls.Add(this.continueButton);
             this.AcceptButton = this.continueButton;

@@ -46,7 +46,7 @@ namespace BRAVAVO.Logic {
                             ((Attachment)attach).SaveAsFile(tempFileName);
                             sourceFileNames.Add(tempFileName);
                             attachments.Remove(1);
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(attach);
+                            Marshal.ReleaseComObject(attach);
                             attach = null;
                         }
                     } else {
@@ -58,7 +58,7 @@ namespace BRAVAVO.Logic {
                             string tempFileName = System.IO.Path.Combine(tempDirName, attach.FileName);
                             ((Attachment)attach).SaveAsFile(tempFileName);
                             sourceFileNames.Add(tempFileName);
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(attach);
+                            Marshal.ReleaseComObject(attach);
                             attach = null;
                         }
                     }
@@ -93,19 +93,19 @@ namespace BRAVAVO.Logic {
                 // Runs on every path, including an exception partway through the loop, so no
                 // Outlook COM reference outlives the call.
                 if (attach != null) {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(attach);
+                    Marshal.ReleaseComObject(attach);
                     attach = null;
                 }
                 if (attachments != null) {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(attachments);
+                    Marshal.ReleaseComObject(attachments);
                     attachments = null;
                 }
                 if (session != null) {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(session);
+                    Marshal.ReleaseComObject(session);
                     session = null;
                 }
                 if (item != null) {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
+                    Marshal.ReleaseComObject(item);
                     item = null;
                 }
             }
@@ -198,11 +198,11 @@ namespace BRAVAVO.Logic {
 (LicManager.License == BRAVAVO.Logic.QLM.LicType.Expired || LicManager.License == LicType.Missing ? Messages.msg_html_encrypted_with : string.Empty));
             } finally {
                 if (attach != null) {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(attach);
+                    Marshal.ReleaseComObject(attach);
                     attach = null;
                 }
                 if (attachments != null) {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(attachments);
+                    Marshal.ReleaseComObject(attachments);
                     attachments = null;
                 }
             }

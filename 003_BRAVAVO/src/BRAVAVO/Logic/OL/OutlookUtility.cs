@@ -49,11 +49,11 @@ namespace BRAVAVO.Logic.OL
             {
                 if (prop != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(prop);
+                    Marshal.ReleaseComObject(prop);
                 }
                 if (props != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(props);
+                    Marshal.ReleaseComObject(props);
                 }
             }
         }
@@ -80,11 +80,11 @@ namespace BRAVAVO.Logic.OL
             {
                 if (prop != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(prop);
+                    Marshal.ReleaseComObject(prop);
                 }
                 if (props != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(props);
+                    Marshal.ReleaseComObject(props);
                 }
             }
         }
@@ -120,11 +120,11 @@ namespace BRAVAVO.Logic.OL
             {
                 if (prop != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(prop);
+                    Marshal.ReleaseComObject(prop);
                 }
                 if (props != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(props);
+                    Marshal.ReleaseComObject(props);
                 }
             }
             log.Debug(ResourceStrings.Oo());
@@ -157,11 +157,11 @@ namespace BRAVAVO.Logic.OL
             {
                 if (prop != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(prop);
+                    Marshal.ReleaseComObject(prop);
                 }
                 if (props != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(props);
+                    Marshal.ReleaseComObject(props);
                 }
             }
             log.Debug(ResourceStrings.Oo());
@@ -186,7 +186,7 @@ namespace BRAVAVO.Logic.OL
                     results.Add(String.Format(ResourceStrings.OP(), ((Microsoft.Office.Interop.Outlook._Account)acc).UserName, ((Microsoft.Office.Interop.Outlook._Account)acc).SmtpAddress));
                     if (acc != null)
                     {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(acc);
+                        Marshal.ReleaseComObject(acc);
                     }
                 }
                 return results;
@@ -195,15 +195,15 @@ namespace BRAVAVO.Logic.OL
             {
                 if (accounts != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(accounts);
+                    Marshal.ReleaseComObject(accounts);
                 }
                 if (session != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(session);
+                    Marshal.ReleaseComObject(session);
                 }
                 if (acc != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(acc);
+                    Marshal.ReleaseComObject(acc);
                 }
             }
         }
@@ -221,7 +221,7 @@ namespace BRAVAVO.Logic.OL
             {
                 if (session != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(session);
+                    Marshal.ReleaseComObject(session);
                 }
             }
         }
@@ -245,7 +245,7 @@ namespace BRAVAVO.Logic.OL
                 if (session != null)
                 {
                     session.Logoff();
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(session);
+                    Marshal.ReleaseComObject(session);
                 }
             }
         }
@@ -284,11 +284,11 @@ namespace BRAVAVO.Logic.OL
                     }
                     if (acc != null)
                     {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(acc);
+                        Marshal.ReleaseComObject(acc);
                     }
                     if (addrEntry != null)
                     {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(addrEntry);
+                        Marshal.ReleaseComObject(addrEntry);
                     }
                 }
                 return results;
@@ -297,15 +297,15 @@ namespace BRAVAVO.Logic.OL
             {
                 if (accounts != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(accounts);
+                    Marshal.ReleaseComObject(accounts);
                 }
                 if (acc != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(acc);
+                    Marshal.ReleaseComObject(acc);
                 }
                 if (addrEntry != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(addrEntry);
+                    Marshal.ReleaseComObject(addrEntry);
                 }
             }
         }
@@ -328,7 +328,7 @@ namespace BRAVAVO.Logic.OL
                 {
                     recipient2 = recipients2[i];
                     recipients.Add(recipient2);
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(recipient2);
+                    Marshal.ReleaseComObject(recipient2);
                     recipient2 = null;
                 }
                 recipients.ResolveAll();
@@ -341,27 +341,27 @@ namespace BRAVAVO.Logic.OL
             {
                 if (session != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(session);
+                    Marshal.ReleaseComObject(session);
                     session = null;
                 }
                 if (srcmi != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(srcmi);
+                    Marshal.ReleaseComObject(srcmi);
                     srcmi = null;
                 }
                 if (recipients2 != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(recipients2);
+                    Marshal.ReleaseComObject(recipients2);
                     recipients2 = null;
                 }
                 if (recipient2 != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(recipient2);
+                    Marshal.ReleaseComObject(recipient2);
                     recipient2 = null;
                 }
                 if (recipients != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(recipients);
+                    Marshal.ReleaseComObject(recipients);
                     recipients = null;
                 }
             }
@@ -438,7 +438,7 @@ namespace BRAVAVO.Logic.OL
             {
                 if (safeMailItem != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(safeMailItem);
+                    Marshal.ReleaseComObject(safeMailItem);
                     safeMailItem = null;
                 }
             }
@@ -458,7 +458,7 @@ namespace BRAVAVO.Logic.OL
             {
                 if (safeMailItem != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(safeMailItem);
+                    Marshal.ReleaseComObject(safeMailItem);
                     safeMailItem = null;
                 }
             }
@@ -522,15 +522,15 @@ namespace BRAVAVO.Logic.OL
                     log.Debug(ResourceStrings.Ot());
                     log.Debug(ResourceStrings.OU());
                 }
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(safeRecipient);
+                Marshal.ReleaseComObject(safeRecipient);
                 safeRecipient = null;
             }
             if (safeMailItem != null) {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(safeMailItem);
+                Marshal.ReleaseComObject(safeMailItem);
                 safeMailItem = null;
             }
             if (safeRecipients != null) {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(safeRecipients);
+                Marshal.ReleaseComObject(safeRecipients);
                 safeRecipients = null;
             }
             log.Debug(ResourceStrings.Ou());
@@ -586,7 +586,7 @@ namespace BRAVAVO.Logic.OL
                 {
                     prop.Delete();
                     save = true;
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(prop);
+                    Marshal.ReleaseComObject(prop);
                     prop = null;
                 }
                 prop = props.Find(AddinModule.PGP_ENCRYPT_PROPERTY_NAME, Type.Missing);
@@ -594,7 +594,7 @@ namespace BRAVAVO.Logic.OL
                 {
                     prop.Delete();
                     save = true;
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(prop);
+                    Marshal.ReleaseComObject(prop);
                     prop = null;
                 }
                 prop = props.Find(AddinModule.PGP_SIGN_PROPERTY_NAME, Type.Missing);
@@ -602,7 +602,7 @@ namespace BRAVAVO.Logic.OL
                 {
                     prop.Delete();
                     save = true;
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(prop);
+                    Marshal.ReleaseComObject(prop);
                     prop = null;
                 }
             }
@@ -612,8 +612,8 @@ namespace BRAVAVO.Logic.OL
             }
             finally
             {
-                if (prop != null) { var ret = System.Runtime.InteropServices.Marshal.ReleaseComObject(prop); log.Debug(ret); }
-                if (props != null) { var ret = System.Runtime.InteropServices.Marshal.ReleaseComObject(props); log.Debug(ret); }
+                if (prop != null) { var ret = Marshal.ReleaseComObject(prop); log.Debug(ret); }
+                if (props != null) { var ret = Marshal.ReleaseComObject(props); log.Debug(ret); }
             }
         }
 
@@ -641,10 +641,10 @@ namespace BRAVAVO.Logic.OL
             }
             finally
             {
-                if (session != null) { System.Runtime.InteropServices.Marshal.ReleaseComObject(session); session = null; }
-                if (sendingFolder != null) { System.Runtime.InteropServices.Marshal.ReleaseComObject(sendingFolder); sendingFolder = null; }
-                if (originalMail != null) { System.Runtime.InteropServices.Marshal.ReleaseComObject(originalMail); originalMail = null; }
-                if (newMail != null) { System.Runtime.InteropServices.Marshal.ReleaseComObject(newMail); newMail = null; }
+                if (session != null) { Marshal.ReleaseComObject(session); session = null; }
+                if (sendingFolder != null) { Marshal.ReleaseComObject(sendingFolder); sendingFolder = null; }
+                if (originalMail != null) { Marshal.ReleaseComObject(originalMail); originalMail = null; }
+                if (newMail != null) { Marshal.ReleaseComObject(newMail); newMail = null; }
             }
         }
 
@@ -701,10 +701,10 @@ namespace BRAVAVO.Logic.OL
                     log.DebugFormat(ResourceStrings.OY());
                     if (rdoAddressEntry != null)
                     {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoAddressEntry);
+                        Marshal.ReleaseComObject(rdoAddressEntry);
                         rdoAddressEntry = null;
                     }
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoRecipient);
+                    Marshal.ReleaseComObject(rdoRecipient);
                     rdoRecipient = null;
                     log.DebugFormat(ResourceStrings.Oy());
                 }
@@ -720,27 +720,27 @@ namespace BRAVAVO.Logic.OL
             {
                 if (rdoRecipients != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoRecipients);
+                    Marshal.ReleaseComObject(rdoRecipients);
                     rdoRecipients = null;
                 }
                 if (rdoRecipient != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoRecipient);
+                    Marshal.ReleaseComObject(rdoRecipient);
                     rdoRecipient = null;
                 }
                 if (rdoAddressEntry != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoAddressEntry);
+                    Marshal.ReleaseComObject(rdoAddressEntry);
                     rdoAddressEntry = null;
                 }
                 if (rdoSession != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoSession);
+                    Marshal.ReleaseComObject(rdoSession);
                     rdoSession = null;
                 }
                 if (rdoItem != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoItem);
+                    Marshal.ReleaseComObject(rdoItem);
                     rdoItem = null;
                 }
             }
@@ -800,9 +800,9 @@ namespace BRAVAVO.Logic.OL
                             address = ResolveSmtpAddress(rdoDLMember, olDLMember, null);
                             listOlRecipMailboxAddress.Add(new OlRecipientMailboxAddress(olDLMember.Name, address, recipient.Type));
                             log.DebugFormat(ResourceStrings.oB(), address);                            
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoDLMember);
+                            Marshal.ReleaseComObject(rdoDLMember);
                             rdoDLMember = null;
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(olDLMember);
+                            Marshal.ReleaseComObject(olDLMember);
                             olDLMember = null;
                         }
                     }
@@ -815,15 +815,15 @@ namespace BRAVAVO.Logic.OL
 
                     if (rdoAddressEntry != null)
                     {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoAddressEntry);
+                        Marshal.ReleaseComObject(rdoAddressEntry);
                         rdoAddressEntry = null;
                     }
                     if (recipAddressEntry != null)
                     {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(recipAddressEntry);
+                        Marshal.ReleaseComObject(recipAddressEntry);
                         recipAddressEntry = null;
                     }
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(recipient);
+                    Marshal.ReleaseComObject(recipient);
                     recipient = null;
                     log.DebugFormat(ResourceStrings.Oy());
                 }
@@ -839,42 +839,42 @@ namespace BRAVAVO.Logic.OL
             {
                 if (recipients != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(recipients);
+                    Marshal.ReleaseComObject(recipients);
                     recipients = null;
                 }
                 if (recipient != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(recipient);
+                    Marshal.ReleaseComObject(recipient);
                     recipient = null;
                 }
                 if (rdoAddressEntry != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoAddressEntry);
+                    Marshal.ReleaseComObject(rdoAddressEntry);
                     rdoAddressEntry = null;
                 }
                 if (rdoSession != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoSession);
+                    Marshal.ReleaseComObject(rdoSession);
                     rdoSession = null;
                 }
                 if (recipAddressEntry != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(recipAddressEntry);
+                    Marshal.ReleaseComObject(recipAddressEntry);
                     recipAddressEntry = null;
                 }
                 if (dlMembers != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(dlMembers);
+                    Marshal.ReleaseComObject(dlMembers);
                     dlMembers = null;
                 }
                 if (rdoDLMember != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoDLMember);
+                    Marshal.ReleaseComObject(rdoDLMember);
                     rdoDLMember = null;
                 }
                 if (olDLMember != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(olDLMember);
+                    Marshal.ReleaseComObject(olDLMember);
                     olDLMember = null;
                 }
             }
@@ -940,9 +940,9 @@ namespace BRAVAVO.Logic.OL
                             addresses.Add(address);
                             log.DebugFormat(ResourceStrings.oB(), address);
 
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoDLMember);
+                            Marshal.ReleaseComObject(rdoDLMember);
                             rdoDLMember = null;
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(olDLMember);
+                            Marshal.ReleaseComObject(olDLMember);
                             olDLMember = null;
                         }
                     }
@@ -955,15 +955,15 @@ namespace BRAVAVO.Logic.OL
                     }
                     if (rdoAddressEntry != null)
                     {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoAddressEntry);
+                        Marshal.ReleaseComObject(rdoAddressEntry);
                         rdoAddressEntry = null;
                     }
                     if (recipAddressEntry != null)
                     {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(recipAddressEntry);
+                        Marshal.ReleaseComObject(recipAddressEntry);
                         recipAddressEntry = null;
                     }
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(recipient);
+                    Marshal.ReleaseComObject(recipient);
                     recipient = null;
                     log.DebugFormat(ResourceStrings.Oy());
                 }
@@ -974,42 +974,42 @@ namespace BRAVAVO.Logic.OL
             {
                 if (recipients != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(recipients);
+                    Marshal.ReleaseComObject(recipients);
                     recipients = null;
                 }
                 if (recipient != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(recipient);
+                    Marshal.ReleaseComObject(recipient);
                     recipient = null;
                 }
                 if (rdoAddressEntry != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoAddressEntry);
+                    Marshal.ReleaseComObject(rdoAddressEntry);
                     rdoAddressEntry = null;
                 }
                 if (rdoSession != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoSession);
+                    Marshal.ReleaseComObject(rdoSession);
                     rdoSession = null;
                 }
                 if (recipAddressEntry != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(recipAddressEntry);
+                    Marshal.ReleaseComObject(recipAddressEntry);
                     recipAddressEntry = null;
                 }
                 if (dlMembers != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(dlMembers);
+                    Marshal.ReleaseComObject(dlMembers);
                     dlMembers = null;
                 }
                 if (rdoDLMember != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoDLMember);
+                    Marshal.ReleaseComObject(rdoDLMember);
                     rdoDLMember = null;
                 }
                 if (olDLMember != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(olDLMember);
+                    Marshal.ReleaseComObject(olDLMember);
                     olDLMember = null;
                 }
             }
@@ -1065,7 +1065,7 @@ namespace BRAVAVO.Logic.OL
             {
                 if (exchUser != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(exchUser);
+                    Marshal.ReleaseComObject(exchUser);
                     exchUser = null;
                 }
             }
@@ -1096,7 +1096,7 @@ namespace BRAVAVO.Logic.OL
                     var check2 = recipient.Name;
                     if (recipient != null)
                     {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(recipient);
+                        Marshal.ReleaseComObject(recipient);
                         recipient = null;
                     }
 
@@ -1113,7 +1113,7 @@ namespace BRAVAVO.Logic.OL
             {
                 if (recipient != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(recipient);
+                    Marshal.ReleaseComObject(recipient);
                     recipient = null;
                 }
             }
@@ -1145,7 +1145,7 @@ namespace BRAVAVO.Logic.OL
             {
                 if (selection != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(selection);
+                    Marshal.ReleaseComObject(selection);
                     selection = null;
                 }
             }
@@ -1183,7 +1183,7 @@ namespace BRAVAVO.Logic.OL
             {
                 if (newMi != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(newMi);
+                    Marshal.ReleaseComObject(newMi);
                     newMi = null;
                 }
             }
@@ -1272,7 +1272,7 @@ namespace BRAVAVO.Logic.OL
                     try
                     {
                         ((Microsoft.Office.Interop.Outlook._MailItem)backup).Delete();
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(backup);
+                        Marshal.ReleaseComObject(backup);
                         backup = null;
                     }
                     catch (System.Exception)
@@ -1296,7 +1296,7 @@ namespace BRAVAVO.Logic.OL
             {
                 if (originalMailItem != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(originalMailItem);
+                    Marshal.ReleaseComObject(originalMailItem);
                     originalMailItem = null;
                 }
             }
@@ -1335,17 +1335,17 @@ namespace BRAVAVO.Logic.OL
             {
                 if (ns != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(ns);
+                    Marshal.ReleaseComObject(ns);
                     ns = null;
                 }
                 if (accounts != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(accounts);
+                    Marshal.ReleaseComObject(accounts);
                     accounts = null;
                 }
                 if (account != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(account);
+                    Marshal.ReleaseComObject(account);
                     account = null;
                 }
             }
@@ -1376,7 +1376,7 @@ namespace BRAVAVO.Logic.OL
                         mi.Delete();
                     }
 
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(mi);
+                    Marshal.ReleaseComObject(mi);
                     mi = null;
                 }
             }
@@ -1384,27 +1384,27 @@ namespace BRAVAVO.Logic.OL
             {
                 if (session != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(session);
+                    Marshal.ReleaseComObject(session);
                     session = null;
                 }
                 if (store != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(store);
+                    Marshal.ReleaseComObject(store);
                     store = null;
                 }
                 if (mi != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(mi);
+                    Marshal.ReleaseComObject(mi);
                     mi = null;
                 }
                 if (folder != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(folder);
+                    Marshal.ReleaseComObject(folder);
                     folder = null;
                 }
                 if (items != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(items);
+                    Marshal.ReleaseComObject(items);
                     items = null;
                 }
             }
