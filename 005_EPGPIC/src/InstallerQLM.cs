@@ -23,6 +23,9 @@ namespace EPGPIC
         void InstallerQLM_AfterInstall(object sender, InstallEventArgs e)
         {
             System.Text.StringBuilder sb = new StringBuilder();
+            // Mono's installutil gives no context: the options are its own "Name=value" arguments.
+            if (Context == null)
+                Context = new InstallContext(null, Environment.GetCommandLineArgs());
             // An option that is missing or only whitespace is left out entirely, so the reader has
             // to supply its own default. Values are copied as given, with no escaping. For
             // example, /AlwaysEncrypt=true becomes the line "AlwaysEncrypt=true" followed by CRLF.

@@ -2,11 +2,12 @@
 // start-up as Outlook does, then carries out the user actions on the command line, one after another:
 //   compose <to> <subject> <body> [file,file]  new mail in an inspector
 //   click <control field>[/<item>]             a click on a ribbon or command-bar control of the module
-//   answer <button>                            the user's answer to the next dialog that opens
+//   answer <button>[+<button>|+=<text>]        the user's answer to the next dialog that opens (see Answer)
 //   send                                       sends the mail in the active inspector, prints the sent MIME
 //   save-sent <file>                           writes the last sent mail as MIME
 //   receive <file.eml>                         new mail into the Inbox
-//   open                                       opens the last received mail, prints its body
+//   open                                       opens the last received mail, prints the window's body
+//   press <button>                             clicks a button of a shown window (the status bar's Details)
 //   select                                     selects the last received mail in the explorer
 //   attachments <index,index>                  selects attachments of the open mail and shows their menu
 //   reply | replyall | forward                 responds to the last received mail, prints the response
@@ -23,6 +24,7 @@ using Application = Microsoft.Office.Interop.Outlook.Application;
 static class OutlookHost
 {
 	static readonly Queue<string> answers = new Queue<string>();
+	static readonly HashSet<Form> answering = new HashSet<Form>();
 
 	[STAThread]
 	static int Main(string[] args)
@@ -73,8 +75,8 @@ static class OutlookHost
 				case "open":
 					received.Display();
 					Pump(500);
-					var shown = (MailItem)(app.ActiveInspector()?.CurrentItem ?? received);
-					Console.WriteLine("subject: " + shown.Subject + Environment.NewLine + shown.Body);
+					var shown = app.ActiveInspector()?.CurrentItem as MailItem;
+					Console.WriteLine(shown == null ? "no window opened" : "subject: " + shown.Subject + Environment.NewLine + shown.Body);
 					PrintForms();
 					break;
 				case "select":
@@ -90,7 +92,16 @@ static class OutlookHost
 				case "replyall":
 				case "forward":
 					var response = args[i] == "reply" ? received.Reply() : args[i] == "replyall" ? received.ReplyAll() : received.Forward();
-					Console.WriteLine(response == null ? "response cancelled" : "response: " + response.Subject + Environment.NewLine + response.Body);
+					var window = app.ActiveInspector()?.CurrentItem as MailItem;
+					if (response == null) Console.WriteLine("built-in response cancelled");
+					response = response ?? (window != null && !window.Sent ? window : null);
+					Console.WriteLine(response == null ? "no response" : "response: " + response.Subject + ", to: " + string.Join("; ", Enumerable.Range(1, response.Recipients.Count).Select(n => response.Recipients[n].Address)) + Environment.NewLine + response.Body);
+					break;
+				case "press":
+					var text = args[++i];
+					System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.Visible).SelectMany(f => Controls(f)).OfType<Button>().First(b => b.Text.Replace("&", "") == text).PerformClick();
+					Pump(300);
+					PrintForms();
 					break;
 				case "wait":
 					Pump(int.Parse(args[++i]));
@@ -117,18 +128,39 @@ static class OutlookHost
 		}
 	}
 
-	// The user reads a dialog and clicks the button named by the next answer (or closes it when none is left).
+	// The user reads a dialog and answers it with the next answer: parts joined by '+', each a tab, button or check
+	// box to click by its text, or "=text" typed into the empty text boxes; a button still hidden is waited for.
+	// With no answer left, or no button clicked, the dialog is closed.
 	static void Answer()
 	{
-		var form = System.Windows.Forms.Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
-		if (form == null) return;
+		var form = System.Windows.Forms.Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+		if (form == null || answering.Contains(form)) return;
+		var parts = (answers.Count > 0 ? answers.Peek() : "").Split('+');
+		var buttons = Controls(form).OfType<ButtonBase>().ToList();
+		if (parts.Any(p => buttons.Any(b => !b.Visible && b.Parent.Visible && b.Text.Replace("&", "") == p))) return;
+		if (answers.Count > 0) answers.Dequeue();
 		Console.WriteLine("dialog: " + form.Text + " | " + string.Join(" | ", Texts(form).Where(t => t.Length > 0)));
-		var answer = answers.Count > 0 ? answers.Dequeue() : null;
-		var button = Controls(form).OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == answer);
-		if (button != null) button.PerformClick();
-		else form.Close();
-		Console.WriteLine("answered: " + (button != null ? answer : "(closed)"));
+		answering.Add(form);
+		// Clicked outside the timer's tick, so that a dialog the click opens gets its own answer.
+		form.BeginInvoke((System.Action)(() =>
+		{
+			bool clicked = false;
+			foreach (var part in parts)
+			{
+				if (part.StartsWith("="))
+					foreach (var box in Controls(form).OfType<TextBox>().Where(t => t.Enabled && t.Text.Length == 0)) box.Text = part.Substring(1);
+				var page = Controls(form).OfType<TabPage>().FirstOrDefault(t => t.Text == part);
+				if (page != null) ((TabControl)page.Parent).SelectedTab = page;
+				var button = buttons.FirstOrDefault(b => b.Text.Replace("&", "") == part);
+				if (button is CheckBox) ((CheckBox)button).Checked = !((CheckBox)button).Checked;
+				else if (button is Button) { ((Button)button).PerformClick(); clicked = true; }
+			}
+			if (!clicked) form.Close();
+			answering.Remove(form);
+			Console.WriteLine("answered: " + (clicked ? string.Join("+", parts) : "(closed)"));
+		}));
 	}
+
 
 	static IEnumerable<Control> Controls(Control parent)
 	{
@@ -139,9 +171,11 @@ static class OutlookHost
 		}
 	}
 
+	// Mono's message box draws its text itself; it is read from the form's field.
 	static IEnumerable<string> Texts(Form form)
 	{
-		return Controls(form).Where(c => c is Label || c is TextBox).Select(c => c.Text.Trim());
+		var message = form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(form) as string;
+		return new[] { (message ?? "").Trim() }.Concat(Controls(form).Where(c => c is Label || c is TextBox).Select(c => c.Text.Trim()));
 	}
 
 	static void PrintForms()

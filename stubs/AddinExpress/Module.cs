@@ -65,10 +65,13 @@ namespace AddinExpress.MSO
 			OnSendMessage?.Invoke(this, new ADXSendMessageEventArgs(msg));
 		}
 
+		// The Outlook stand-in draws no windows: explorers and inspectors share one hidden window, so owned forms have a real owner.
 		public IntPtr GetOutlookWindowHandle(object window)
 		{
-			return (window as IWin32Window)?.Handle ?? IntPtr.Zero;
+			return (window as IWin32Window)?.Handle ?? (window == null ? IntPtr.Zero : (outlookWindow ?? (outlookWindow = new Form())).Handle);
 		}
+
+		static Form outlookWindow;
 
 		// Outlook's part: connects the module to the host application and runs its start-up.
 		public void Connect(object hostApplication)

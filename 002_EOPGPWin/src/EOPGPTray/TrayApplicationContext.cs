@@ -12,10 +12,11 @@ using BRAVAVO.GUI;
 
 using EOPGPWin;
 using BRAVAVO.Logic.QLM;
-using BRAVAVO.Logic.Localization;
 
 namespace EOPGPTray
 {
+    using BRAVAVO.Logic.Localization;
+
     /// <summary>
     /// Tray host for the whole program; a single instance is built by the static constructor on
     /// first touch of the type.
@@ -150,7 +151,7 @@ namespace EOPGPTray
             _kteWatcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName |
                         NotifyFilters.Attributes |
                         NotifyFilters.Size | NotifyFilters.LastWrite |
-                        NotifyFilters.LastAccess | NotifyFilters.CreationTime |
+                        NotifyFilters.CreationTime |
                         NotifyFilters.Security;
             _kteWatcher.Changed += new FileSystemEventHandler(OnKeyRingFSChanged);
             _kteWatcher.Created += new FileSystemEventHandler(OnKeyRingFSChanged);
@@ -242,10 +243,8 @@ namespace EOPGPTray
         void UpdateLicType(object sender, System.EventArgs e)
         {
             LicType licType = LicManager.License;
-            // Registered means any license other than None or Trial; the Home term is already
-            // covered by the first test.
-            bool reg = (licType != LicType.None && licType != LicType.Trial)
-                     || (licType == LicType.Home);
+            // Registered means a licence in force: unlimited or a running subscription.
+            bool reg = licType == LicType.NoLicense || licType == LicType.Subscription;
 
             _licensingItem.Text = reg ? Localization.Key11 : Localization.Key9;
         }

@@ -8,10 +8,11 @@ using BRAVAVO.Logic;
 using BRAVAVO.Logic.PGP;
 using BRAVAVO.GUI;
 using BRAVAVO.Logic.QLM;
-using BRAVAVO.Logic.Localization;
 
 namespace EOPGPWin
 {
+    using BRAVAVO.Logic.Localization;
+
     /// <summary>
     /// Clipboard counterpart of the file form: it reads the clipboard, runs sign/encrypt or decrypt
     /// through EncDecLogic and reports in a modal dialog.

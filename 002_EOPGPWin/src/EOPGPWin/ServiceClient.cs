@@ -57,9 +57,7 @@ namespace EOPGPWin
 
         public void DecryptVerify(string path)
         {
-            // Calls the service type in-process rather than through the proxy built in ConfigWCF.
-            DesktopService ds = new DesktopService();
-            ds.Decrypt(new string[] { path });
+            _proxy.Decrypt(new string[] { path });
         }
     }
 }

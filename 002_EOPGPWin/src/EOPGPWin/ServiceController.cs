@@ -46,7 +46,8 @@ namespace EOPGPWin
                 // Start the ServiceHost
                 _serviceHost.Open();
             }
-            catch (CommunicationException ce)
+            // Mono reports a port already in use as a SocketException.
+            catch (Exception ce) when (ce is CommunicationException || ce is System.Net.Sockets.SocketException)
             {
                 Console.WriteLine("An exception occurred: {0}", ce.Message);
                 _serviceHost.Abort();

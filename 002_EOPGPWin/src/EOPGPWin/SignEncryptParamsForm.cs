@@ -21,7 +21,7 @@ namespace EOPGPWin
         private static readonly ILog log = LogManager.GetLogger(typeof(SignEncryptParamsForm));
 
         private DecVerReportDialog reportDialog;
-        private EOPGP.Logic.EncDecLogic _encDecLogic;
+        private EncDecLogic _encDecLogic;
 
         private System.ComponentModel.IContainer components = null;
         private Button btnOk;
@@ -121,7 +121,7 @@ namespace EOPGPWin
 
         public SignEncryptParamsForm()
         {
-            _encDecLogic = new EOPGP.Logic.EncDecLogic();
+            _encDecLogic = new EncDecLogic();
             // The logic object raises these events while it runs, so the handlers must be
             // subscribed before any operation starts.
             _encDecLogic.OnPassphraseRequired += _encDecLogic_OnPassphraseRequired;

@@ -543,7 +543,7 @@ namespace BRAVAVO
         private void CreateFileWatcher()
         {
             // The watcher covers the key storage folder and its subfolders and reacts to every
-            // change kind. Any change triggers a full key list refresh.
+            // change kind but reads (the refresh reads the keys). Any change triggers a full key list refresh.
             fileSystemWatcher = new FileSystemWatcher(KeysUtility.KeyStorageDir.FullName);
 
             fileSystemWatcher.NotifyFilter = NotifyFilters.FileName
@@ -551,7 +551,6 @@ namespace BRAVAVO
                                  | NotifyFilters.Attributes
                                  | NotifyFilters.Size
                                  | NotifyFilters.LastWrite
-                                 | NotifyFilters.LastAccess
                                  | NotifyFilters.CreationTime
                                  | NotifyFilters.Security;
 

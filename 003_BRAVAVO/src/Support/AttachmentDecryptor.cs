@@ -562,7 +562,7 @@ namespace Support
         private DecryptionSummary DecryptMimeMessage(Office.MailItem item, MailSecurityInfo mailInfo, bool summaryOnly)
         {
             DecryptionSummary summary = DecryptFile(item, mailInfo.TempFilePath);
-            if (summaryOnly || summary.Verification.Decrypted != true)
+            if (summaryOnly || summary.Verification.Decrypted == false || (summary.Verification.Decrypted == null && summary.Verification.Verified == null))
                 return summary;
 
             // DecryptFile hands back the decrypted file's path as the summary's Signer.

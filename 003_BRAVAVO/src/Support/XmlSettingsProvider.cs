@@ -58,6 +58,11 @@ namespace Support
                     if (!IsRoamingSetting(value.Property))
                         continue;
 
+                    // Mono counts a default collection changed in place as still default and
+                    // serializes nothing for it; assigning the value back marks it changed.
+                    if (value.IsDirty)
+                        value.PropertyValue = value.PropertyValue;
+
                     // Null and empty values are omitted, so they come back as defaults on load (an
                     // empty element would stop the reader).
                     if (value.SerializedValue == null || value.SerializedValue.Equals(string.Empty))

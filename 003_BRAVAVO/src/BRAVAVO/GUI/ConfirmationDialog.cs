@@ -48,9 +48,11 @@ namespace BRAVAVO.GUI
 
         public DialogResult ShowDialogEx(IWin32Window owner)
         {
-            // A form that is shown non-modal cannot be shown modal, nor be owned by the window it is modal to.
+            // A form that is shown non-modal cannot be shown modal; and Mono's modal loop leaves
+            // a form that was shown before disabled, so it is enabled once the loop runs.
             Hide();
-            Owner = null;
+            if (IsHandleCreated)
+                BeginInvoke(new System.Action(() => Enabled = true));
             return ShowDialog(owner);
         }
 

@@ -85,6 +85,7 @@ namespace BRAVAVO.GUI
         }
         private void CloseButton_Click(object sender, System.EventArgs e)
         {
+            DialogResult = DialogResult.OK;
             Hide();
         }
 

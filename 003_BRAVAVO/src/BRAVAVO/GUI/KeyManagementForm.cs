@@ -153,7 +153,7 @@ namespace BRAVAVO.GUI
                 string message = null;
                 try
                 {
-                    if (KeysUtility.ImportKeyRingFromString(Client.GetKey(key.Host, "0x" + key.Keyid), ref message))
+                    if (KeysUtility.ImportKeyRingFromString(Client.GetKey(key.Host, key.Keyid), ref message))
                         message = "imported";
                 }
                 catch (Exception ex)
@@ -237,7 +237,7 @@ namespace BRAVAVO.GUI
             toolStrip.Items.Add(view);
             this.keyListView = new ListView() { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, MultiSelect = false, HideSelection = false };
             foreach (string column in new[] { "User ID", "Key ID", "Type", "Created", "Expires", "Keys" })
-                this.keyListView.Columns.Add(column, column == "User ID" ? 260 : 90);
+                this.keyListView.Columns.Add(column, column == "User ID" ? 260 : column == "Key ID" ? 130 : 90);
             this.keyListView.DoubleClick += new EventHandler(this.ShowDetails);
             this.ClientSize = new System.Drawing.Size(800, 400);
             this.Controls.Add(this.keyListView);

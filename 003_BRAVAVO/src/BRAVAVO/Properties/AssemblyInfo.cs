@@ -6,3 +6,4 @@ using System.Runtime.CompilerServices;
 
 // The desktop app encrypts files with the OpenPGP helpers of BRAVAVO.Logic.PGP.Utility.
 [assembly: InternalsVisibleTo("EOPGPWin")]
+[assembly: InternalsVisibleTo("Security.Tests")]

@@ -1152,7 +1152,7 @@ namespace BRAVAVO.Logic.OL
         }
 
         /// <summary>
-        /// Displays the new reply only on successful verification. On any other outcome it copies
+        /// Displays the new reply whenever one was built. Otherwise it copies
         /// the encrypt and sign flags from ori back onto mi, because the client resets them when
         /// the item changes.
         /// </summary>
@@ -1163,9 +1163,9 @@ namespace BRAVAVO.Logic.OL
             {
                 DecryptionSummary msg = DecryptToReplyItem(ori, out newMi, ref stopMessages, forward, replyAll);
 
-                // msg is null when the message was neither encrypted nor signed. In that case this
-                // falls through to the flag recovery branch.
-                if (msg != null && msg.Verification.Success)
+                // No reply is built when the message was neither encrypted nor signed, or could not
+                // be read. In that case this falls through to the flag recovery branch.
+                if (newMi != null)
                     newMi.Display();
                 else
                 {
