@@ -1,23 +1,28 @@
 // Plays Outlook for the add-in: creates the Outlook stand-in and the real BRAVAVO.AddinModule, runs the
 // start-up as Outlook does, then carries out the user actions on the command line, one after another:
 //   compose <to> <subject> <body> [file,file]  new mail in an inspector
-//   click <control field>[/<item>]             a click on a ribbon or command-bar control of the module
+//   click <control field>[/<item>]             a click on a ribbon or command-bar control of the module; prints
+//                                              a toggle's state or a menu's items
 //   answer <button>[+<button>|+=<text>]        the user's answer to the next dialog that opens (see Answer)
-//   send                                       sends the mail in the active inspector, prints the sent MIME
+//   send                                       sends the mail in the active inspector, prints the windows shown
+//                                              (the sent notice) and the sent MIME
 //   save-sent <file>                           writes the last sent mail as MIME
 //   receive <file.eml>                         new mail into the Inbox
 //   open                                       opens the last received mail, prints the window's body
 //   press <button>                             clicks a button of a shown window (the status bar's Details)
 //   select                                     selects the last received mail in the explorer
-//   attachments <index,index>                  selects attachments of the open mail and shows their menu
+//   attachments <index,index>                  selects attachments of the received mail and shows their menu;
+//                                              the next click gets the selection as its context
 //   reply | replyall | forward                 responds to the last received mail, prints the response
+//   inline                                     the next response is started in the explorer's reading pane
 //   wait <ms>                                  lets time pass (timers, background work)
-//   quit                                       quits Outlook
+//   quit                                       quits Outlook, prints what is left in the stores the add-in opened
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using AddinExpress.MSO;
 using Microsoft.Office.Interop.Outlook;
 using Application = Microsoft.Office.Interop.Outlook.Application;
 
@@ -37,6 +42,8 @@ static class OutlookHost
 		module.Connect(app);
 		Console.WriteLine("started");
 		MailItem received = null, current = null;
+		bool inline = false;
+		object menu = null;
 		for (int i = 0; i < args.Length; i++)
 		{
 			Pump(200);
@@ -54,8 +61,9 @@ static class OutlookHost
 					current.Display();
 					break;
 				case "click":
-					var context = (object)app.ActiveInspector() ?? app.ActiveExplorer();
-					Console.WriteLine(module.PerformClick(args[++i], context) ? "built-in command cancelled" : "clicked");
+					var context = menu ?? (object)app.ActiveInspector() ?? app.ActiveExplorer();
+					menu = null;
+					Console.WriteLine((module.PerformClick(args[++i], context) ? "built-in command cancelled" : "clicked") + Shown(module, args[i]));
 					break;
 				case "answer":
 					answers.Enqueue(args[++i]);
@@ -63,6 +71,7 @@ static class OutlookHost
 				case "send":
 					((MailItem)app.ActiveInspector().CurrentItem).Send();
 					Pump(500);
+					PrintForms();
 					PrintSent(app, null);
 					break;
 				case "save-sent":
@@ -86,16 +95,26 @@ static class OutlookHost
 				case "attachments":
 					var attachments = args[++i].Split(',').Select(n => received.Attachments[int.Parse(n)]).ToArray();
 					app.ActiveExplorer().SelectAttachments(attachments);
-					app.ShowContextMenu(app.ActiveExplorer().AttachmentSelection);
+					app.ShowContextMenu(menu = app.ActiveExplorer().AttachmentSelection);
 					break;
 				case "reply":
 				case "replyall":
 				case "forward":
 					var response = args[i] == "reply" ? received.Reply() : args[i] == "replyall" ? received.ReplyAll() : received.Forward();
+					if (inline && response != null)
+					{
+						app.ActiveExplorer().ShowInlineResponse(response);
+						Pump(800);
+						response = app.ActiveExplorer().ActiveInlineResponse as MailItem;
+					}
+					inline = false;
 					var window = app.ActiveInspector()?.CurrentItem as MailItem;
-					if (response == null) Console.WriteLine("built-in response cancelled");
+					if (response == null) Console.WriteLine("Outlook's response closed");
 					response = response ?? (window != null && !window.Sent ? window : null);
 					Console.WriteLine(response == null ? "no response" : "response: " + response.Subject + ", to: " + string.Join("; ", Enumerable.Range(1, response.Recipients.Count).Select(n => response.Recipients[n].Address)) + Environment.NewLine + response.Body);
+					break;
+				case "inline":
+					inline = true;
 					break;
 				case "press":
 					var text = args[++i];
@@ -108,6 +127,9 @@ static class OutlookHost
 					break;
 				case "quit":
 					app.Quit();
+					for (int n = 2; n <= app.Session.Stores.Count; n++)
+						foreach (var f in Enumerable.Range(1, app.Session.Stores[n].GetRootFolder().Folders.Count).Select(k => app.Session.Stores[n].GetRootFolder().Folders[k]))
+							Console.WriteLine("left in " + app.Session.Stores[n].DisplayName + "/" + f.Name + ": " + f.Items.Count + " item(s)");
 					break;
 				default:
 					Console.Error.WriteLine("unknown action " + args[i]);
@@ -116,6 +138,19 @@ static class OutlookHost
 		}
 		Pump(200);
 		return 0;
+	}
+
+	// What the clicked control shows: a toggle its state, a menu its items.
+	static string Shown(BRAVAVO.AddinModule module, string name)
+	{
+		var path = name.Split('/');
+		object control = typeof(BRAVAVO.AddinModule).GetField(path[0], System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(module);
+		for (int i = 1; i < path.Length; i++) control = ((ADXRibbonContainer)control).Controls[int.Parse(path[i])];
+		var menu = control as ADXRibbonMenu;
+		if (menu != null) return string.Concat(menu.Controls.OfType<ADXRibbonButton>().Select(b => Environment.NewLine + "  " + menu.Controls.IndexOf(b) + (b.Pressed ? " [x] " : " [ ] ") + b.Caption));
+		var button = control as ADXRibbonButton;
+		if (button != null && button.ToggleButton) return " (pressed: " + button.Pressed + ")";
+		return control is ADXCommandBarButton ? " (" + ((ADXCommandBarButton)control).State + ")" : "";
 	}
 
 	static void Pump(int milliseconds)
@@ -128,8 +163,9 @@ static class OutlookHost
 		}
 	}
 
-	// The user reads a dialog and answers it with the next answer: parts joined by '+', each a tab, button or check
-	// box to click by its text, or "=text" typed into the empty text boxes; a button still hidden is waited for.
+	// The user reads a dialog and answers it with the next answer: parts joined by '+', each a tab, button, check box
+	// or radio button to click by its text, or "=text" typed into the empty text and combo boxes. A button still hidden is
+	// waited for, and so is a dialog without a close box (a progress) whose buttons the answer does not name.
 	// With no answer left, or no button clicked, the dialog is closed.
 	static void Answer()
 	{
@@ -138,6 +174,7 @@ static class OutlookHost
 		var parts = (answers.Count > 0 ? answers.Peek() : "").Split('+');
 		var buttons = Controls(form).OfType<ButtonBase>().ToList();
 		if (parts.Any(p => buttons.Any(b => !b.Visible && b.Parent.Visible && b.Text.Replace("&", "") == p))) return;
+		if (!form.ControlBox && !parts.Any(p => buttons.Any(b => b.Text.Replace("&", "") == p))) return;
 		if (answers.Count > 0) answers.Dequeue();
 		Console.WriteLine("dialog: " + form.Text + " | " + string.Join(" | ", Texts(form).Where(t => t.Length > 0)));
 		answering.Add(form);
@@ -148,11 +185,12 @@ static class OutlookHost
 			foreach (var part in parts)
 			{
 				if (part.StartsWith("="))
-					foreach (var box in Controls(form).OfType<TextBox>().Where(t => t.Enabled && t.Text.Length == 0)) box.Text = part.Substring(1);
+					foreach (var box in Controls(form).Where(t => (t is TextBox || t is ComboBox) && t.Visible && t.Enabled && t.Text.Length == 0)) box.Text = part.Substring(1);
 				var page = Controls(form).OfType<TabPage>().FirstOrDefault(t => t.Text == part);
 				if (page != null) ((TabControl)page.Parent).SelectedTab = page;
 				var button = buttons.FirstOrDefault(b => b.Text.Replace("&", "") == part);
 				if (button is CheckBox) ((CheckBox)button).Checked = !((CheckBox)button).Checked;
+				else if (button is RadioButton) ((RadioButton)button).Checked = true;
 				else if (button is Button) { ((Button)button).PerformClick(); clicked = true; }
 			}
 			if (!clicked) form.Close();
@@ -171,11 +209,12 @@ static class OutlookHost
 		}
 	}
 
-	// Mono's message box draws its text itself; it is read from the form's field.
+	// The open tab, then the texts; Mono's message box draws its text itself, so it is read from the form's field.
 	static IEnumerable<string> Texts(Form form)
 	{
 		var message = form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(form) as string;
-		return new[] { (message ?? "").Trim() }.Concat(Controls(form).Where(c => c is Label || c is TextBox).Select(c => c.Text.Trim()));
+		return Controls(form).OfType<TabControl>().Select(t => "[" + t.SelectedTab?.Text + "]").Concat(new[] { (message ?? "").Trim() })
+			.Concat(Controls(form).Where(c => c is Label || c is TextBox).Select(c => c.Text.Trim()));
 	}
 
 	static void PrintForms()

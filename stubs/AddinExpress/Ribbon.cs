@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace AddinExpress.MSO
@@ -96,14 +97,18 @@ namespace AddinExpress.MSO
 		public event ADXRibbonPropertyChanging_EventHandler PropertyChanging;
 
 		// A toggle button shows the state its PropertyChanging handlers give for the context; a click flips it.
+		internal void Show(object context)
+		{
+			if (!ToggleButton) return;
+			var e = new ADXRibbonPropertyChangingEventArgs(ADXRibbonControlPropertyType.Pressed, context, Pressed);
+			PropertyChanging?.Invoke(this, e);
+			Pressed = (bool)e.Value;
+		}
+
 		internal override bool Click(object context)
 		{
-			if (ToggleButton)
-			{
-				var e = new ADXRibbonPropertyChangingEventArgs(ADXRibbonControlPropertyType.Pressed, context, Pressed);
-				PropertyChanging?.Invoke(this, e);
-				Pressed = !(bool)e.Value;
-			}
+			Show(context);
+			if (ToggleButton) Pressed = !Pressed;
 			OnClick?.Invoke(this, new RibbonControl(context), Pressed);
 			return false;
 		}
@@ -117,11 +122,13 @@ namespace AddinExpress.MSO
 		public ADXRibbonXItemSize ItemSize { get; set; }
 		public event ADXRibbonCreateMenu_EventHandler OnCreate;
 
-		// Opening the menu: a dynamic one is built anew by its OnCreate handlers.
+		// Opening the menu: a dynamic one is built anew by its OnCreate handlers; its toggles show their state.
 		internal override bool Click(object context)
 		{
 			if (Dynamic)
 				OnCreate?.Invoke(this, new ADXRibbonCreateMenuEventArgs());
+			foreach (var button in Controls.OfType<ADXRibbonButton>())
+				button.Show(context);
 			return false;
 		}
 	}

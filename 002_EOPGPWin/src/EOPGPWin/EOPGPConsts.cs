@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Security.Tests")]
+
 namespace EOPGPWin
 {
     public static class EOPGPConsts

@@ -1450,11 +1450,10 @@ namespace BRAVAVO
         {
             AttachmentDecryptor decryptor = new AttachmentDecryptor();
             AttachmentDecryptionResult attachmentDecryptionResult = decryptor.A(attachment);
-            // PassphraseError is read before the null checks below, so a null result or null
-            // DecryptionVerificationResult throws here rather than showing the generic message. OK
-            // retries by recursion with the same arguments. Each wrong passphrase adds one stack
-            // frame until the user cancels or succeeds.
-            if (attachmentDecryptionResult.DecryptionVerificationResult.PassphraseError)
+            // A file that is not a PGP file has no DecryptionVerificationResult; it gets the
+            // message below. OK retries by recursion with the same arguments. Each wrong passphrase
+            // adds one stack frame until the user cancels or succeeds.
+            if (attachmentDecryptionResult.DecryptionVerificationResult?.PassphraseError == true)
             {
                 if (MessageBox.Show(GetActiveWindow(), ResourceStrings.aP(), ResourceStrings.ap(), MessageBoxButtons.OKCancel, MessageBoxIcon.Hand) == DialogResult.OK)
                 {

@@ -16,12 +16,12 @@ namespace Support
     {
         internal static EncryptSignFileResult EncryptSignMailAttachments(OL.MailItem item, bool sign, bool encrypt, List<PgpPublicKey> keys, KeyInfo signingKey, char[] passphrase, string tempDirName)
         {
-            return Run(sign, signingKey, passphrase, () => MessageEncryptor.EncryptMessageMultipartMime(item, sign, encrypt, keys, signingKey, passphrase, tempDirName));
+            return Run(sign, encrypt, signingKey, passphrase, () => MessageEncryptor.EncryptMessageMultipartMime(item, sign, encrypt, keys, signingKey, passphrase, tempDirName));
         }
 
         internal static EncryptSignFileResult EncryptSignMailBody(OL.MailItem item, bool sign, bool encrypt, List<PgpPublicKey> keys, KeyInfo signingKey, char[] passphrase)
         {
-            return Run(sign, signingKey, passphrase, () => MessageEncryptor.EncryptReplaceBody(item, sign, encrypt, keys, signingKey, passphrase));
+            return Run(sign, encrypt, signingKey, passphrase, () => MessageEncryptor.EncryptReplaceBody(item, sign, encrypt, keys, signingKey, passphrase));
         }
 
         /// <summary>
@@ -30,11 +30,16 @@ namespace Support
         /// </summary>
         internal static DirectoryInfo EncryptAttachmentsToTempDirectory(string entryId, bool sign, bool encrypt, List<PgpPublicKey> keys, KeyInfo signingKey, char[] passphrase)
         {
-            return MessageEncryptor.EncryptReplaceAttachments(entryId, sign, encrypt, keys, signingKey, passphrase);
+            return sign || encrypt ? MessageEncryptor.EncryptReplaceAttachments(entryId, sign, encrypt, keys, signingKey, passphrase) : null;
         }
 
-        private static EncryptSignFileResult Run(bool sign, KeyInfo signingKey, char[] passphrase, Action protect)
+        /// <summary>
+        /// With neither flag (the user chose to send without the missing keys) the mail stays as written.
+        /// </summary>
+        private static EncryptSignFileResult Run(bool sign, bool encrypt, KeyInfo signingKey, char[] passphrase, Action protect)
         {
+            if (!sign && !encrypt)
+                return new EncryptSignFileResult { Success = true };
             string message = null;
             if (sign && !KeysUtility.IsPassphraseValidForKey(signingKey.FilePath, passphrase, ref message))
                 return new EncryptSignFileResult { ErrorMessage = message, WrongPassphrase = true };

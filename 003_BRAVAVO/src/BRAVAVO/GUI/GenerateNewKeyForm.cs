@@ -48,6 +48,8 @@ namespace BRAVAVO.GUI
         private ToolTip toolTip1;
 
         public HostApps HostApp { get => hostApp; set => hostApp = value; }
+        /// <summary>The generated rings; null until a generation succeeded.</summary>
+        public KeyRings KeyRings => keyRings;
         /// <summary>
         /// Uses checked indexes into the bound list rather than the displayed items, so it depends
         /// on DataSource being a List&lt;string&gt; that matches the items one for one.

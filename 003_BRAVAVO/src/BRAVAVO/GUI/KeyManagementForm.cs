@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
@@ -8,6 +9,7 @@ using BRAVAVO.Logic;
 using BRAVAVO.Logic.PGP;
 using EHKP;
 using log4net;
+using Org.BouncyCastle.Bcpg.OpenPgp;
 
 namespace BRAVAVO.GUI
 {
@@ -22,6 +24,7 @@ namespace BRAVAVO.GUI
         private readonly HostApps hostApp;
         private readonly ProgressDialog progressDialog = new ProgressDialog();
         private ListView keyListView;
+        private TextBox searchBox;
 
         /// <summary>Raised when a second instance of the desktop app asks the running one to show itself.</summary>
         public event EventHandler ShowMeMessageReceived;
@@ -33,10 +36,10 @@ namespace BRAVAVO.GUI
         {
             this.hostApp = hostApp;
             InitializeComponent();
-            RevocationUtility.AddPassphraseRequired(PassOnPassphraseRequired);
-            // The handle is made now, so that the show-me broadcast and BeginInvoke reach the
-            // form before it is first shown.
-            CreateHandle();
+            // On Windows the handle is made now, so that a second instance's show-me broadcast
+            // reaches the hidden form; Mono has no such broadcast.
+            if (Type.GetType("Mono.Runtime") == null)
+                CreateHandle();
             RefreshKeys();
         }
 
@@ -83,11 +86,170 @@ namespace BRAVAVO.GUI
             keyListView.EndUpdate();
         }
 
+        /// <summary>
+        /// Generates a key pair, then offers the backup of its secret key.
+        /// </summary>
         public void ShowKeyGenerationDialog(IWin32Window owner)
         {
             using (GenerateNewKeyForm form = new GenerateNewKeyForm(hostApp))
-                form.ShowDialog(owner);
+                if (form.ShowDialog(owner) == DialogResult.OK && form.KeyRings != null)
+                    using (ExportKeyDialog backup = new ExportKeyDialog())
+                        if (backup.ShowDialog(owner) == DialogResult.Yes)
+                            Export(form.KeyRings.PgpSecretKeyRing, form.KeyRings.PgpSecretKeyRing.GetSecretKey().KeyId.ToString("X") + "-secret.asc");
             RefreshKeys();
+        }
+
+        /// <summary>
+        /// Runs a command on the selected key; with secret, only on a key pair. Errors are shown.
+        /// </summary>
+        private void OnSelected(bool secret, Action<KeyManagementEntry> command)
+        {
+            if (keyListView.SelectedItems.Count == 0)
+                return;
+            KeyManagementEntry entry = (KeyManagementEntry)keyListView.SelectedItems[0].Tag;
+            if (secret && !entry.SecretKeyAvailable)
+                MessageBox.Show(this, "This needs the secret key: choose a key pair.", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+            else
+                Run(() => command(entry));
+        }
+
+        private void Run(Action command)
+        {
+            try
+            {
+                command();
+            }
+            catch (Exception ex)
+            {
+                log.Error("Key management command failed.", ex);
+                bool wrongPassphrase = ex is PgpException && ex.Message.ToLower().StartsWith(Localization.ResourceStrings.TxwasntableToDecodeSecretKeyPleaseCheckThePassword());
+                MessageBox.Show(this, wrongPassphrase ? Localization.ResourceStrings.TxID2558_Incorrect_passphrase() : ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            RefreshKeys();
+        }
+
+        /// <summary>
+        /// Asks for the passphrase through the add-in's prompt, or the host's handler; null if cancelled.
+        /// </summary>
+        private char[] AskPassphrase(KeyInfo key, string operation)
+        {
+            string passphrase = null;
+            if (hostApp == HostApps.Outlook)
+                return AddinModule.CurrentInstance.PromptForPassphrase(ref passphrase, this, key, operation) == DialogResult.OK ? passphrase.ToCharArray() : null;
+            PassphraseRequiredEventArgs e = new PassphraseRequiredEventArgs() { Key = key, KeyIds = new[] { key.LongKeyId }, Operation = operation };
+            OnPassphraseRequired?.Invoke(this, e);
+            return e.Resume ? e.Passphrases[key.LongKeyId] : null;
+        }
+
+        private string AskSavePath(string fileName)
+        {
+            using (SaveFileDialog dialog = new SaveFileDialog() { FileName = fileName, Filter = "Key files (*.asc)|*.asc|All files (*.*)|*.*" })
+                return dialog.ShowDialog(this) == DialogResult.OK ? dialog.FileName : null;
+        }
+
+        private void Export(PgpKeyRing ring, string fileName)
+        {
+            string path = AskSavePath(fileName);
+            if (path != null)
+                KeysUtility.SaveKeyRing(path, ring);
+        }
+
+        private void ChangeExpiry(KeyManagementEntry entry)
+        {
+            using (ChangeExpirationDateDialog dialog = new ChangeExpirationDateDialog())
+            {
+                dialog.MinDate = DateTime.Now.AddDays(1);
+                DateTime current = entry.ExpirationDateTimeLocal ?? DateTime.Now.AddYears(2);
+                dialog.CurrentExpirationDateTime = current < dialog.MinDate ? dialog.MinDate : current;
+                if (dialog.ShowDialog(this) != DialogResult.OK)
+                    return;
+                char[] passphrase = AskPassphrase(entry.SecretKeyInfo, OperationsRequireingPassphrase.ChangeKeyExpirationDate);
+                if (passphrase != null)
+                    KeysUtility.ChangeExpirtaion(entry.SecretKeyFilePath, entry.PublicKeyFilePath, passphrase, dialog.CurrentExpirationDateTime.ToUniversalTime());
+            }
+        }
+
+        private void ChangePassphrase(KeyManagementEntry entry)
+        {
+            char[] oldPassphrase = AskPassphrase(entry.SecretKeyInfo, OperationsRequireingPassphrase.ChangePassphraseOld);
+            char[] newPassphrase = oldPassphrase == null ? null : AskPassphrase(entry.SecretKeyInfo, OperationsRequireingPassphrase.ChangePassphraseNew);
+            if (newPassphrase != null)
+                KeysUtility.ChangeKeyringPassphrase(entry.SecretKeyFilePath, new string(oldPassphrase), new string(newPassphrase));
+        }
+
+        private void Revoke(KeyManagementEntry entry)
+        {
+            char[] passphrase = AskPassphrase(entry.SecretKeyInfo, OperationsRequireingPassphrase.RevokeKey);
+            if (passphrase != null)
+                RevocationUtility.RevokeKey(KeysUtility.GetSecretKeyRingFromPath(entry.SecretKeyFilePath), passphrase, KeysUtility.GetPublicKeyRingFromPath(entry.PublicKeyFilePath));
+        }
+
+        private void CreateRevocationCertificate(KeyManagementEntry entry)
+        {
+            bool cancel = false;
+            RevocationUtility.RevocationCertificateOutputFilePathNeeded = (s, e) => e.Cancel = (e.OutputFilePath = AskSavePath(entry.KeyId + "-revocation.asc")) == null;
+            RevocationUtility.AddPassphraseRequired(PassOnPassphraseRequired);
+            try
+            {
+                RevocationUtility.CreateRevocationCertificate(entry, this, ref cancel);
+            }
+            finally
+            {
+                RevocationUtility.RemovePassphraseRequired(PassOnPassphraseRequired);
+            }
+        }
+
+        private void ImportFromFiles()
+        {
+            using (OpenFileDialog dialog = new OpenFileDialog() { Multiselect = true, Filter = "Key files (*.asc;*.gpg;*.pgp;*.key)|*.asc;*.gpg;*.pgp;*.key|All files (*.*)|*.*" })
+                if (dialog.ShowDialog(this) == DialogResult.OK)
+                    foreach (string file in dialog.FileNames)
+                        KeysUtility.ImportKeyRingFromFile(file);
+        }
+
+        private void Upload(KeyManagementEntry entry)
+        {
+            UploadKeysOperation op = new UploadKeysOperation() { KeyInfo = entry, KeyServer = BRAVAVO.Options.Default.DefaultKeyServer };
+            RunWithProgress("Uploading the key...", () =>
+            {
+                string message = null;
+                op.Success = Client.UploadKeyToServer(op.KeyServer, File.ReadAllText(op.KeyInfo.PublicKeyFilePath), ref message);
+                op.Message = message;
+            });
+            MessageBox.Show(this, op.Message, "Upload to " + op.KeyServer, MessageBoxButtons.OK, op.Success ? MessageBoxIcon.Information : MessageBoxIcon.Error);
+        }
+
+        private void RefreshKey(KeyManagementEntry entry)
+        {
+            RefreshKeysOperation op = new RefreshKeysOperation() { KeyInfo = entry, Host = BRAVAVO.Options.Default.DefaultKeyServer };
+            RunWithProgress("Refreshing the key...", () =>
+            {
+                try
+                {
+                    string message = null;
+                    op.Success = KeysUtility.ImportKeyRingFromString(Client.GetKey(op.Host, op.KeyInfo.KeyId), ref message);
+                    op.Message = op.Success ? "The key was refreshed from " + op.Host + "." : message;
+                }
+                catch (Exception ex)
+                {
+                    log.Info("Key refresh failed.", ex);
+                    op.Exception = ex;
+                    op.Message = ex.Message;
+                }
+            });
+            MessageBox.Show(this, op.Message, "Key server", MessageBoxButtons.OK, op.Success ? MessageBoxIcon.Information : MessageBoxIcon.Error);
+        }
+
+        private void RefreshAll()
+        {
+            RefreshAllKeysOperation op = new RefreshAllKeysOperation() { Host = BRAVAVO.Options.Default.DefaultKeyServer };
+            RunWithProgress("Refreshing all keys...", () =>
+            {
+                string report = null;
+                op.Success = KeyServerUtility.RefreshAllKeysFromServer(ref report);
+                op.Report = report;
+            });
+            MessageBox.Show(this, op.Report, "Refresh from " + op.Host, MessageBoxButtons.OK, op.Success ? MessageBoxIcon.Information : MessageBoxIcon.Warning);
         }
 
         public void SearchSevrerForMissingRecipientKeys(List<string> missingRecipientKeys)
@@ -225,6 +387,21 @@ namespace BRAVAVO.GUI
             ToolStrip toolStrip = new ToolStrip();
             toolStrip.Items.Add("Generate key pair...", null, (s, e) => ShowKeyGenerationDialog(this));
             toolStrip.Items.Add("Details...", null, ShowDetails);
+            ToolStripDropDownButton key = new ToolStripDropDownButton("Key");
+            key.DropDownItems.Add("Change expiry...", null, (s, e) => OnSelected(true, ChangeExpiry));
+            key.DropDownItems.Add("Change passphrase...", null, (s, e) => OnSelected(true, ChangePassphrase));
+            key.DropDownItems.Add("Revoke...", null, (s, e) => OnSelected(true, Revoke));
+            key.DropDownItems.Add("Create revocation certificate...", null, (s, e) => OnSelected(true, CreateRevocationCertificate));
+            key.DropDownItems.Add("Export public key...", null, (s, e) => OnSelected(false, k => Export(KeysUtility.GetPublicKeyRingFromPath(k.PublicKeyFilePath), k.KeyId + ".asc")));
+            key.DropDownItems.Add("Export secret key...", null, (s, e) => OnSelected(true, k => Export(KeysUtility.GetSecretKeyRingFromPath(k.SecretKeyFilePath), k.KeyId + "-secret.asc")));
+            ToolStripDropDownButton import = new ToolStripDropDownButton("Import");
+            import.DropDownItems.Add("From file...", null, (s, e) => Run(ImportFromFiles));
+            import.DropDownItems.Add("From clipboard", null, (s, e) => Run(() => KeysUtility.ImportKeyRingFromClipboard(this)));
+            ToolStripDropDownButton server = new ToolStripDropDownButton("Key server");
+            server.DropDownItems.Add("Upload key", null, (s, e) => OnSelected(false, Upload));
+            server.DropDownItems.Add("Refresh key", null, (s, e) => OnSelected(false, RefreshKey));
+            server.DropDownItems.Add("Refresh all keys", null, (s, e) => Run(RefreshAll));
+            toolStrip.Items.AddRange(new ToolStripItem[] { key, import, server });
             ToolStripDropDownButton view = new ToolStripDropDownButton("View");
             foreach (string shown in new[] { "Pairs", "Public", "Revoked", "Expired" })
             {
@@ -240,7 +417,13 @@ namespace BRAVAVO.GUI
                 this.keyListView.Columns.Add(column, column == "User ID" ? 260 : column == "Key ID" ? 130 : 90);
             this.keyListView.DoubleClick += new EventHandler(this.ShowDetails);
             this.ClientSize = new System.Drawing.Size(800, 400);
+            this.searchBox = new TextBox() { Width = 300 };
+            Button search = new Button() { Text = "Search and download", AutoSize = true, UseVisualStyleBackColor = true };
+            search.Click += (s, e) => { if (searchBox.Text.Trim().Length > 0) SearchAndOffer(searchBox.Text.Trim()); };
+            FlowLayoutPanel searchPanel = new FlowLayoutPanel() { Dock = DockStyle.Bottom, AutoSize = true, Padding = new Padding(3) };
+            searchPanel.Controls.AddRange(new Control[] { new Label() { Text = "Key server search (name, address or 0x key ID):", AutoSize = true, Anchor = AnchorStyles.Left }, searchBox, search });
             this.Controls.Add(this.keyListView);
+            this.Controls.Add(searchPanel);
             this.Controls.Add(toolStrip);
             this.StartPosition = FormStartPosition.CenterScreen;
             this.Text = "Key Management";

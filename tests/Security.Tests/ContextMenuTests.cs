@@ -1,0 +1,59 @@
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using BRAVAVOContextMenu;
+using Microsoft.Win32;
+using SharpShell.SharpContextMenu;
+using Xunit;
+
+namespace Security.Tests
+{
+	// Explorer's part: the menu is handed the selection, built, and an item clicked.
+	[Collection("DesktopService")]
+	public class ContextMenuTests
+	{
+		static IEnumerable<ToolStripItem> Items(ToolStripItemCollection items) =>
+			items.Cast<ToolStripItem>().Where(i => !(i is ToolStripSeparator)).SelectMany(i => new[] { i }.Concat(Items(((ToolStripMenuItem)i).DropDownItems)));
+
+		static IEnumerable<ToolStripItem> Menu(SharpContextMenu menu, params string[] paths)
+		{
+			menu.Initialize(paths);
+			return Items(menu.QueryContextMenu().Items);
+		}
+
+		static void Click(string item, params string[] paths) => Menu(new BRAVAVOContextMenu.Menu(), paths).First(i => i.Text == item).PerformClick();
+
+		[Fact]
+		public void MenuOffersItsItemsForFilesAndForFolders()
+		{
+			string folder = TestKeys.TempFolder();
+			Assert.Subset(new HashSet<string>(Menu(new BRAVAVOContextMenu.Menu(), Path.Combine(folder, "a.txt")).Select(i => i.Text)),
+				new HashSet<string> { "Sign and Encrypt", "Sign", "Encrypt", "Decrypt and verify", "Verify", "Import Keys", "Key Management" });
+			Assert.Equal(new[] { "Sign and Encrypt", "Key Management" }, Menu(new FolderMenu(), folder).Select(i => i.Text));
+		}
+
+		[Fact]
+		public void ClickReachesTheRunningAppWithTheSelectedPaths()
+		{
+			DesktopApp.Start();
+			var rings = new[] { TestKeys.MakePublicRing("menu1@example.org"), TestKeys.MakePublicRing("menu2@example.org") };
+			Click("Import Keys", rings.Select(DesktopApp.KeyFile).ToArray());
+			Assert.True(DesktopApp.WaitFor(() => rings.All(DesktopApp.Imported)));
+		}
+
+		[Fact]
+		public void WithNoServiceTheClickStartsTheExeWithTheOperationAndPaths()
+		{
+			// A stand-in EOPGPWin.exe that records its arguments, found through the installer's registry value.
+			string folder = TestKeys.TempFolder(), exe = Path.Combine(folder, "EOPGPWin.exe");
+			File.WriteAllText(exe, "#!/bin/sh\nprintf '%s\\n' \"$@\" > \"$0.tmp\" && mv \"$0.tmp\" \"$0.args\"\n");
+			Process.Start("chmod", "+x \"" + exe + "\"").WaitForExit();
+			Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\Zaltenor, LLC\Zaltenor OpenPGP", "Path", folder);
+			DesktopApp.WithoutService(() => Click("Sign", "/x/a b.txt", "/x/c.txt"));
+			Assert.True(DesktopApp.WaitFor(() => File.Exists(exe + ".args")));
+			Assert.Equal(new[] { "Sign", "/x/a b.txt,/x/c.txt" }, File.ReadAllLines(exe + ".args"));
+		}
+	}
+}

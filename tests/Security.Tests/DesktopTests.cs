@@ -1,0 +1,250 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.ServiceModel;
+using System.Threading;
+using System.Windows.Forms;
+using BRAVAVO.GUI;
+using BRAVAVO.Logic;
+using BRAVAVO.Logic.PGP;
+using EOPGPTray;
+using EOPGPWin;
+using EOPGPWin.EOPGPDesktopServiceReference;
+using Microsoft.Win32;
+using Org.BouncyCastle.Bcpg.OpenPgp;
+using Support;
+using Xunit;
+
+namespace Security.Tests
+{
+	// The desktop service's port is fixed: its tests run one after another.
+	[CollectionDefinition("DesktopService", DisableParallelization = true)]
+	public class DesktopServiceCollection { }
+
+	// The desktop app started in this process as `EOPGPWin.exe ImportKeys <file>` starts it, its tray on a thread of its own.
+	static class DesktopApp
+	{
+		public static readonly PgpPublicKeyRing StartKey = TestKeys.MakePublicRing("start@example.org");
+		static Thread _thread;
+
+		// Mono's machine registry (the context menu's exe location) goes to the test home; it is read at the first registry use.
+		[ModuleInitializer]
+		internal static void Init() => Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(TestHome.Path, "registry"));
+
+		public static void Start()
+		{
+			lock (StartKey)
+				if (_thread == null)
+				{
+					// Fails here when another running copy holds the port and would take this one's calls.
+					var port = new TcpListener(IPAddress.Loopback, 9182);
+					port.Start();
+					port.Stop();
+					string[] args = { "ImportKeys", KeyFile(StartKey) };
+					_thread = new Thread(() => CommandParamProcessor.Instance.Process(args)) { IsBackground = true };
+					_thread.SetApartmentState(ApartmentState.STA);
+					_thread.Start();
+					WaitFor(() => Imported(StartKey));
+				}
+		}
+
+		public static void WithoutService(Action action)
+		{
+			if (_thread != null) ServiceController.Instance.ShutDownService();
+			try { action(); }
+			finally { if (_thread != null) ServiceController.Instance.InitService(); }
+		}
+
+		public static string KeyFile(PgpPublicKeyRing ring)
+		{
+			string file = Path.Combine(TestKeys.TempFolder(), "key.asc");
+			File.WriteAllText(file, TestKeys.Armor(ring));
+			return file;
+		}
+
+		public static bool Imported(PgpPublicKeyRing ring) => KeysUtility.GetExistingKeyrings(true, false).Any(k => k.LongKeyId == ring.GetPublicKey().KeyId);
+
+		public static bool WaitFor(Func<bool> done)
+		{
+			for (int i = 0; i < 300 && !done(); i++) Thread.Sleep(100);
+			return done();
+		}
+	}
+
+	[Collection("DesktopService")]
+	public class DesktopTests
+	{
+		const string Pass = "secret";
+		static readonly string User = "desk-" + Guid.NewGuid().ToString("N") + "@example.org";
+		static readonly string SecretPath;
+		static readonly List<KeyInfo> Recipients;
+
+		static DesktopTests()
+		{
+			KeyRings rings = KeyRingBuilder.GenerateKeyRings(new KeyGenerationParams { MasterKeyType = "RSA", MasterKeyStrength = 1024, SubKeyType = "RSA", SubKeyStrength = 1024, Passphrase = Pass, UserIds = new[] { User } });
+			SecretPath = KeysUtility.SaveKeyRing(rings.PgpSecretKeyRing, rings.PgpSecretKeyRing.GetSecretKey().KeyId.ToString("X"), null);
+			KeysUtility.SaveKeyRing(rings.PgpPublicKeyRing, rings.PgpPublicKeyRing.GetPublicKey().KeyId.ToString("X"), null);
+			Recipients = KeysUtility.GetExistingKeyrings(true, false).Where(k => k.UserId.Contains(User)).ToList();
+		}
+
+		// The logic as the forms join it; the test answers the passphrase prompts in turn.
+		static EncDecLogic Logic(params string[] passphrases)
+		{
+			var logic = new EncDecLogic();
+			int asked = 0;
+			logic.OnPassphraseRequired += (s, e) =>
+			{
+				e.Passphrases = new Dictionary<long, char[]> { { e.KeyIds[0], passphrases[Math.Min(asked++, passphrases.Length - 1)].ToCharArray() } };
+				e.Resume = true;
+			};
+			return logic;
+		}
+
+		// A text file and a binary file in folder "src", and an output folder.
+		static string[] Inputs(out string outDir)
+		{
+			string root = TestKeys.TempFolder(), src = Directory.CreateDirectory(Path.Combine(root, "src")).FullName;
+			outDir = Directory.CreateDirectory(Path.Combine(root, "out")).FullName;
+			File.WriteAllText(Path.Combine(src, "a.txt"), "text");
+			File.WriteAllBytes(Path.Combine(src, "b.bin"), new byte[] { 0, 1, 2, 255 });
+			return Directory.GetFiles(src);
+		}
+
+		static List<string> SignEncrypt(EncDecLogic logic, string[] files, string outDir)
+		{
+			bool report = true;
+			logic.SignAndEncrypt(files, Recipients, outDir, SecretPath, out var results, ref report, true);
+			return results;
+		}
+
+		[Fact]
+		public void StartCarriesOutTheCommandLineOperation()
+		{
+			DesktopApp.Start();
+			Assert.True(DesktopApp.Imported(DesktopApp.StartKey));
+		}
+
+		[Fact]
+		public void SignEncryptPutsSeveralFilesIntoOneArchive()
+		{
+			string[] files = Inputs(out string outDir);
+			var results = SignEncrypt(Logic(Pass), files, outDir);
+			Assert.Equal(new[] { Path.Combine(outDir, "src.tar.pgp") }, results);
+			Assert.Equal(results, Directory.GetFiles(outDir));
+			Assert.False(File.Exists(Path.Combine(FileSystemUtility.TempPath, "src.tar")));
+		}
+
+		[Fact]
+		public void DecryptVerifyUnpacksTheArchive()
+		{
+			string[] files = Inputs(out string outDir);
+			var result = Logic(Pass).Decrypt(SignEncrypt(Logic(Pass), files, outDir)).Single();
+			Assert.True(result.Success && result.Verified == true, result.Message);
+			Assert.Equal(outDir, result.OutputFilePath);
+			foreach (string file in files)
+				Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(Path.Combine(outDir, "src", Path.GetFileName(file))));
+		}
+
+		[Fact]
+		public void DetachedSignatureIsValidUntilTheFileChanges()
+		{
+			string file = Inputs(out _)[0];
+			bool report = true;
+			Logic(Pass).Sign(new[] { file }, Path.GetDirectoryName(file), SecretPath, out var signatures, ref report, false);
+			Func<bool?> verified = () => Logic().Verify(signatures).Single().Verified;
+			Assert.True(verified());
+			File.AppendAllText(file, "!");
+			Assert.False(verified());
+		}
+
+		[Fact]
+		public void ClipboardSignEncryptDecryptsBack()
+		{
+			Clipboard.SetText("clipboard text");
+			bool report = true;
+			var logic = Logic(Pass);
+			logic.SignAndEncryptClipboard(Recipients, SecretPath, ref report);
+			Assert.Contains("BEGIN PGP MESSAGE", Clipboard.GetText());
+			var result = logic.DecryptClipboard();
+			Assert.True(result.Success && result.Verified == true, result.Message);
+			Assert.Equal("clipboard text", Clipboard.GetText());
+		}
+
+		[Fact]
+		public void StartWithWindowsWritesTheRunValue()
+		{
+			const string run = @"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Run";
+			object was = Registry.GetValue(run, "EOPGPWin", null);
+			try
+			{
+				SettingsLogic.Instance.StartWithWindows = true;
+				Assert.Equal("\"" + Application.ExecutablePath + "\"", Registry.GetValue(run, "EOPGPWin", null));
+				SettingsLogic.Instance.StartWithWindows = false;
+				Assert.False(SettingsLogic.Instance.StartWithWindows);
+			}
+			finally
+			{
+				if (was != null) Registry.SetValue(run, "EOPGPWin", was);
+			}
+		}
+
+		[Fact]
+		public void ServiceClientReachesTheRunningApp()
+		{
+			DesktopApp.Start();
+			var ring = TestKeys.MakePublicRing("service@example.org");
+			var client = new DesktopServiceClient(new NetTcpBinding(), new EndpointAddress(EOPGPConsts.ReceiverLoopbackUri));
+			client.ImportKeys(new[] { DesktopApp.KeyFile(ring) });
+			client.Close();
+			Assert.True(DesktopApp.WaitFor(() => DesktopApp.Imported(ring)));
+		}
+
+		[Fact]
+		public void WrongPassphraseOffersRetryAndFailsDecryption()
+		{
+			string[] files = Inputs(out string outDir);
+			var logic = Logic("wrong", Pass);
+			int offered = 0;
+			logic.OnWrongPassphraseProvided += (s, e) => e.TryAgain = ++offered == 1;
+			var archive = SignEncrypt(logic, files, outDir);
+			Assert.Equal(1, offered);
+			Assert.True(Logic("wrong").Decrypt(archive).Single().PassphraseError);
+			Assert.False(Directory.Exists(Path.Combine(outDir, "src")));
+		}
+
+		[Fact]
+		public void ExistingOutputAsksAndCancelKeepsIt()
+		{
+			string[] files = Inputs(out string outDir);
+			var archive = SignEncrypt(Logic(Pass), files, outDir);
+			byte[] first = File.ReadAllBytes(archive[0]);
+			var logic = Logic(Pass);
+			string asked = null;
+			logic.FileAlreadyExists += (s, e) => { asked = e.FullPath; e.Cancel = true; };
+			logic.FolderAlreadyExists += (s, e) => e.Cancel = true;
+			Assert.Empty(SignEncrypt(logic, files, outDir));
+			Assert.Equal(archive[0], asked);
+			Assert.Equal(first, File.ReadAllBytes(archive[0]));
+			Directory.CreateDirectory(Path.Combine(outDir, "src"));
+			Assert.False(logic.Decrypt(archive).Single().Success);
+			Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(outDir, "src")));
+		}
+
+		[Fact]
+		public void TamperedArchiveFailsItsChecks()
+		{
+			string[] files = Inputs(out string outDir);
+			var archive = SignEncrypt(Logic(Pass), files, outDir);
+			byte[] data = File.ReadAllBytes(archive[0]);
+			data[data.Length - 30] ^= 1;
+			File.WriteAllBytes(archive[0], data);
+			var result = Logic(Pass).Decrypt(archive).Single();
+			Assert.False(result.Success);
+			Assert.False(result.IntegrityVerified);
+		}
+	}
+}
