@@ -164,14 +164,23 @@ namespace Security.Tests
 		[Fact]
 		public void ClipboardSignEncryptDecryptsBack()
 		{
-			Clipboard.SetText("clipboard text");
-			bool report = true;
+			DesktopApp.Start();
 			var logic = Logic(Pass);
-			logic.SignAndEncryptClipboard(Recipients, SecretPath, ref report);
-			Assert.Contains("BEGIN PGP MESSAGE", Clipboard.GetText());
-			var result = logic.DecryptClipboard();
+			string encrypted = null, decrypted = null;
+			DecryptionVerificationResult result = null;
+			// On the tray's thread, where the clipboard form runs.
+			TrayApplicationContext.Instance.HiddenForm.Invoke(new Action(() =>
+			{
+				Clipboard.SetText("clipboard text");
+				bool report = true;
+				logic.SignAndEncryptClipboard(Recipients, SecretPath, ref report);
+				encrypted = Clipboard.GetText();
+				result = logic.DecryptClipboard();
+				decrypted = Clipboard.GetText();
+			}));
+			Assert.Contains("BEGIN PGP MESSAGE", encrypted);
 			Assert.True(result.Success && result.Verified == true, result.Message);
-			Assert.Equal("clipboard text", Clipboard.GetText());
+			Assert.Equal("clipboard text", decrypted);
 		}
 
 		[Fact]

@@ -15,7 +15,7 @@ namespace BRAVAVO.GUI
 {
     /// <summary>
     /// The key manager: the keys of the key store, filtered by the KeyManagementDisplay* settings,
-    /// and the key-server searches for missing keys. Closing only hides it.
+    /// the commands on the selected key or the list, and the key-server searches. Closing only hides it.
     /// </summary>
     public class KeyManagementForm : Form
     {
@@ -29,7 +29,7 @@ namespace BRAVAVO.GUI
         /// <summary>Raised when a second instance of the desktop app asks the running one to show itself.</summary>
         public event EventHandler ShowMeMessageReceived;
 
-        /// <summary>Asked for a passphrase by the key operations when there is no add-in instance.</summary>
+        /// <summary>Asks the desktop host for a passphrase; in Outlook the add-in's prompt is used.</summary>
         public event EventHandler<PassphraseRequiredEventArgs> OnPassphraseRequired;
 
         public KeyManagementForm(HostApps hostApp)
@@ -71,6 +71,7 @@ namespace BRAVAVO.GUI
         public void RefreshKeys()
         {
             BRAVAVO.Options o = BRAVAVO.Options.Default;
+            long? selected = keyListView.SelectedItems.Count > 0 ? ((KeyInfo)keyListView.SelectedItems[0].Tag).LongKeyId : (long?)null;
             keyListView.BeginUpdate();
             keyListView.Items.Clear();
             foreach (var ids in KeysUtility.GetExistingKeyrings(true, true).GroupBy(k => k.LongKeyId))
@@ -81,7 +82,7 @@ namespace BRAVAVO.GUI
                     || (entry.Revoked && !o.KeyManagementDisplayRevoked) || (entry.Expired && !o.KeyManagementDisplayExpired))
                     continue;
                 keyListView.Items.Add(new ListViewItem(new[] { entry.UserId, entry.KeyId, entry.Type, entry.CreationDateLocal.ToShortDateString(),
-                    entry.ExpirationDateTimeLocal?.ToShortDateString() ?? "never", entry.SecretKeyAvailable ? "pair" : "public" }) { Tag = entry });
+                    entry.ExpirationDateTimeLocal?.ToShortDateString() ?? "never", entry.SecretKeyAvailable ? "pair" : "public" }) { Tag = entry, Selected = entry.LongKeyId == selected });
             }
             keyListView.EndUpdate();
         }
@@ -353,16 +354,19 @@ namespace BRAVAVO.GUI
         }
 
         /// <summary>
-        /// Runs work on a worker thread while the modal progress dialog is shown.
+        /// Runs work on a worker thread while the modal progress dialog is shown; its error is passed on.
         /// </summary>
         private void RunWithProgress(string status, Action work)
         {
+            Exception error = null;
             BackgroundWorker worker = new BackgroundWorker();
             worker.DoWork += (s, e) => work();
-            worker.RunWorkerCompleted += (s, e) => progressDialog.DialogResult = DialogResult.OK;
+            worker.RunWorkerCompleted += (s, e) => { error = e.Error; progressDialog.DialogResult = DialogResult.OK; };
             worker.RunWorkerAsync();
             progressDialog.StatusText = status;
             progressDialog.ShowDialog();
+            if (error != null)
+                throw new ApplicationException(error.Message, error);
         }
 
         private void ShowDetails(object sender, EventArgs e)
