@@ -21,11 +21,19 @@ using Xunit;
 
 namespace Security.Tests
 {
-	// The desktop service's port is fixed: its tests run one after another.
+	// The desktop service's port is fixed: its tests run one after another, apart from other tests.
 	[CollectionDefinition("DesktopService", DisableParallelization = true)]
-	public class DesktopServiceCollection { }
+	public class DesktopServiceCollection : ICollectionFixture<DesktopServiceCollection.Stop>
+	{
+		// Afterwards the tray's loop ends, so its key-list refreshes don't read the key store while other tests write it.
+		public class Stop : IDisposable
+		{
+			public void Dispose() => DesktopApp.Stop();
+		}
+	}
 
 	// The desktop app started in this process as `EOPGPWin.exe ImportKeys <file>` starts it, its tray on a thread of its own.
+	// Its service is opened on the tray's thread, as the start opens it.
 	static class DesktopApp
 	{
 		public static readonly PgpPublicKeyRing StartKey = TestKeys.MakePublicRing("start@example.org");
@@ -50,13 +58,22 @@ namespace Security.Tests
 					_thread.Start();
 					WaitFor(() => Imported(StartKey));
 				}
+			// The tray first works off the key-list refreshes that key-store changes queued.
+			TrayApplicationContext.Instance.HiddenForm.Invoke(new Action(() => { }));
+		}
+
+		public static void Stop()
+		{
+			if (_thread == null) return;
+			TrayApplicationContext.Instance.HiddenForm.Invoke(new Action(TrayApplicationContext.Instance.ExitThread));
+			_thread.Join(10000);
 		}
 
 		public static void WithoutService(Action action)
 		{
 			if (_thread != null) ServiceController.Instance.ShutDownService();
 			try { action(); }
-			finally { if (_thread != null) ServiceController.Instance.InitService(); }
+			finally { if (_thread != null) TrayApplicationContext.Instance.HiddenForm.Invoke(new Action(ServiceController.Instance.InitService)); }
 		}
 
 		public static string KeyFile(PgpPublicKeyRing ring)
@@ -75,13 +92,17 @@ namespace Security.Tests
 		}
 	}
 
-	[Collection("DesktopService")]
+	// The code opens key files unshared: the file jobs run apart from other tests that use the key store.
+	[CollectionDefinition("DesktopFiles", DisableParallelization = true)]
+	public class DesktopFilesCollection { }
+
+	[Collection("DesktopFiles")]
 	public class DesktopTests
 	{
-		const string Pass = "secret";
+		internal const string Pass = "secret";
 		static readonly string User = "desk-" + Guid.NewGuid().ToString("N") + "@example.org";
-		static readonly string SecretPath;
-		static readonly List<KeyInfo> Recipients;
+		internal static readonly string SecretPath;
+		internal static readonly List<KeyInfo> Recipients;
 
 		static DesktopTests()
 		{
@@ -92,7 +113,7 @@ namespace Security.Tests
 		}
 
 		// The logic as the forms join it; the test answers the passphrase prompts in turn.
-		static EncDecLogic Logic(params string[] passphrases)
+		internal static EncDecLogic Logic(params string[] passphrases)
 		{
 			var logic = new EncDecLogic();
 			int asked = 0;
@@ -119,13 +140,6 @@ namespace Security.Tests
 			bool report = true;
 			logic.SignAndEncrypt(files, Recipients, outDir, SecretPath, out var results, ref report, true);
 			return results;
-		}
-
-		[Fact]
-		public void StartCarriesOutTheCommandLineOperation()
-		{
-			DesktopApp.Start();
-			Assert.True(DesktopApp.Imported(DesktopApp.StartKey));
 		}
 
 		[Fact]
@@ -162,28 +176,6 @@ namespace Security.Tests
 		}
 
 		[Fact]
-		public void ClipboardSignEncryptDecryptsBack()
-		{
-			DesktopApp.Start();
-			var logic = Logic(Pass);
-			string encrypted = null, decrypted = null;
-			DecryptionVerificationResult result = null;
-			// On the tray's thread, where the clipboard form runs.
-			TrayApplicationContext.Instance.HiddenForm.Invoke(new Action(() =>
-			{
-				Clipboard.SetText("clipboard text");
-				bool report = true;
-				logic.SignAndEncryptClipboard(Recipients, SecretPath, ref report);
-				encrypted = Clipboard.GetText();
-				result = logic.DecryptClipboard();
-				decrypted = Clipboard.GetText();
-			}));
-			Assert.Contains("BEGIN PGP MESSAGE", encrypted);
-			Assert.True(result.Success && result.Verified == true, result.Message);
-			Assert.Equal("clipboard text", decrypted);
-		}
-
-		[Fact]
 		public void StartWithWindowsWritesTheRunValue()
 		{
 			const string run = @"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Run";
@@ -199,17 +191,6 @@ namespace Security.Tests
 			{
 				if (was != null) Registry.SetValue(run, "EOPGPWin", was);
 			}
-		}
-
-		[Fact]
-		public void ServiceClientReachesTheRunningApp()
-		{
-			DesktopApp.Start();
-			var ring = TestKeys.MakePublicRing("service@example.org");
-			var client = new DesktopServiceClient(new NetTcpBinding(), new EndpointAddress(EOPGPConsts.ReceiverLoopbackUri));
-			client.ImportKeys(new[] { DesktopApp.KeyFile(ring) });
-			client.Close();
-			Assert.True(DesktopApp.WaitFor(() => DesktopApp.Imported(ring)));
 		}
 
 		[Fact]
@@ -254,6 +235,51 @@ namespace Security.Tests
 			var result = Logic(Pass).Decrypt(archive).Single();
 			Assert.False(result.Success);
 			Assert.False(result.IntegrityVerified);
+		}
+	}
+
+	// The jobs that need the running app, apart from the file jobs: its tray reads the key store on every change.
+	[Collection("DesktopService")]
+	public class DesktopServiceTests
+	{
+		[Fact]
+		public void StartCarriesOutTheCommandLineOperation()
+		{
+			DesktopApp.Start();
+			Assert.True(DesktopApp.Imported(DesktopApp.StartKey));
+		}
+
+		[Fact]
+		public void ClipboardSignEncryptDecryptsBack()
+		{
+			DesktopApp.Start();
+			var logic = DesktopTests.Logic(DesktopTests.Pass);
+			string encrypted = null, decrypted = null;
+			DecryptionVerificationResult result = null;
+			// On the tray's thread, where the clipboard form runs.
+			TrayApplicationContext.Instance.HiddenForm.Invoke(new Action(() =>
+			{
+				Clipboard.SetText("clipboard text");
+				bool report = true;
+				logic.SignAndEncryptClipboard(DesktopTests.Recipients, DesktopTests.SecretPath, ref report);
+				encrypted = Clipboard.GetText();
+				result = logic.DecryptClipboard();
+				decrypted = Clipboard.GetText();
+			}));
+			Assert.Contains("BEGIN PGP MESSAGE", encrypted);
+			Assert.True(result.Success && result.Verified == true, result.Message);
+			Assert.Equal("clipboard text", decrypted);
+		}
+
+		[Fact]
+		public void ServiceClientReachesTheRunningApp()
+		{
+			DesktopApp.Start();
+			var ring = TestKeys.MakePublicRing("service@example.org");
+			var client = new DesktopServiceClient(new NetTcpBinding(), new EndpointAddress(EOPGPConsts.ReceiverLoopbackUri));
+			client.ImportKeys(new[] { DesktopApp.KeyFile(ring) });
+			client.Close();
+			Assert.True(DesktopApp.WaitFor(() => DesktopApp.Imported(ring)));
 		}
 	}
 }
