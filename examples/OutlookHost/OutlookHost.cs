@@ -1,6 +1,7 @@
 // Plays Outlook for the add-in: creates the Outlook stand-in and the real BRAVAVO.AddinModule, runs the
 // start-up as Outlook does, then carries out the user actions on the command line, one after another:
-//   compose <to> <subject> <body> [file,file]  new mail in an inspector
+//   compose <to,to> <subject> <body> [file,file]
+//                                              new mail in an inspector, to each of the comma-separated addresses
 //   click <control field>[/<item>]             a click on a ribbon or command-bar control of the module; prints
 //                                              a toggle's state or a menu's items
 //   answer <button>[+<button>|+=<text>]        the user's answer to the next dialog that opens (see Answer)
@@ -52,7 +53,7 @@ static class OutlookHost
 			{
 				case "compose":
 					current = (MailItem)app.CreateItem(OlItemType.olMailItem);
-					current.Recipients.Add(args[++i]);
+					foreach (var to in args[++i].Split(',')) current.Recipients.Add(to);
 					current.Subject = args[++i];
 					current.Body = args[++i];
 					if (i + 1 < args.Length && args[i + 1].Contains(Path.DirectorySeparatorChar))

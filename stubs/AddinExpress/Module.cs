@@ -45,8 +45,6 @@ namespace AddinExpress.MSO
 		public bool RegisterForAllUsers { get; set; }
 		public ADXOfficeHostApp SupportedApps { get; set; }
 		public OutlookShutdownBehavior OutlookShutdownBehavior { get; set; }
-		// The ribbon XML as loaded, after the OnRibbonBeforeLoad handlers.
-		public string RibbonXml { get; private set; }
 
 		public event ADXEvents_EventHandler AddinInitialize, AddinStartupComplete, AddinBeginShutdown, AddinFinalize;
 		public event ADXSendMessage_EventHandler OnSendMessage;
@@ -82,7 +80,6 @@ namespace AddinExpress.MSO
 			AddinInitialize?.Invoke(this, EventArgs.Empty);
 			var e = new ADXRibbonBeforeLoadEventArgs { Xml = BuildRibbonXml() };
 			OnRibbonBeforeLoad?.Invoke(this, e);
-			RibbonXml = e.Xml;
 			AddinStartupComplete?.Invoke(this, EventArgs.Empty);
 		}
 

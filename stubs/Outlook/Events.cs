@@ -1,10 +1,6 @@
-// Stands in for the event interfaces and delegates of Microsoft.Office.Interop.Outlook, named as Outlook declares them,
-// and for its Exception and Action types, whose names the callers already keep apart from System's.
+// Stands in for the event interfaces and delegates of Microsoft.Office.Interop.Outlook, named as Outlook declares them.
 namespace Microsoft.Office.Interop.Outlook
 {
-    public interface Exception { }
-    public interface Action { }
-
     public delegate void ItemEvents_10_OpenEventHandler(ref bool Cancel);
     public delegate void ItemEvents_10_ReadEventHandler();
     public delegate void ItemEvents_10_WriteEventHandler(ref bool Cancel);

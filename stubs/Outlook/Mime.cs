@@ -28,7 +28,7 @@ namespace Microsoft.Office.Interop.Outlook
             if (item.BodyFormat == OlBodyFormat.olFormatHTML) b.HtmlBody = item.HTMLBody;
             foreach (var a in item.Attachments.list)
             {
-                var part = b.Attachments.Add(a.FileName, a.data);
+                var part = b.Attachments.Add(a.FileName, a.data, new ContentType("application", "octet-stream"));
                 if (a.fields.TryGetValue(ContentId, out var cid)) part.ContentId = (string)cid;
             }
             m.Body = b.ToMessageBody();

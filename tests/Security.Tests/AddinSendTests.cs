@@ -29,7 +29,7 @@ namespace Security.Tests
 		KeyRings MakeKey(string user, bool withSecret = true)
 		{
 			var rings = KeyRingBuilder.GenerateKeyRings(new KeyGenerationParams { MasterKeyType = "RSA", MasterKeyStrength = 1024, SubKeyType = "RSA", SubKeyStrength = 1024, Passphrase = Pass, UserIds = new[] { user } });
-			var path = Path.Combine(Directory.CreateDirectory(Path.Combine(home, "BRAVAVO", "Keys")).FullName, rings.PgpPublicKeyRing.GetPublicKey().KeyId.ToString("X"));
+			var path = Path.Combine(Directory.CreateDirectory(Path.Combine(home, "BRAVAVO", "Keys")).FullName, rings.PgpPublicKeyRing.GetPublicKey().KeyId.ToString("X16"));
 			KeysUtility.SaveKeyRing(path + ".pkr", rings.PgpPublicKeyRing);
 			if (withSecret) KeysUtility.SaveKeyRing(path + ".skr", rings.PgpSecretKeyRing);
 			return rings;
@@ -81,14 +81,15 @@ namespace Security.Tests
 		{
 			KeyRings sender = MakeKey(alice), recipient = MakeKey(bob, false);
 			string file = Path.Combine(home, "report.txt"), sent = Path.Combine(home, "sent.eml");
-			File.WriteAllText(file, "The numbers.");
+			// The sent mail is saved and read back on its way; the attachment keeps its bytes (LF line ends).
+			File.WriteAllText(file, "The numbers.\n1,2\n");
 			var output = Host("compose", bob, "Report", "Hello Bob", file, "click", "decVerifyMessage", "click", "decVerifyMsgDontEncrypt", "answer", "=" + Pass + "+OK", "send", "save-sent", sent);
 			Assert.Contains("The message was sent encrypted and signed.", output);
 			var mail = Sent(output, sent);
 			Assert.StartsWith("Hello Bob", Open(mail.TextBody, recipient, sender));
 			var attachment = new MemoryStream();
 			mail.Attachments.OfType<MimePart>().Single(a => a.FileName == "report.txt.pgp").Content.DecodeTo(attachment);
-			Assert.Equal("The numbers.", Open(Encoding.UTF8.GetString(attachment.ToArray()), recipient, sender));
+			Assert.Equal("The numbers.\n1,2\n", Open(Encoding.UTF8.GetString(attachment.ToArray()), recipient, sender));
 		}
 
 		[Fact]

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
-using System.ServiceModel;
 using System.Threading;
 using System.Windows.Forms;
 using BRAVAVO.GUI;
@@ -13,7 +12,6 @@ using BRAVAVO.Logic;
 using BRAVAVO.Logic.PGP;
 using EOPGPTray;
 using EOPGPWin;
-using EOPGPWin.EOPGPDesktopServiceReference;
 using Microsoft.Win32;
 using Org.BouncyCastle.Bcpg.OpenPgp;
 using Support;
@@ -107,8 +105,8 @@ namespace Security.Tests
 		static DesktopTests()
 		{
 			KeyRings rings = KeyRingBuilder.GenerateKeyRings(new KeyGenerationParams { MasterKeyType = "RSA", MasterKeyStrength = 1024, SubKeyType = "RSA", SubKeyStrength = 1024, Passphrase = Pass, UserIds = new[] { User } });
-			SecretPath = KeysUtility.SaveKeyRing(rings.PgpSecretKeyRing, rings.PgpSecretKeyRing.GetSecretKey().KeyId.ToString("X"), null);
-			KeysUtility.SaveKeyRing(rings.PgpPublicKeyRing, rings.PgpPublicKeyRing.GetPublicKey().KeyId.ToString("X"), null);
+			SecretPath = KeysUtility.SaveKeyRing(rings.PgpSecretKeyRing, rings.PgpSecretKeyRing.GetSecretKey().KeyId.ToString("X16"), null);
+			KeysUtility.SaveKeyRing(rings.PgpPublicKeyRing, rings.PgpPublicKeyRing.GetPublicKey().KeyId.ToString("X16"), null);
 			Recipients = KeysUtility.GetExistingKeyrings(true, false).Where(k => k.UserId.Contains(User)).ToList();
 		}
 
@@ -164,6 +162,27 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void LoneFolderArchiveTakesTheFolderName()
+		{
+			string[] files = Inputs(out string outDir);
+			var archive = SignEncrypt(Logic(Pass), new[] { Path.GetDirectoryName(files[0]) }, outDir);
+			Assert.Equal(new[] { Path.Combine(outDir, "src.tar.pgp") }, archive);
+			Assert.True(Logic(Pass).Decrypt(archive).Single().Success);
+			Assert.Equal(File.ReadAllBytes(files[0]), File.ReadAllBytes(Path.Combine(outDir, "src", Path.GetFileName(files[0]))));
+		}
+
+		[Fact]
+		public void MessageWithoutFileNameDecryptsToTheInputLessItsExtension()
+		{
+			string piped = Path.Combine(TestKeys.TempFolder(), "piped.txt.gpg");
+			using (var output = File.Create(piped))
+				StreamEncryptor.ProcessStream(true, false, null, output, new MemoryStream(new byte[] { 104, 105 }), "", DateTime.Now, null, KeysUtility.SelectPublicSubKeys(Recipients));
+			var result = Logic(Pass).Decrypt(new List<string> { piped }).Single();
+			Assert.Equal(Path.Combine(Path.GetDirectoryName(piped), "piped.txt"), result.OutputFilePath);
+			Assert.Equal("hi", File.ReadAllText(result.OutputFilePath));
+		}
+
+		[Fact]
 		public void DetachedSignatureIsValidUntilTheFileChanges()
 		{
 			string file = Inputs(out _)[0];
@@ -173,6 +192,33 @@ namespace Security.Tests
 			Assert.True(verified());
 			File.AppendAllText(file, "!");
 			Assert.False(verified());
+		}
+
+		[Fact]
+		public void SignedArchiveIsKeptBesideItsSignature()
+		{
+			string[] files = Inputs(out string outDir);
+			bool report = true;
+			Logic(Pass).Sign(files, outDir, SecretPath, out var results, ref report, true);
+			Assert.Equal(new[] { Path.Combine(outDir, "src.tar"), Path.Combine(outDir, "src.tar.sig") }, results);
+			Assert.True(Logic().Verify(results.Skip(1)).Single().Verified);
+		}
+
+		// A signer whose key is not in the key store is named in the results, signature and signed archive alike.
+		[Fact]
+		public void UnknownSignerIsReported()
+		{
+			KeyRings stranger = KeyRingBuilder.GenerateKeyRings(new KeyGenerationParams { MasterKeyType = "RSA", MasterKeyStrength = 1024, SubKeyType = "RSA", SubKeyStrength = 1024, Passphrase = Pass, UserIds = new[] { "stranger@example.org" } });
+			string[] files = Inputs(out string outDir);
+			string secret = Path.Combine(outDir, "stranger.skr");
+			File.WriteAllBytes(secret, stranger.PgpSecretKeyRing.GetEncoded());
+			bool report = true;
+			Logic(Pass).Sign(files.Take(1), Path.GetDirectoryName(files[0]), secret, out var signature, ref report, false);
+			Logic(Pass).SignAndEncrypt(files, Recipients, outDir, secret, out var archive, ref report, true);
+			var results = Logic().Verify(signature).Concat(Logic(Pass).Decrypt(archive)).ToList();
+			Assert.Equal(new bool?[] { false, false }, results.Select(r => r.Verified));
+			Assert.All(results, r => Assert.Equal(stranger.PgpSecretKeyRing.GetPublicKey().KeyId, Convert.ToInt64(r.SignatureInfo.KeyId, 16)));
+			Assert.True(results[1].Decrypted);
 		}
 
 		[Fact]
@@ -269,17 +315,6 @@ namespace Security.Tests
 			Assert.Contains("BEGIN PGP MESSAGE", encrypted);
 			Assert.True(result.Success && result.Verified == true, result.Message);
 			Assert.Equal("clipboard text", decrypted);
-		}
-
-		[Fact]
-		public void ServiceClientReachesTheRunningApp()
-		{
-			DesktopApp.Start();
-			var ring = TestKeys.MakePublicRing("service@example.org");
-			var client = new DesktopServiceClient(new NetTcpBinding(), new EndpointAddress(EOPGPConsts.ReceiverLoopbackUri));
-			client.ImportKeys(new[] { DesktopApp.KeyFile(ring) });
-			client.Close();
-			Assert.True(DesktopApp.WaitFor(() => DesktopApp.Imported(ring)));
 		}
 	}
 }

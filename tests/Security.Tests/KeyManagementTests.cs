@@ -45,8 +45,8 @@ namespace Security.Tests
 		static long Pair(string user)
 		{
 			KeyRings rings = KeyRingBuilder.GenerateKeyRings(new KeyGenerationParams { MasterKeyType = "RSA", MasterKeyStrength = 1024, SubKeyType = "RSA", SubKeyStrength = 1024, Passphrase = Pass, UserIds = new[] { user } });
-			KeysUtility.SaveKeyRing(rings.PgpSecretKeyRing, rings.PgpSecretKeyRing.GetSecretKey().KeyId.ToString("X"), null);
-			KeysUtility.SaveKeyRing(rings.PgpPublicKeyRing, rings.PgpPublicKeyRing.GetPublicKey().KeyId.ToString("X"), null);
+			KeysUtility.SaveKeyRing(rings.PgpSecretKeyRing, rings.PgpSecretKeyRing.GetSecretKey().KeyId.ToString("X16"), null);
+			KeysUtility.SaveKeyRing(rings.PgpPublicKeyRing, rings.PgpPublicKeyRing.GetPublicKey().KeyId.ToString("X16"), null);
 			return rings.PgpPublicKeyRing.GetPublicKey().KeyId;
 		}
 
@@ -233,6 +233,22 @@ namespace Security.Tests
 				Click(form, "Export public key...");
 			});
 			Assert.Equal(second.GetPublicKey().GetFingerprint(), KeyIn(file).GetFingerprint());
+		}
+
+		// A key ID keeps its leading zero: 16 hex digits, shown as its file is named.
+		[Fact]
+		public void KeyIdKeepsItsLeadingZero()
+		{
+			PgpPublicKeyRing ring;
+			do ring = TestKeys.MakePublicRing("zero-" + tag); while (ring.GetPublicKey().KeyId >> 60 != 0);
+			long id = ring.GetPublicKey().KeyId;
+			string message = null;
+			KeysUtility.ImportKeyRingFromString(TestKeys.Armor(ring), ref message);
+			string file = Path.GetFileName(KeysUtility.GetExistingKeyrings(true, false).Single(k => k.LongKeyId == id).FilePath);
+			string shown = null;
+			Ui(form => shown = Row(form, id).SubItems[1].Text);
+			Assert.Matches("^0[0-9A-F]{15}$", shown);
+			Assert.Equal(shown + ".pkr", file);
 		}
 
 		[Fact]

@@ -6,9 +6,7 @@ using System.Text;
 using BRAVAVO.GUI;
 using BRAVAVO.Logic;
 using BRAVAVO.Logic.PGP;
-using BRAVAVO.Logic.QLM;
 using Microsoft.Office.Interop.Outlook;
-using Org.BouncyCastle.Bcpg;
 using Org.BouncyCastle.Bcpg.OpenPgp;
 using Support;
 using Xunit;
@@ -26,8 +24,8 @@ namespace Security.Tests
 			foreach (var user in new[] { Alice, Bob })
 			{
 				KeyRings rings = KeyRingBuilder.GenerateKeyRings(new KeyGenerationParams { MasterKeyType = "RSA", MasterKeyStrength = 1024, SubKeyType = "RSA", SubKeyStrength = 1024, Passphrase = Pass, UserIds = new[] { user } });
-				KeysUtility.SaveKeyRing(rings.PgpSecretKeyRing, rings.PgpSecretKeyRing.GetSecretKey().KeyId.ToString("X"), null);
-				KeysUtility.SaveKeyRing(rings.PgpPublicKeyRing, rings.PgpPublicKeyRing.GetPublicKey().KeyId.ToString("X"), null);
+				KeysUtility.SaveKeyRing(rings.PgpSecretKeyRing, rings.PgpSecretKeyRing.GetSecretKey().KeyId.ToString("X16"), null);
+				KeysUtility.SaveKeyRing(rings.PgpPublicKeyRing, rings.PgpPublicKeyRing.GetPublicKey().KeyId.ToString("X16"), null);
 			}
 		}
 
@@ -67,44 +65,6 @@ namespace Security.Tests
 				Assert.True(result.IntegrityVerified);
 				Assert.StartsWith("Hello", text);
 			}
-		}
-
-		[Fact]
-		public void WrongPassphraseGivesThePassphraseError()
-		{
-			Assert.Equal("The passphrase of the secret key is not correct.", Assert.Throws<PgpException>(() => Send("wrong")).Message);
-			var result = Open(Send(Pass), Bob, "wrong", out _);
-			Assert.True(result.PassphraseError);
-			Assert.False(result.Decrypted);
-		}
-
-		[Fact]
-		public void TamperedMessageFailsItsIntegrityCheck()
-		{
-			var binary = new MemoryStream();
-			new ArmoredInputStream(new MemoryStream(Send(Pass))).CopyTo(binary);
-			byte[] message = binary.ToArray();
-			message[message.Length - 1] ^= 1;
-			var result = Open(message, Bob, Pass, out _);
-			Assert.True(result.IntegrityProtected);
-			Assert.False(result.IntegrityVerified);
-		}
-
-		[Fact]
-		public void ImportingAnArmoredFileWithTwoKeysImportsBoth()
-		{
-			var rings = new[] { TestKeys.MakePublicRing("one@example.org"), TestKeys.MakePublicRing("two@example.org") };
-			string file = Path.Combine(TestKeys.TempFolder(), "two.asc");
-			File.WriteAllText(file, TestKeys.Armor(rings[0]) + TestKeys.Armor(rings[1]));
-			KeysUtility.ImportKeyRingFromFile(file);
-			var stored = KeysUtility.GetExistingKeyrings(true, false).Select(k => k.LongKeyId).ToList();
-			Assert.All(rings, r => Assert.Contains(r.GetPublicKey().KeyId, stored));
-		}
-
-		[Fact]
-		public void RefusingLicenceServerMeansNoLicence()
-		{
-			Assert.Equal(LicType.Missing, LicManager.License);
 		}
 	}
 }

@@ -42,7 +42,7 @@ namespace Security.Tests
 
 		public static string TempFolder()
 		{
-			var path = Path.Combine(Path.GetTempPath(), "security-tests-" + Guid.NewGuid().ToString("N"));
+			var path = Path.Combine(TestHome.Path, "security-tests-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(path);
 			return path;
 		}

@@ -24,7 +24,7 @@ namespace EOPGPTray
             string productName;
             Version version;
             // configure log4net
-            using (Stream configstream = typeof(AppEntry).Assembly.GetManifestResourceStream("EOPGPWin.log4net.config.xml"))
+            using (Stream configstream = typeof(BRAVAVO.AddinModule).Assembly.GetManifestResourceStream("EOPGPWin.log4net.config.xml"))
             {
                 string logDir = EOPGPConsts.LogDir;
                 log4net.GlobalContext.Properties["LogDir"] = logDir;

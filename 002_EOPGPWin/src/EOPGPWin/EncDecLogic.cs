@@ -420,6 +420,9 @@ namespace EOPGPWin
                     List<string> patchesToBeTarred = new List<string>(inputFiles);
                     string tarOfInputFilesPath = FolderPackager.TarPaths(patchesToBeTarred);
                     tempPaths.Add(tarOfInputFilesPath);
+                    // The signed tar stays beside its signature in the output folder.
+                    resultFilesPaths.Add(Path.Combine(outDir, Path.GetFileName(tarOfInputFilesPath)));
+                    File.Copy(tarOfInputFilesPath, resultFilesPaths[0], true);
 
                     string tarOfInputFilesPathOutputPath = Path.Combine(outDir, Path.GetFileName(tarOfInputFilesPath + EncFileExtStorage.SIGNATURE_FILE_EXTENSION));
                     // FileMode.Create replaces an existing signature file silently; no
@@ -581,7 +584,13 @@ namespace EOPGPWin
         public void Decryptor_OnSignatureVerificationKeyRequired(object sender, SignatureVerificationKeyRequiredEventArgs e)
         {
             //iterate over all public keyrings that are managed by us and see if we can find the public key for the key id we requested
-            using (var fs = new FileStream(KeysUtility.GetExistingKeyrings(true, false).Where(p => p.LongKeyId == e.KeyId).ToList().First().FilePath, FileMode.Open, FileAccess.Read, FileShare.Read))
+            KeyInfo signKeyRing = KeysUtility.GetExistingKeyrings(true, false).Where(p => p.LongKeyId == e.KeyId).ToList().FirstOrDefault();
+            // No ring for the key ID leaves e.PublicKey unset; the report names the unknown signer.
+            if (signKeyRing == null)
+            {
+                return;
+            }
+            using (var fs = new FileStream(signKeyRing.FilePath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 PgpPublicKeyRing signPubKeyRing = new PgpPublicKeyRing(PgpUtilities.GetDecoderStream(fs));
                 foreach (PgpPublicKey signPubKey in signPubKeyRing.GetPublicKeys())

@@ -16,16 +16,18 @@ namespace EOPGPWin
         public const string TarExt = ".tar";
 
         /// <summary>
-        /// A temporary tar of all paths, named after the folder of the first one.
+        /// A temporary tar of all paths, named after the folder of the first one; a lone folder's
+        /// tar is the folder itself, named after it.
         /// </summary>
         public static string TarPaths(List<string> paths)
         {
-            string name = Path.GetFileName(Path.GetDirectoryName(paths[0]));
+            bool lone = paths.Count == 1 && Directory.Exists(paths[0]);
+            string name = Path.GetFileName(lone ? paths[0].TrimEnd(Path.DirectorySeparatorChar) : Path.GetDirectoryName(paths[0]));
             string tarPath = Path.Combine(FileSystemUtility.TempPath, name + TarExt);
             using (FileStream tar = File.Create(tarPath))
             {
-                Add(tar, null, name + "/");
-                foreach (string p in paths)
+                Add(tar, lone ? paths[0] : null, name);
+                foreach (string p in paths.Skip(lone ? 1 : 0))
                     Add(tar, p, name + "/" + Path.GetFileName(p));
                 tar.Write(new byte[1024], 0, 1024);
             }

@@ -517,6 +517,8 @@ namespace EOPGPWin
             // would throw.
             if (!reportDialog.Visible)
                 reportDialog.ShowDialog(this);
+            // Mono's ShowDialog leaves the owner disabled when the dialog hides instead of closing.
+            this.Enabled = true;
         }
 
         private void btnFolderBrowserDialog_Click(object sender, EventArgs e)

@@ -60,7 +60,7 @@ namespace Localization
         internal static string Ba() => "ELGAMAL";
         internal static string bA() => "fmsbShowInlineResponses";
         internal static string ba() => "decVerAttachment";
-        internal static string BB() => "X";
+        internal static string BB() => "X16";
         internal static string Bb() => "Uploading the public key to the key server...";
         internal static string bB() => "decVerAttachment";
         internal static string bb() => "attachmentMenuBitmaps16.ImageStream";
@@ -196,9 +196,9 @@ namespace Localization
         internal static string dj() => "end of stream";
         internal static string dK() => "The data could not be decrypted.";
         internal static string dk() => "No secret key ring found";
-        internal static string dL() => "No passphrase was given for the key {0:X}.";
+        internal static string dL() => "No passphrase was given for the key {0:X16}.";
         internal static string dl() => "Searching the secret key rings";
-        internal static string dM() => "Encrypted for the key {0:X}";
+        internal static string dM() => "Encrypted for the key {0:X16}";
         internal static string dm() => "Secret key ring is null: {0}";
         internal static string dP() => "";
         internal static string dz() => "BRAVAVO";
@@ -362,7 +362,7 @@ namespace Localization
         internal static string TxBRAVAVO_SECRET_KEYRING_EXT() => ".skr";
         internal static string TxFILE_EXT_FILTER_PUBRING() => "*.pkr";
         internal static string TxFILE_EXT_FILTER_SECRING() => "*.skr";
-        internal static string TxHEX_FORMAT() => "X";
+        internal static string TxHEX_FORMAT() => "X16";
         internal static string TxID2541_Hat_neue_Schl_ssel_importiert_() => "\r\n";
         internal static string TxID2546_query_for_my_key() => "Looking for my key";
         internal static string TxID2547_Es_gibt_mehr_als_einen_Masterkey() => "The key ring holds more than one master key.";

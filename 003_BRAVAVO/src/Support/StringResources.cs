@@ -19,7 +19,7 @@ namespace Support
         internal static string LocalizedText14 => "Failed to validate license, because {0}";
         internal static string LocalizedText15 => "Release license for key {0}.";
         internal static string LocalizedText16 => "Removed activation info for key {0}.";
-        internal static string LocalizedText17() => "Decrypted file: {0}, verified: {1}";
+        internal static string LocalizedText17() => "\r\nDecrypted file: {0}, verified: {1}";
         internal static string LocalizedText18() => "The keys were imported.";
         internal static string LocalizedText19() => "The message was sent {0}.";
         internal static string LocalizedText20() => "Signature verified: ";

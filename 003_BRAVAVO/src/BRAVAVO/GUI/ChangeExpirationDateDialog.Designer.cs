@@ -92,7 +92,7 @@ namespace BRAVAVO.GUI
             this.MinimizeBox = false;
             this.Name = "ChangeExpirationDateDialog";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-            this.Text = "Set Key Expiration Date";
+            this.Text = "Set Message Expiration Date";
             this.ResumeLayout(false);
 
         }

@@ -65,7 +65,7 @@ namespace BRAVAVO.GUI
             // cancel_button
             // 
             this.cancel_button.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-            this.cancel_button.Location = new System.Drawing.Point(370, 20);
+            this.cancel_button.Location = new System.Drawing.Point(350, 20);
             this.cancel_button.Name = "cancel_button";
             this.cancel_button.Size = new System.Drawing.Size(75, 23);
             this.cancel_button.TabIndex = 2;
@@ -77,7 +77,7 @@ namespace BRAVAVO.GUI
             this.no_button.DialogResult = System.Windows.Forms.DialogResult.No;
             this.no_button.Location = new System.Drawing.Point(243, 20);
             this.no_button.Name = "no_button";
-            this.no_button.Size = new System.Drawing.Size(121, 23);
+            this.no_button.Size = new System.Drawing.Size(101, 23);
             this.no_button.TabIndex = 1;
             this.no_button.Text = "No, do not back up";
             this.no_button.UseVisualStyleBackColor = true;

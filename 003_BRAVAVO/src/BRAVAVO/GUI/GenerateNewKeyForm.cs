@@ -239,9 +239,9 @@ namespace BRAVAVO.GUI
             // exception and passes it on through e.Error.
             keyRings = KeyRingBuilder.GenerateKeyRings(keyGenParams);
 
-            // Each ring is saved under its key id in hex, for example 0x1A2B gives "1A2B".
-            KeysUtility.SaveKeyRing(keyRings.PgpSecretKeyRing, keyRings.PgpSecretKeyRing.GetSecretKey().KeyId.ToString("X"), null);
-            KeysUtility.SaveKeyRing(keyRings.PgpPublicKeyRing, keyRings.PgpPublicKeyRing.GetPublicKey().KeyId.ToString("X"), null);
+            // Each ring is saved under its key id in hex, for example 0x1A2B gives "0000000000001A2B".
+            KeysUtility.SaveKeyRing(keyRings.PgpSecretKeyRing, keyRings.PgpSecretKeyRing.GetSecretKey().KeyId.ToString("X16"), null);
+            KeysUtility.SaveKeyRing(keyRings.PgpPublicKeyRing, keyRings.PgpPublicKeyRing.GetPublicKey().KeyId.ToString("X16"), null);
         }
 
         private void keyGenWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)

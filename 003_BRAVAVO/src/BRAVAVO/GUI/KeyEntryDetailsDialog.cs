@@ -137,8 +137,8 @@ namespace BRAVAVO.GUI
         KeyRings oldKeys = KeysUtility.RemoveUserIdFromToKey(userid.ToString(), KeyRings);
 
         // Each ring is saved under its master key id in hex, secret ring before public ring.
-        KeysUtility.SaveKeyRing(oldKeys.PgpSecretKeyRing, oldKeys.PgpSecretKeyRing.GetSecretKey().KeyId.ToString("X"), null);
-        KeysUtility.SaveKeyRing(oldKeys.PgpPublicKeyRing, oldKeys.PgpPublicKeyRing.GetPublicKey().KeyId.ToString("X"), null);
+        KeysUtility.SaveKeyRing(oldKeys.PgpSecretKeyRing, oldKeys.PgpSecretKeyRing.GetSecretKey().KeyId.ToString("X16"), null);
+        KeysUtility.SaveKeyRing(oldKeys.PgpPublicKeyRing, oldKeys.PgpPublicKeyRing.GetPublicKey().KeyId.ToString("X16"), null);
 
         KeyRings = oldKeys;
 

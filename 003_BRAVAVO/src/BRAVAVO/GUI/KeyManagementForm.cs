@@ -25,6 +25,7 @@ namespace BRAVAVO.GUI
         private readonly ProgressDialog progressDialog = new ProgressDialog();
         private ListView keyListView;
         private TextBox searchBox;
+        private bool working;
 
         /// <summary>Raised when a second instance of the desktop app asks the running one to show itself.</summary>
         public event EventHandler ShowMeMessageReceived;
@@ -70,6 +71,8 @@ namespace BRAVAVO.GUI
         /// </summary>
         public void RefreshKeys()
         {
+            if (working)
+                return;
             BRAVAVO.Options o = BRAVAVO.Options.Default;
             long? selected = keyListView.SelectedItems.Count > 0 ? ((KeyInfo)keyListView.SelectedItems[0].Tag).LongKeyId : (long?)null;
             keyListView.BeginUpdate();
@@ -96,7 +99,7 @@ namespace BRAVAVO.GUI
                 if (form.ShowDialog(owner) == DialogResult.OK && form.KeyRings != null)
                     using (ExportKeyDialog backup = new ExportKeyDialog())
                         if (backup.ShowDialog(owner) == DialogResult.Yes)
-                            Export(form.KeyRings.PgpSecretKeyRing, form.KeyRings.PgpSecretKeyRing.GetSecretKey().KeyId.ToString("X") + "-secret.asc");
+                            Export(form.KeyRings.PgpSecretKeyRing, form.KeyRings.PgpSecretKeyRing.GetSecretKey().KeyId.ToString("X16") + "-secret.asc");
             RefreshKeys();
         }
 
@@ -361,7 +364,8 @@ namespace BRAVAVO.GUI
             Exception error = null;
             BackgroundWorker worker = new BackgroundWorker();
             worker.DoWork += (s, e) => work();
-            worker.RunWorkerCompleted += (s, e) => { error = e.Error; progressDialog.DialogResult = DialogResult.OK; };
+            worker.RunWorkerCompleted += (s, e) => { error = e.Error; working = false; progressDialog.DialogResult = DialogResult.OK; };
+            working = true;
             worker.RunWorkerAsync();
             progressDialog.StatusText = status;
             progressDialog.ShowDialog();

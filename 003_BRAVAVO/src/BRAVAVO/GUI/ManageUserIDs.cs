@@ -95,8 +95,8 @@ namespace BRAVAVO.GUI
                 // Both rings are saved, each named by its primary key ID in hex, before KeyRings
                 // is replaced. The list then shows what was written.
                 KeyRings keyRings = KeysUtility.RemoveUserIdFromToKey(uid, this.KeyRings);
-                KeysUtility.SaveKeyRing(keyRings.PgpSecretKeyRing, keyRings.PgpSecretKeyRing.GetSecretKey().KeyId.ToString("X"), null);
-                KeysUtility.SaveKeyRing(keyRings.PgpPublicKeyRing, keyRings.PgpPublicKeyRing.GetPublicKey().KeyId.ToString("X"), null);
+                KeysUtility.SaveKeyRing(keyRings.PgpSecretKeyRing, keyRings.PgpSecretKeyRing.GetSecretKey().KeyId.ToString("X16"), null);
+                KeysUtility.SaveKeyRing(keyRings.PgpPublicKeyRing, keyRings.PgpPublicKeyRing.GetPublicKey().KeyId.ToString("X16"), null);
                 KeyRings = keyRings;
                 UserIdsChanged = true;
                 PopulateListBox();

@@ -135,8 +135,8 @@ namespace BRAVAVO.GUI
                     // ID in hex, and only then is KeyRings replaced. An exception before that
                     // point leaves the previous rings in place.
                     KeyRings keyRings = KeysUtility.AddUserIdToKey(_addUserIdDlg.UserID, phrase, this.KeyRings);
-                    KeysUtility.SaveKeyRing(keyRings.PgpSecretKeyRing, keyRings.PgpSecretKeyRing.GetSecretKey().KeyId.ToString("X"), null);
-                    KeysUtility.SaveKeyRing(keyRings.PgpPublicKeyRing, keyRings.PgpPublicKeyRing.GetPublicKey().KeyId.ToString("X"), null);
+                    KeysUtility.SaveKeyRing(keyRings.PgpSecretKeyRing, keyRings.PgpSecretKeyRing.GetSecretKey().KeyId.ToString("X16"), null);
+                    KeysUtility.SaveKeyRing(keyRings.PgpPublicKeyRing, keyRings.PgpPublicKeyRing.GetPublicKey().KeyId.ToString("X16"), null);
                     KeyRings = keyRings;
                     return true;
                 }

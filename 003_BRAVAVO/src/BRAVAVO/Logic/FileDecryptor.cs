@@ -14,7 +14,8 @@ namespace BRAVAVO.Logic
 
         /// <summary>
         /// Decrypts inputPath into outputPath. With useOriginalName the file name stored in the
-        /// message, when there is one, replaces outputPath's file name. An existing output raises
+        /// message, when there is one, replaces outputPath's file name; without one, the input's
+        /// name less its .pgp, .gpg or .asc extension does. An existing output raises
         /// FileAlreadyExists, whose handler may cancel or choose another path; with no handler it is
         /// overwritten. Nothing is written when nothing could be decrypted or verified.
         /// </summary>
@@ -32,6 +33,8 @@ namespace BRAVAVO.Logic
                 string name = Path.GetFileName(originalName ?? string.Empty);
                 if (useOriginalName && name.Trim('.').Length > 0)
                     outputPath = Path.Combine(Path.GetDirectoryName(outputPath), name);
+                else if (useOriginalName && Array.IndexOf(new[] { ".pgp", ".gpg", ".asc" }, Path.GetExtension(inputPath).ToLower()) >= 0)
+                    outputPath = Path.Combine(Path.GetDirectoryName(outputPath), Path.GetFileNameWithoutExtension(inputPath));
                 if (File.Exists(outputPath) && FileAlreadyExists != null)
                 {
                     FileAlreadyExistsEventArgs e = new FileAlreadyExistsEventArgs { FullPath = outputPath };

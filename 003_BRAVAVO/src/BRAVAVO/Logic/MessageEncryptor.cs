@@ -11,7 +11,6 @@ using Org.BouncyCastle.Bcpg.OpenPgp;
 using log4net;
 using BRAVAVO.Logic.QLM;
 using BRAVAVO.Res;
-using Exception = System.Exception;
 
 namespace BRAVAVO.Logic {
     public class MessageEncryptor {

@@ -9,7 +9,6 @@ using System.Windows.Forms;
 using System.Threading;
 
 using Microsoft.Office.Interop.Outlook;
-using Exception = System.Exception;
 
 using log4net;
 

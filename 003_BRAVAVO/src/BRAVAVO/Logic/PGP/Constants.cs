@@ -5,7 +5,7 @@ namespace BRAVAVO.Logic.PGP
     internal static class Constants
     {
         // Key store
-        internal const string KeyIdNumberFormat = "X";
+        internal const string KeyIdNumberFormat = "X16";
         internal const string UserId_KeyIdSeparator = " - ";
         internal const string MultipleUidSeparator = ", ";
         internal static readonly string SecKeyRingExtension = ResourceStrings.TxSECRET_KEYRING_FILE_EXT();

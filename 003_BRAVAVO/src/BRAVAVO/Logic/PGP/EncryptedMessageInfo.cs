@@ -188,8 +188,7 @@ namespace BRAVAVO.Logic.PGP
     }
 
     /// <summary>
-    /// Random source that hands out the bytes it was given (BouncyCastle 2.x keeps its own one
-    /// among its tests).
+    /// Random source that hands out the bytes it was given.
     /// </summary>
     internal class FixedSecureRandom : SecureRandom
     {

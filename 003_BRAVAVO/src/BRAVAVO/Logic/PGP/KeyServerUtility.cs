@@ -32,18 +32,18 @@ namespace BRAVAVO.Logic.PGP
                     // value.
                     if (KeysUtility.ImportKeyRingFromString(newKeyRingF, ref result))
                     {
-                        report.AppendLine(String.Format(StringResources.LocalizedText89() + global::Localization.ResourceStrings.Cm(), k.UserId, k.KeyId));
+                        report.AppendLine(String.Format(StringResources.LocalizedText89() + Localization.ResourceStrings.Cm(), k.UserId, k.KeyId));
                     }
                     else
                     {
-                        report.AppendLine(String.Format(StringResources.LocalizedText35() + global::Localization.ResourceStrings.Cm(), k.UserId, k.KeyId, result));
+                        report.AppendLine(String.Format(StringResources.LocalizedText35() + Localization.ResourceStrings.Cm(), k.UserId, k.KeyId, result));
                     }
                 }
                 catch (Exception ex)
                 {
                     // Only an exception makes the method return false. Processing still continues
                     // with the next key.
-                    report.AppendLine(String.Format(StringResources.LocalizedText36() + global::Localization.ResourceStrings.Cm(), k.UserId, k.KeyId, ex.Message));
+                    report.AppendLine(String.Format(StringResources.LocalizedText36() + Localization.ResourceStrings.Cm(), k.UserId, k.KeyId, ex.Message));
                     res = false;
                 }
             }

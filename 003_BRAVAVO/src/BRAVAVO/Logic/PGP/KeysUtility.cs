@@ -15,7 +15,6 @@ using Org.BouncyCastle.Bcpg;
 using Org.BouncyCastle.Bcpg.OpenPgp;
 using Org.BouncyCastle.Security;
 using Support;
-using Exception = System.Exception;
 
 namespace BRAVAVO.Logic.PGP
 {

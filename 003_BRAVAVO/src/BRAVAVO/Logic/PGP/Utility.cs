@@ -280,7 +280,7 @@ namespace BRAVAVO.Logic.PGP
             return result;
         }
 
-        // Key look-ups that moved to KeysUtility, for the callers that still name them here.
+        // Key look-ups, done by KeysUtility.
         public static List<KeyInfo> GetExistingKeyrings(bool filterSecretKeys, bool filterPublicKeys) => KeysUtility.GetExistingKeyrings(filterSecretKeys, filterPublicKeys);
         public static List<PgpPublicKey> GetRecipientPublicKeys(Microsoft.Office.Interop.Outlook.MailItem item, out List<string> noKeyRecipients, bool includeExpired = false) => KeysUtility.GetRecipientPublicKeys(item, out noKeyRecipients, includeExpired);
         public static List<KeyInfo> GetRecipientPrivateKeys(Microsoft.Office.Interop.Outlook.MailItem item, out List<string> noKeyRecipients, bool includeExpired = false) => KeysUtility.GetRecipientPrivateKeys(item, out noKeyRecipients, includeExpired);

@@ -9,9 +9,6 @@ namespace BRAVAVO.Logic.QLM
         NoLicense = 0,
         Subscription,
         Expired,
-        Missing,
-        None,
-        Trial,
-        Home
+        Missing
     }
 }

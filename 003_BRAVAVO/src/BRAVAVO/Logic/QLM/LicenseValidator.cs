@@ -31,7 +31,7 @@ namespace BRAVAVO.Logic.QLM
         private bool m_InGracePeriod;
         private int m_Flags;
         private Version m_CachedExecutingVersion;
-        private bool m_IsLicensed;
+        private bool m_IsLicensed = true;
         /// <summary>
         /// Stays -1 until a validation lands in the grace-period branch without flag 64.
         /// </summary>
@@ -248,7 +248,7 @@ namespace BRAVAVO.Logic.QLM
         /// </summary>
         private bool ValidateKeys(string stationUser, string password, string computerId, ref bool expired)
         {
-            bool flag = m_IsLicensed = m_InGracePeriod = false;
+            bool flag = false;
             expired = false;
             if (IsBlankKey(stationUser))
             {
@@ -286,6 +286,7 @@ namespace BRAVAVO.Logic.QLM
                 if (HasFlag64(status))
                 {
                     flag = false;
+                    m_IsLicensed = true;
                 }
                 else
                 {
@@ -312,7 +313,7 @@ namespace BRAVAVO.Logic.QLM
                     this.StoreKeys2(stationUser, password);
                 }
             }
-            return m_IsLicensed = flag;
+            return flag;
         }
 
         /// <summary>
