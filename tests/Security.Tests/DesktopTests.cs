@@ -316,5 +316,45 @@ namespace Security.Tests
 			Assert.True(result.Success && result.Verified == true, result.Message);
 			Assert.Equal("clipboard text", decrypted);
 		}
+
+		static T OnTray<T>(Func<T> read) => (T)TrayApplicationContext.Instance.HiddenForm.Invoke(read);
+
+		// Job 15 in the tray: while the key manager's work writes key files, the tray's Sign/Encrypt list doesn't read them
+		// (a save meeting a reader fails and leaves its file empty); once the work ends, the list shows the key store.
+		[Fact]
+		public void TrayKeyListWaitsForTheKeyManagersWork()
+		{
+			DesktopApp.Start();
+			// A key server that holds the search while a key is saved.
+			var server = new TcpListener(IPAddress.Loopback, 0);
+			server.Start();
+			BRAVAVO.Options.Default.KeyServers = new System.Collections.Specialized.StringCollection { "http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port };
+			new WcfServiceLibraryEOPGP.DesktopService().DisplayKeyManagementWindow();
+			KeyManagementForm manager = null;
+			DesktopApp.WaitFor(() => (manager = OnTray(() => Application.OpenForms.OfType<KeyManagementForm>().FirstOrDefault())) != null);
+			manager.BeginInvoke(new Action(() =>
+			{
+				KeyManagementTests.All(manager).OfType<TextBox>().Single().Text = "held";
+				KeyManagementTests.All(manager).OfType<Button>().Single(b => b.Text == "Search and download").PerformClick();
+			}));
+			var saved = TestKeys.MakePublicRing("saved@example.org");
+			Func<bool> listed = () => OnTray(() => KeyManagementTests.All(TrayApplicationContext.Instance.SignEncryptForm).OfType<CheckedListBox>().Single()
+				.Items.Cast<KeyInfo>().Any(k => k.LongKeyId == saved.GetPublicKey().KeyId));
+			var search = server.AcceptTcpClientAsync();
+			Assert.True(search.Wait(30000), "the key manager doesn't search");
+			using (search.Result)
+			{
+				KeysUtility.SaveKeyRing(saved, saved.GetPublicKey().KeyId.ToString("X16"), null);
+				// The key store's watcher reports the save to the tray meanwhile.
+				Thread.Sleep(2000);
+				Assert.False(listed());
+			}
+			server.Stop();
+			Assert.True(DesktopApp.WaitFor(listed));
+			Form box = null;
+			DesktopApp.WaitFor(() => (box = OnTray(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm"))) != null);
+			box.Invoke(new Action(box.Close));
+			manager.Invoke(new Action(manager.Hide));
+		}
 	}
 }

@@ -57,7 +57,7 @@ namespace Security.Tests
 			using (var stream = File.OpenRead(path)) return new PgpPublicKeyRing(PgpUtilities.GetDecoderStream(stream)).GetPublicKey();
 		}
 
-		static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+		internal static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
 		static IEnumerable<ToolStripItem> Items(ToolStripItemCollection items) => items.Cast<ToolStripItem>().SelectMany(i => new[] { i }.Concat(i is ToolStripDropDownItem d ? Items(d.DropDownItems) : new ToolStripItem[0]));
 

@@ -114,6 +114,7 @@ namespace EOPGPTray
             _keyManagementForm = new KeyManagementForm(HostApps.QL_KEYMAP);
             _keyManagementForm.ShowMeMessageReceived += new EventHandler(_keyManagement_ShowMeMessageReceived);
             _keyManagementForm.OnPassphraseRequired += new EventHandler<PassphraseRequiredEventArgs>(OnPassphraseRequired);
+            _keyManagementForm.WorkEnded += (s, e) => { refreshSignEncryptKeyLists(); refreshClipboardKeyLists(); };
             _keyManagementForm.Icon = ImageResources.LoadAltIcon();
 
             _passphrasePromptDialog = new PassphrasePromptDialog();
@@ -404,11 +405,15 @@ namespace EOPGPTray
         #region Methods to call
         private void refreshSignEncryptKeyLists()
         {
+            if (_keyManagementForm.Working)
+                return;
             _signEncryptParamsForm.RefreshKeyLists();
         }
 
         private void refreshClipboardKeyLists()
         {
+            if (_keyManagementForm.Working)
+                return;
             _encryptSignClipboardForm.RefreshKeyLists();
         }
 

@@ -33,6 +33,11 @@ namespace BRAVAVO.GUI
         /// <summary>Asks the desktop host for a passphrase; in Outlook the add-in's prompt is used.</summary>
         public event EventHandler<PassphraseRequiredEventArgs> OnPassphraseRequired;
 
+        /// <summary>Raised when a command's work on the key files has ended; reloads of the key files wait for it.</summary>
+        public event EventHandler WorkEnded;
+
+        public bool Working { get { return working; } }
+
         public KeyManagementForm(HostApps hostApp)
         {
             this.hostApp = hostApp;
@@ -364,7 +369,7 @@ namespace BRAVAVO.GUI
             Exception error = null;
             BackgroundWorker worker = new BackgroundWorker();
             worker.DoWork += (s, e) => work();
-            worker.RunWorkerCompleted += (s, e) => { error = e.Error; working = false; progressDialog.DialogResult = DialogResult.OK; };
+            worker.RunWorkerCompleted += (s, e) => { error = e.Error; working = false; WorkEnded?.Invoke(this, EventArgs.Empty); progressDialog.DialogResult = DialogResult.OK; };
             working = true;
             worker.RunWorkerAsync();
             progressDialog.StatusText = status;
