@@ -51,7 +51,16 @@ namespace Security.Tests
 					port.Start();
 					port.Stop();
 					string[] args = { "ImportKeys", KeyFile(StartKey) };
-					_thread = new Thread(() => CommandParamProcessor.Instance.Process(args)) { IsBackground = true };
+					_thread = new Thread(() =>
+					{
+						// As in KeyManagementTests.Ui, the tray's background work (the key manager's commands) completes on the tray's own thread;
+						// Mono's auto-installed context would post it to the thread of the first (perhaps ended) test. It stays off while the tray runs.
+						WindowsFormsSynchronizationContext.AutoInstall = false;
+						var pump = new Control();
+						pump.CreateControl();
+						SynchronizationContext.SetSynchronizationContext(new KeyManagementTests.ThreadContext(pump));
+						CommandParamProcessor.Instance.Process(args);
+					}) { IsBackground = true };
 					_thread.SetApartmentState(ApartmentState.STA);
 					_thread.Start();
 					WaitFor(() => Imported(StartKey));
@@ -65,6 +74,7 @@ namespace Security.Tests
 			if (_thread == null) return;
 			TrayApplicationContext.Instance.HiddenForm.Invoke(new Action(TrayApplicationContext.Instance.ExitThread));
 			_thread.Join(10000);
+			WindowsFormsSynchronizationContext.AutoInstall = true;
 		}
 
 		public static void WithoutService(Action action)

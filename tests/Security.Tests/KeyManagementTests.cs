@@ -101,7 +101,7 @@ namespace Security.Tests
 			error?.Throw();
 		}
 
-		class ThreadContext : SynchronizationContext
+		internal class ThreadContext : SynchronizationContext
 		{
 			readonly Control pump;
 			public ThreadContext(Control pump) { this.pump = pump; }
