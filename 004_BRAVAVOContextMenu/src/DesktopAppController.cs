@@ -56,12 +56,13 @@ namespace BRAVAVOContextMenu {
     }
 
     /// <summary>
-    /// All paths go as one quoted, comma-joined argument after the operation. For example, files
-    /// a.txt and b.txt give: Sign "a.txt,b.txt".
+    /// Each path goes as its own quoted argument after the operation, so a comma in a name stays.
+    /// For example, files a.txt and b.txt give: Sign "a.txt" "b.txt". With no install location in
+    /// the registry the exe is started by its name alone.
     /// </summary>
     private void StartWinApp(IEnumerable<string> files, string operationParam) {
-      var exeLocation = Path.Combine(GetExeLocation(), "EOPGPWin.exe");
-      var myFilesArg = string.Join(",", files.ToArray());
+      var exeLocation = Path.Combine(GetExeLocation() ?? "", "EOPGPWin.exe");
+      var myFilesArg = string.Join("\" \"", files.ToArray());
       var processStartInfo = new ProcessStartInfo(exeLocation, operationParam + " \"" + myFilesArg + "\"");
 
       Process.Start(processStartInfo);
@@ -72,11 +73,12 @@ namespace BRAVAVOContextMenu {
     /// on every path, including the early return.
     /// </summary>
     public string GetExeLocation() {
-      var registryPath = "SOFTWARE\\WOW6432Node\\Zaltenor, LLC\\Zaltenor OpenPGP";
+      var registryPath = "SOFTWARE\\Zaltenor, LLC\\Zaltenor OpenPGP";
       var registryKey = "Path";
       var registryHive = RegistryHive.LocalMachine;
 
-      RegistryView registryView = System.Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32;
+      // The 32-bit view: WOW6432Node on a 64-bit system, the key itself on a 32-bit one.
+      RegistryView registryView = RegistryView.Registry32;
 
       RegistryKey rk = null;
       RegistryKey key = null;

@@ -76,8 +76,9 @@ namespace BRAVAVOContextMenu {
 
       mainMenu.Items.Add(new ToolStripSeparator());
       mainMenu.Items.Add(pgpMenuItem);
-      mainMenu.Items.Add(pgpEncrypt);
-      mainMenu.Items.Add(keyManagementItem);
+      // Items of their own: an item added here would leave the submenu.
+      mainMenu.Items.Add(new ToolStripMenuItem(pgpEncrypt.Text, null, (sender, args) => pgpEncrypt.PerformClick()));
+      mainMenu.Items.Add(new ToolStripMenuItem(keyManagementItem.Text, null, (sender, args) => keyManagementItem.PerformClick()));
       mainMenu.Items.Add(new ToolStripSeparator());
 
       return mainMenu;

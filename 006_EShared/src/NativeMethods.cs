@@ -7,6 +7,6 @@ namespace EShared {
 		public const int WM_SHOWME = 0x8001;
 
 		[DllImport("user32")]
-		public static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
+		public static extern bool PostMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
 	}
 }

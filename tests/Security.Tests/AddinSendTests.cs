@@ -92,6 +92,24 @@ namespace Security.Tests
 			Assert.Equal("The numbers.\n1,2\n", Open(Encoding.UTF8.GetString(attachment.ToArray()), recipient, sender));
 		}
 
+		// Two attachments of one name, from two folders: each is sent encrypted from its own content.
+		[Fact]
+		public void TwoAttachmentsOfOneNameKeepTheirOwnContent()
+		{
+			KeyRings sender = MakeKey(alice), recipient = MakeKey(bob, false);
+			string first = Path.Combine(Directory.CreateDirectory(Path.Combine(home, "a")).FullName, "report.txt"), second = Path.Combine(Directory.CreateDirectory(Path.Combine(home, "b")).FullName, "report.txt"), sent = Path.Combine(home, "sent.eml");
+			File.WriteAllText(first, "First.");
+			File.WriteAllText(second, "Second.");
+			var output = Host("compose", bob, "Reports", "Hello Bob", first + "," + second, "click", "decVerifyMessage", "click", "decVerifyMsgDontEncrypt", "answer", "=" + Pass + "+OK", "send", "save-sent", sent);
+			var contents = Sent(output, sent).Attachments.OfType<MimePart>().Where(a => a.FileName == "report.txt.pgp").Select(a =>
+			{
+				var data = new MemoryStream();
+				a.Content.DecodeTo(data);
+				return Open(Encoding.UTF8.GetString(data.ToArray()), recipient, sender);
+			});
+			Assert.Equal(new[] { "First.", "Second." }, contents.OrderBy(c => c));
+		}
+
 		[Fact]
 		public void SignedMailCarriesTheNoLicenceNoteAndVerifies()
 		{

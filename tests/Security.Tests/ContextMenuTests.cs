@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -48,12 +49,26 @@ namespace Security.Tests
 		{
 			// A stand-in EOPGPWin.exe that records its arguments, found through the installer's registry value.
 			string folder = TestKeys.TempFolder(), exe = Path.Combine(folder, "EOPGPWin.exe");
-			File.WriteAllText(exe, "#!/bin/sh\nprintf '%s\\n' \"$@\" > \"$0.tmp\" && mv \"$0.tmp\" \"$0.args\"\n");
+			File.WriteAllText(exe, "#!/bin/sh\nprintf '%s\\n' \"$@\" > \"" + exe + ".tmp\" && mv \"" + exe + ".tmp\" \"" + exe + ".args\"\n");
 			Process.Start("chmod", "+x \"" + exe + "\"").WaitForExit();
-			Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\Zaltenor, LLC\Zaltenor OpenPGP", "Path", folder);
-			DesktopApp.WithoutService(() => Click("Sign", "/x/a b.txt", "/x/c.txt"));
-			Assert.True(DesktopApp.WaitFor(() => File.Exists(exe + ".args")));
-			Assert.Equal(new[] { "Sign", "/x/a b.txt,/x/c.txt" }, File.ReadAllLines(exe + ".args"));
+			Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Zaltenor, LLC\Zaltenor OpenPGP", "Path", folder);
+			// The service is left off for both clicks: Mono can't always open its port again at once.
+			DesktopApp.WithoutService(() =>
+			{
+				Click("Sign", "/x/a, b.txt", "/x/c.txt");
+				Assert.True(DesktopApp.WaitFor(() => File.Exists(exe + ".args")));
+				Assert.Equal(new[] { "Sign", "/x/a, b.txt", "/x/c.txt" }, File.ReadAllLines(exe + ".args"));
+
+				// With no install location in the registry the exe is started by its name (here from the current folder).
+				Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Zaltenor, LLC");
+				File.Delete(exe + ".args");
+				string current = Environment.CurrentDirectory;
+				Environment.CurrentDirectory = folder;
+				try { Click("Verify", "/x/c.txt"); }
+				finally { Environment.CurrentDirectory = current; }
+				Assert.True(DesktopApp.WaitFor(() => File.Exists(exe + ".args")));
+				Assert.Equal(new[] { "Verify", "/x/c.txt" }, File.ReadAllLines(exe + ".args"));
+			});
 		}
 	}
 }

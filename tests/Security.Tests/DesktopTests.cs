@@ -329,6 +329,48 @@ namespace Security.Tests
 
 		static T OnTray<T>(Func<T> read) => (T)TrayApplicationContext.Instance.HiddenForm.Invoke(read);
 
+		// Clicks the button of the tray's open dialog (not another test's) whose type name holds the given part.
+		static void Answer(string dialog, string button)
+		{
+			Form form = null;
+			Assert.True(DesktopApp.WaitFor(() => (form = OnTray(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => !f.InvokeRequired && f.Visible && f.GetType().FullName.Contains(dialog)))) != null), dialog);
+			form.Invoke(new Action(() => KeyManagementTests.All(form).OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick()));
+		}
+
+		// The context menu's Decrypt on a .pgp file: the user lets it be copied to the folder picked (the home folder);
+		// decryption works on the copy, which goes afterwards, and the user's own file stays.
+		[Fact]
+		public void DecryptOfPgpFileKeepsTheUsersFile()
+		{
+			DesktopApp.Start();
+			string file = Path.Combine(TestKeys.TempFolder(), Guid.NewGuid().ToString("N") + ".txt.pgp");
+			string copy = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), Path.GetFileName(file));
+			File.WriteAllText(file, "no message");
+			try
+			{
+				new WcfServiceLibraryEOPGP.DesktopService().Decrypt(new[] { file });
+				Answer("MessageBox", "Yes");
+				Answer("DialogForm", "OK");
+				Answer("DecVerReportDialog", "Continue");
+				Assert.True(DesktopApp.WaitFor(() => !File.Exists(copy)));
+				Assert.True(File.Exists(file));
+			}
+			finally { File.Delete(copy); }
+		}
+
+		// Sign and Encrypt locks "Files in archive" for a lone folder; the reused form unlocks it for files.
+		[Fact]
+		public void ArchiveChoiceIsLockedForALoneFolderOnly()
+		{
+			DesktopApp.Start();
+			string folder = TestKeys.TempFolder(), file = Path.Combine(folder, "a.txt");
+			File.WriteAllText(file, "text");
+			var form = TrayApplicationContext.Instance.SignEncryptForm;
+			var archive = KeyManagementTests.All(form).OfType<CheckBox>().Single(c => c.Name == "cbFilesInArchive");
+			Assert.False(OnTray(() => { form.InputFileList = new[] { folder }; return archive.Enabled; }));
+			Assert.True(OnTray(() => { form.InputFileList = new[] { file }; return archive.Enabled; }));
+		}
+
 		// Job 15 in the tray: while the key manager's work writes key files, the tray's Sign/Encrypt list doesn't read them
 		// (a save meeting a reader fails and leaves its file empty); once the work ends, the list shows the key store.
 		[Fact]

@@ -182,6 +182,33 @@ namespace Security.Tests
 			Assert.Contains(userId, PublicKey(id).GetUserIds().Cast<string>());
 		}
 
+		// The user-ID window: Add adds an ID, Close with it selected keeps it, Remove removes it.
+		[Fact]
+		public void ManageUserIdsAddsKeepsOnCloseAndRemoves()
+		{
+			long id = Pair("manage-" + tag);
+			userId = "second-" + tag;
+			Func<bool> onKey = () => PublicKey(id).GetUserIds().Cast<string>().Contains(userId);
+			Ui(form =>
+			{
+				var entry = new KeyManagementEntry(KeysUtility.GetExistingKeyrings(true, false).Single(k => k.LongKeyId == id), KeysUtility.GetExistingKeyrings(false, true).Single(k => k.LongKeyId == id));
+				using (var dialog = new ManageUserIDs { KeyManagementEntry = entry, KeyRings = new KeyRings(KeysUtility.GetPublicKeyRingFromPath(entry.PublicKeyFilePath), KeysUtility.GetSecretKeyRingFromPath(entry.SecretKeyFilePath)) })
+				{
+					dialog.AddPassphraseRequiredHandler((s, e) => { e.Passphrases = new Dictionary<long, char[]> { { e.KeyIds[0], Pass.ToCharArray() } }; e.Resume = true; });
+					dialog.Show(form);
+					Func<string, Button> button = text => All(dialog).OfType<Button>().Single(b => b.Text == text);
+					button("Add...").PerformClick();
+					Assert.True(onKey());
+					All(dialog).OfType<ListBox>().Single().SelectedItem = userId;
+					button("Close").PerformClick();
+					Assert.True(onKey());
+					All(dialog).OfType<ListBox>().Single().SelectedItem = userId;
+					button("Remove").PerformClick();
+					Assert.False(onKey());
+				}
+			});
+		}
+
 		[Fact]
 		public void ExpiryChangesOnlyWithThePassphrase()
 		{
@@ -197,6 +224,20 @@ namespace Security.Tests
 				Assert.NotEqual("never", Row(form, id).SubItems[4].Text);
 			});
 			Assert.InRange(PublicKey(id).GetValidSeconds() / 86400, 729, 732);
+		}
+
+		// A passphrase beyond ASCII: the key is made with a second user ID, its passphrase changed and its expiry changed, and the
+		// passphrase check then takes the new passphrase.
+		[Fact]
+		public void NonAsciiPassphraseMakesChangesAndOpensTheKey()
+		{
+			string old = "gr\u00fc\u00dfe", changed = "na\u00efve", message = null;
+			KeyRings rings = KeyRingBuilder.GenerateKeyRings(new KeyGenerationParams { MasterKeyType = "RSA", MasterKeyStrength = 1024, SubKeyType = "RSA", SubKeyStrength = 1024, Passphrase = old, UserIds = new[] { "umlaut-" + tag, "second-" + tag } });
+			string secret = KeysUtility.SaveKeyRing(rings.PgpSecretKeyRing, rings.PgpSecretKeyRing.GetSecretKey().KeyId.ToString("X16"), null);
+			string pub = KeysUtility.SaveKeyRing(rings.PgpPublicKeyRing, rings.PgpPublicKeyRing.GetPublicKey().KeyId.ToString("X16"), null);
+			KeysUtility.ChangeKeyringPassphrase(secret, old, changed);
+			KeysUtility.ChangeExpirtaion(secret, pub, changed.ToCharArray(), DateTime.UtcNow.AddYears(1));
+			Assert.True(KeysUtility.IsPassphraseValidForKey(secret, changed.ToCharArray(), ref message), message);
 		}
 
 		[Fact]

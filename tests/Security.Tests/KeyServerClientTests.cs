@@ -52,5 +52,11 @@ namespace Security.Tests
 		{
 			Assert.Throws<PublicKeyNotFoundException>(() => Client.GetListOfKeys(_host, "nobody@example.org"));
 		}
+
+		[Fact]
+		public void IndexWithNoKeyLinesListsNoKeys()
+		{
+			Assert.Empty(ServerKeyIndex.Parse("info:1:0\n").SelectableKeys);
+		}
 	}
 }

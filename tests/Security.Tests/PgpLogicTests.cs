@@ -53,6 +53,53 @@ namespace Security.Tests
 			return result;
 		}
 
+		// Key text imported into the session's key store a second time, or cut off half way, is refused with a message.
+		[Theory]
+		[InlineData(true)]
+		[InlineData(false)]
+		public void SessionKeyStoreRefusesARepeatedOrCutOffKey(bool repeated)
+		{
+			string key = TestKeys.Armor(TestKeys.MakePublicRing("dave-" + Guid.NewGuid().ToString("N") + "@example.org")), message = null;
+			Assert.True(BRAVAVO.Logic.Export.RAMKeyStore.Instance.ImportKeyRingFromString(key, ref message));
+			Assert.False(BRAVAVO.Logic.Export.RAMKeyStore.Instance.ImportKeyRingFromString(repeated ? key : key.Substring(0, key.Length / 2), ref message));
+			Assert.False(string.IsNullOrEmpty(message));
+		}
+
+		// Signed text with markup characters reads as written in the HTML that wraps it.
+		[Fact]
+		public void WrappedSignedTextKeepsItsMarkupCharactersAsText()
+		{
+			string html = HtmlHelper.WrapSignedMessage(new MemoryStream(Encoding.UTF8.GetBytes("if a < b && c > d: <b>x</b>")));
+			Assert.Contains("if a &lt; b &amp;&amp; c &gt; d: &lt;b&gt;x&lt;/b&gt;", html);
+		}
+
+		// A wrong passphrase fails the send job; the body's plaintext copy does not stay in the temporary folder.
+		[Fact]
+		public void FailedSendLeavesNoPlaintextCopy()
+		{
+			string body = "Hello " + Guid.NewGuid().ToString("N");
+			var item = (MailItem)new Application().CreateItem(OlItemType.olMailItem);
+			item.Body = body;
+			Assert.ThrowsAny<PgpException>(() => MessageEncryptor.EncryptReplaceBody(item, true, true, KeysUtility.SelectPublicSubKeys(new List<KeyInfo> { Key(Bob, false) }), Key(Alice, true), "wrong".ToCharArray()));
+			Assert.DoesNotContain(Directory.GetFiles(FileSystemUtility.TempPath), f => File.ReadAllText(f).Contains(body));
+		}
+
+		// A PGP/MIME mail (multipart/encrypted) whose encrypted part has a name of the sender's choosing: the part is saved for decryption.
+		[Fact]
+		public void MultipartEncryptedMailSavesItsEncryptedPartWhateverItsName()
+		{
+			string part = Path.Combine(TestKeys.TempFolder(), "msg.asc");
+			File.WriteAllBytes(part, Send(Pass));
+			var item = (MailItem)new Application().CreateItem(OlItemType.olMailItem);
+			item.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/string/{00020386-0000-0000-C000-000000000046}/content-type", "multipart/encrypted; protocol=\"application/pgp-encrypted\"; boundary=\"b\"");
+			item.Attachments.Add(part);
+			using (var helper = new EncryptedMessageHelper())
+			{
+				string saved = helper.GetEncryptedMessageInfo(item).EncryptedAttachmentTempPath;
+				Assert.Equal(File.ReadAllBytes(part), saved == null ? null : File.ReadAllBytes(saved));
+			}
+		}
+
 		[Fact]
 		public void SignedAndEncryptedForTwoRecipientsEachDecryptsAndVerifies()
 		{
@@ -65,6 +112,77 @@ namespace Security.Tests
 				Assert.True(result.IntegrityVerified);
 				Assert.StartsWith("Hello", text);
 			}
+		}
+
+		// The clipboard key check run twice on one key, then the same key loaded from its file: the key store takes it each time.
+		[Fact]
+		public void KeyStoreTakesAKeyItAlreadyHolds()
+		{
+			string key = TestKeys.Armor(TestKeys.MakePublicRing("erin-" + Guid.NewGuid().ToString("N") + "@example.org")), file = Path.Combine(TestKeys.TempFolder(), "erin.asc"), problem = null;
+			File.WriteAllText(file, key);
+			Assert.True(PgpKeyStore.GetInstance().TryParseKeyText(key, ref problem));
+			Assert.True(PgpKeyStore.GetInstance().TryParseKeyText(key, ref problem));
+			PgpKeyStore.GetInstance().LoadKeyRingFile(file);
+		}
+
+		// A settings file of another version, with the element of a setting no longer there and the rest in another order: each setting is read.
+		[Fact]
+		public void SettingsOfAnotherVersionAreReadWhateverTheirOrder()
+		{
+			var options = BRAVAVO.Options.Default;
+			int before = options.RememberPassphraseMinutes;
+			options.RememberPassphraseMinutes = 37;
+			options.Save();
+			try
+			{
+				var settings = System.Xml.Linq.XDocument.Load(XmlSettingsProvider.GetSettingsFilePath);
+				settings.Root.ReplaceNodes(new[] { new System.Xml.Linq.XElement("Removed", "x") }.Concat(settings.Root.Elements().Reverse().ToList()));
+				settings.Save(XmlSettingsProvider.GetSettingsFilePath);
+				options.Reload();
+				Assert.Equal(37, options.RememberPassphraseMinutes);
+			}
+			finally
+			{
+				options.RememberPassphraseMinutes = before;
+				options.Save();
+			}
+		}
+
+		// Two parts of one file name holding '=', the name given on the disposition line or on the part header line: each part keeps
+		// the whole name and its own file.
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void AttachmentPartsOfOneNameKeepTheNameAndTheirOwnFiles(bool onPartHeader)
+		{
+			string file = Path.Combine(TestKeys.TempFolder(), "parts.txt"), input = "";
+			foreach (var content in new[] { "First", "Second" })
+				input += Localization.ResourceStrings.mX() + ": attachment; " + Localization.ResourceStrings.mx() + "=b1\n"
+					+ (onPartHeader ? Localization.ResourceStrings.mz() + "; " + Localization.ResourceStrings.NA() : Localization.ResourceStrings.mX() + ": attachment; " + Localization.ResourceStrings.my()) + "=a=b.txt\n"
+					+ Localization.ResourceStrings.mZ() + ": " + Localization.ResourceStrings.mw() + "\n\n" + Convert.ToBase64String(Encoding.UTF8.GetBytes(content)) + "\n" + Localization.ResourceStrings.Na() + "b1\n";
+			File.WriteAllText(file, input);
+			var parts = AttachmentReader.ReadAttachments(file);
+			Assert.Equal(new[] { "a=b.txt", "a=b.txt" }, parts.Select(p => p.OutputName));
+			Assert.Equal(new[] { "First", "Second" }, parts.Select(p => File.ReadAllText(p.SavedPath)));
+		}
+
+		// The DSA/ElGamal key type: the encryption subkey's group is a safe prime with generator 2, and the stored pair signs, encrypts and decrypts.
+		[Fact]
+		public void DsaElGamalKeyHasASafePrimeGroupAndDecryptsAndVerifies()
+		{
+			string user = "carol-" + Guid.NewGuid().ToString("N") + "@example.org";
+			KeyRings rings = KeyRingBuilder.GenerateKeyRings(new KeyGenerationParams { MasterKeyType = "DSA", MasterKeyStrength = 1024, SubKeyType = "Sub key", SubKeyStrength = 2048, Passphrase = Pass, UserIds = new[] { user } });
+			var group = ((Org.BouncyCastle.Crypto.Parameters.ElGamalPublicKeyParameters)rings.PgpPublicKeyRing.GetPublicKeys().Cast<PgpPublicKey>().Single(k => !k.IsMasterKey).GetKey()).Parameters;
+			Assert.Equal(Org.BouncyCastle.Math.BigInteger.Two, group.G);
+			Assert.True(group.P.ShiftRight(1).IsProbablePrime(20));
+			KeysUtility.SaveKeyRing(rings.PgpSecretKeyRing, rings.PgpSecretKeyRing.GetSecretKey().KeyId.ToString("X16"), null);
+			KeysUtility.SaveKeyRing(rings.PgpPublicKeyRing, rings.PgpPublicKeyRing.GetPublicKey().KeyId.ToString("X16"), null);
+			var item = (MailItem)new Application().CreateItem(OlItemType.olMailItem);
+			item.Body = "Hello";
+			MessageEncryptor.EncryptReplaceBody(item, true, true, KeysUtility.SelectPublicSubKeys(new List<KeyInfo> { Key(user, false) }), Key(user, true), Pass.ToCharArray());
+			var result = Open(Encoding.UTF8.GetBytes(item.Body), user, Pass, out string text);
+			Assert.True(result.Success && result.Verified == true && result.IntegrityVerified, result.Message);
+			Assert.StartsWith("Hello", text);
 		}
 	}
 }

@@ -285,6 +285,7 @@ namespace EHKP
         {
             Version = version;
             Count = count;
+            Keys = new List<ServerKeyInfo>();
         }
 
         public ServerKeyIndex(){}

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using EOPGPWin;
 using WcfServiceLibraryEOPGP;
@@ -7,7 +8,7 @@ namespace EOPGPTray
 {
     /// <summary>
     /// Runs the first instance: the tray, the desktop service, and the command line's operation,
-    /// given as `Op "path1,path2"` or as a lone path to decrypt and verify.
+    /// given as `Op "path1" "path2"` or as a lone path to decrypt and verify.
     /// </summary>
     class CommandParamProcessor
     {
@@ -30,7 +31,7 @@ namespace EOPGPTray
         void Dispatch(string[] args)
         {
             DesktopService service = new DesktopService();
-            string[] paths = args.Length > 1 ? args[1].Split(',') : args;
+            string[] paths = args.Length > 1 ? args.Skip(1).ToArray() : args;
             switch (args[0])
             {
                 case "SignEncrypt": service.SignEncrypt(paths); break;

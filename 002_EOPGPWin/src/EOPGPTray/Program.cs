@@ -52,8 +52,9 @@ namespace EOPGPTray
                 if (args.Length == 0)
                 {
                     // With no file argument, a broadcast to all top-level windows asks the running
-                    // copy to show itself.
-                    EShared.NativeMethods.SendMessage((System.IntPtr)(0xffff), EShared.NativeMethods.WM_SHOWME, System.IntPtr.Zero, System.IntPtr.Zero);
+                    // copy to show itself. It is posted, so a window that doesn't answer can't hold
+                    // this process.
+                    EShared.NativeMethods.PostMessage((System.IntPtr)(0xffff), EShared.NativeMethods.WM_SHOWME, System.IntPtr.Zero, System.IntPtr.Zero);
                 }
                 else
                 {

@@ -288,6 +288,7 @@ namespace EOPGPTray
             // program runs can let it through.
             Exiting = true;
             _trayIcon.Visible = false;
+            _trayIcon.Dispose();
             _trayIcon = null;
             Application.Exit();
         }

@@ -80,13 +80,15 @@ namespace EOPGPWin
                 }
 
                 // A folder can only be processed inside an archive. For a single selected folder
-                // the archive option is forced on and locked. For a multi-item selection it is
-                // left as it was.
+                // the archive option is forced on and locked. For any other selection it is
+                // unlocked, and its check is left as it was.
                 if (this.ContainsDirectory && !this.MultiFile)
                 {
                     this.cbFilesInArchive.Checked = true;
                     this.cbFilesInArchive.Enabled = false;
                 }
+                else
+                    this.cbFilesInArchive.Enabled = true;
             }
         }
 
@@ -260,7 +262,7 @@ namespace EOPGPWin
                 var results = _encDecLogic.Decrypt(listOfFiles.ToList());
 
                 // On a passphrase error this re-enters the same public method with the same list.
-                // The moved files are deleted only after that retry chain has returned.
+                // The copies are deleted only after that retry chain has returned.
                 this.ShowResultsOrRepeatOnPassErr(results, listOfFiles, DoDecryptVerify);
                 if (pathsOfNormalizedFiles != null)
                     this.CleanUp(pathsOfNormalizedFiles);
@@ -287,15 +289,15 @@ namespace EOPGPWin
 
         /// <summary>
         /// Some decryption software cannot handle extensions of *.gpg and *.pgp files.
-        /// If given path is of this types, asks the user to provide a folder to move to normalize.
+        /// If given path is of this types, asks the user to provide a folder to copy them to.
         /// </summary>
         /// <param name="listOfFiles"></param>
         /// <param name="pathsOfNormalizedFiles"></param>
         /// <returns> True if ready to process, false if error or operation was cancelled by the user.</returns>
         private bool NormalizeFileExtensions(ref IEnumerable<string> listOfFiles, out List<string> pathsOfNormalizedFiles)
         {
-            // This stays null when nothing was moved. Callers only clean up when it is non-null,
-            // so files that were never moved are never deleted.
+            // This stays null when nothing was copied. Callers only clean up when it is non-null,
+            // so the user's own files are never deleted.
             pathsOfNormalizedFiles = null;
             var files = listOfFiles.Where(m => containsBadExtension(m));
             if (files.Count() > 0)
@@ -324,12 +326,13 @@ namespace EOPGPWin
 
                                 // The folder part of the path is swapped for the chosen folder.
                                 // For example, C:\in\a.gpg with D:\out chosen becomes
-                                // D:\out\a.gpg.
+                                // D:\out\a.gpg. The file is copied there, so the user's own file
+                                // stays when the later cleanup deletes the copy.
                                 string newpath = path.Replace(Path.GetDirectoryName(path), dialog.FileName);
-                                fi.MoveTo(newpath);
+                                fi.CopyTo(newpath);
 
-                                // Attributes are reset after the move so that the later cleanup
-                                // can delete the moved copy even if the file was read-only.
+                                // Attributes are reset after the copy so that the later cleanup
+                                // can delete the copy even if the file was read-only.
                                 File.SetAttributes(newpath, FileAttributes.Normal);
 
                                 result2.Add(newpath);
@@ -341,7 +344,7 @@ namespace EOPGPWin
                             else
                                 result2.Add(path);
                         }
-                        // The caller's list is replaced so that decryption works on the moved
+                        // The caller's list is replaced so that decryption works on the copied
                         // paths. Items keep their original order, and unaffected items keep their
                         // original paths.
                         listOfFiles = result2;
@@ -495,8 +498,8 @@ namespace EOPGPWin
             {
                 // The start offset is taken before AppendLine, so the link covers exactly the path
                 // that follows. The length is the path's own length, not the length of the error
-                // text used when the path is null.
-                var a = new Tuple<int, int>(sb.Length, outputPath.Length);
+                // text used when the path is null; that text gets no link.
+                var a = new Tuple<int, int>(sb.Length, outputPath?.Length ?? 0);
                 lar.AddLinkArea(a);
                 sb.AppendLine(outputPath ?? EOPGPWin.Properties.Resources.ERROR_MESSAGE);
             }

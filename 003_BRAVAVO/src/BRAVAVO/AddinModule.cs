@@ -612,8 +612,10 @@ namespace BRAVAVO
                     OutlookUtility.SetUserProperty(tempMailItem, propertyName, turnOn);
                     // Each item and inspector is released inside the loop so only one pair is held
                     // at a time. They are nulled so the finally block does not release them twice
-                    // after an exception.
-                    Marshal.ReleaseComObject(tempMailItem); tempMailItem = null;
+                    // after an exception. A non-mail item has nothing to release.
+                    if (tempMailItem != null)
+                        Marshal.ReleaseComObject(tempMailItem);
+                    tempMailItem = null;
                     Marshal.ReleaseComObject(tempInspector); tempInspector = null;
                 }
             }
@@ -1462,10 +1464,10 @@ namespace BRAVAVO
                 return;
             }
 
-            // Decrypted having no value means the decryptor could not classify the data. This is
-            // treated as a failure with a message. A signed-only file always has a value here, so
-            // it goes on to verification handling.
-            if (attachmentDecryptionResult == null || attachmentDecryptionResult.DecryptionVerificationResult == null || !attachmentDecryptionResult.DecryptionVerificationResult.Decrypted.HasValue)
+            // Neither Decrypted nor Verified having a value means the decryptor could not classify
+            // the data. This is treated as a failure with a message. A signed-only file has only
+            // Verified, so it goes on to verification handling.
+            if (attachmentDecryptionResult == null || attachmentDecryptionResult.DecryptionVerificationResult == null || (!attachmentDecryptionResult.DecryptionVerificationResult.Decrypted.HasValue && !attachmentDecryptionResult.DecryptionVerificationResult.Verified.HasValue))
             {
                 MessageBox.Show(GetActiveWindow(), ResourceStrings.aQ(), ResourceStrings.aq(), MessageBoxButtons.OK);
                 return;
@@ -1500,6 +1502,8 @@ namespace BRAVAVO
                 if (saveAs)
                 {
                     FileInfo fi = new FileInfo(attachmentDecryptionResult.TempDecryptedFilePath);
+                    // The dialog has confirmed overwriting a file that is there already.
+                    File.Delete(finalFilePath);
                     fi.MoveTo(finalFilePath);
                     return;
                 }
@@ -1523,6 +1527,7 @@ namespace BRAVAVO
                         && SaveFileSafely(attachmentDecryptionResult.TempDecryptedFilePath, ref finalFilePath))
                     {
                         FileInfo fi = new FileInfo(attachmentDecryptionResult.TempDecryptedFilePath);
+                        File.Delete(finalFilePath);
                         fi.MoveTo(finalFilePath);
                     }
                 }
@@ -1762,9 +1767,8 @@ namespace BRAVAVO
             MailItem mailItem = null;
             Attachments attachments = null;
             Attachment attachment = null;
-            // This local list hides the keysForMe field of the same name. It is declared outside
-            // the loop, so it keeps matching attachments from every entry id processed in this
-            // call.
+            // This local list hides the keysForMe field of the same name. It is reset for each
+            // entry id, so it holds only the matching attachments of the mail being processed.
             List<Attachment> keysForMe = null;
 
             bool shouldBeAsked = true;
@@ -1776,6 +1780,7 @@ namespace BRAVAVO
             {
                 try
                 {
+                    keysForMe = null;
                     mailItem = ((_NameSpace)OutlookApp.Session).GetItemFromID(entryIds[k], Type.Missing) as MailItem;
                     if (mailItem == null)
                         continue;
@@ -2114,6 +2119,9 @@ namespace BRAVAVO
 
         private void backgroundWorkerSetup_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A failure in key generation, saving or upload replaces the last status text.
+            if (e.Error != null)
+                keyGenProgressDialog.StatusText = e.Error.Message;
             keyGenProgressDialog.OKButtonVisible = true;
             keyGenProgressDialog.ProgressIndicationVisible = false;
         }

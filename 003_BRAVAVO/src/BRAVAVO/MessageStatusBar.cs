@@ -163,20 +163,24 @@ namespace BRAVAVO
         private void ShowReport(string report, string title)
         {
             // One dialog instance is reused, so each call replaces the previous report text and
-            // title.
+            // title. A dialog closed with its owner is made anew.
+            if (reportDialog.IsDisposed)
+                reportDialog = new DecVerReportDialog();
             reportDialog.Report = report;
             reportDialog.Title = title;
             reportDialog.TopMost = true;
             // Passing this as owner keeps the dialog tied to the status bar window. TopMost keeps
-            // it in front of the Outlook window.
-            reportDialog.Show(this);
+            // it in front of the Outlook window. If it is already visible, only its text and title
+            // change.
+            if (!reportDialog.Visible)
+                reportDialog.Show(this);
         }
         #endregion
         #region Constructor and designer code
         public MessageStatusBar()
         {
             InitializeComponent();
-            // The report dialog is created once here and reused for every Details click.
+            // The report dialog is created here and reused for the Details clicks.
             reportDialog = new DecVerReportDialog();
             // The bar starts hidden and becomes visible only when a Result is assigned.
             this.Visible = false;

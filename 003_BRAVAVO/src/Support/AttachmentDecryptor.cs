@@ -387,12 +387,13 @@ namespace Support
                 }
 
                 // Each file is checked against the file of the same path plus the signature
-                // extension, so both must keep the names they were saved under.
+                // extension, so both must keep the names they were saved under. A file without
+                // such a signature file counts as not verified.
                 foreach (string signedFile in signedFiles)
                 {
                     string fileMessage = null;
                     SignatureInfo fileSignatureInfo = null;
-                    bool fileVerified = VerifyDetachedFileSignature(signedFile, ref fileMessage, ref fileSignatureInfo);
+                    bool fileVerified = File.Exists(signedFile + Constants.C_FILE_EXT_SIG) && VerifyDetachedFileSignature(signedFile, ref fileMessage, ref fileSignatureInfo);
                     attachmentResults.Add(new AttachmentDecryptionResult(new DecryptionVerificationResult(null, fileVerified, fileMessage, fileSignatureInfo, false, false, false, false), signedFile));
                 }
 
@@ -953,6 +954,9 @@ namespace Support
 
                         Marshal.ReleaseComObject(att); att = null;
                     }
+                    // The attachments were added through the Outlook item, so that item is saved
+                    // as well; saving the Redemption object alone does not keep them.
+                    newlyCreatedEmailItem.Save();
                 }
 
                 // A failure of this second save is only logged, so the temp files below are still

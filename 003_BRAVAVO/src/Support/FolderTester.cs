@@ -50,6 +50,7 @@ namespace Support
 			Microsoft.Office.Interop.Outlook.MAPIFolder storeNewArtificialFolder = null;
 			Microsoft.Office.Interop.Outlook.Items storeArtificalFolderItems = null;
 			Microsoft.Office.Interop.Outlook.MailItem storeArtificalFolderItem = null;
+			bool storeAdded = false;
 			try
 			{
 				// The tick count makes each store path unique, so repeated runs never reuse a file
@@ -64,6 +65,7 @@ namespace Support
 
 				_log.DebugFormat("AddingOutlookStore: called ...");
 				session.AddStoreEx(addMSGPath, Microsoft.Office.Interop.Outlook.OlStoreType.olStoreDefault);
+				storeAdded = true;
 				_log.DebugFormat("AddingOutlookStores: store added ...");
 
 				stores = session.Stores;
@@ -123,6 +125,7 @@ namespace Support
 
 				DebugPrintAccessForStorePST(addMSGPath);
 				_log.DebugFormat("CreateTempMail: removing store ...");
+				storeAdded = false;
 				// Removes the store through its root folder, which must still be held at this
 				// point, so it is released only in the finally.
 				session.RemoveStore(storeRootFolder);
@@ -131,6 +134,11 @@ namespace Support
 			catch (Exception ex)
 			{
 				_log.Fatal("CreateOutlookMailSentMail: Error creating Outlook items ...", ex);
+				// A store added before the failure is removed too, so it does not stay in the profile.
+				if (storeAdded && storeRootFolder != null)
+				{
+					session.RemoveStore(storeRootFolder);
+				}
 			}
 			finally
 			{
@@ -202,6 +210,7 @@ namespace Support
 			Redemption.RDOItems storeArtificalFolderItems = null;
 			Redemption.RDOMail storeArtificalFolderItem = null;
 			Redemption.RDOPstStore rdoPSTStore = null;
+			bool storeAdded = false;
 			
 			try
 			{
@@ -221,6 +230,7 @@ namespace Support
 
 				_log.DebugFormat("AddingOutlookStore: called ...");
 				rdoPSTStore = session2.Stores.AddPSTStore(addMSGPath, Redemption.rdoStoreType.olStoreDefault, "Diagnostics Store");
+				storeAdded = true;
 				_log.DebugFormat("AddingOutlookStores: store added ...");
 
 				_log.DebugFormat("openArtificialStore: GetRootFolder: called ...");
@@ -257,12 +267,18 @@ namespace Support
 				DebugPrintAccessForStorePST(addMSGPath);
 
 				_log.DebugFormat("CreateTempMail: removing store ...");
+				storeAdded = false;
 				rdoPSTStore.Remove();
 				_log.DebugFormat("CreateTempMail: removed ...");
 			}
 			catch (Exception ex)
 			{
 				_log.Fatal("CreateOutlookMailMoney: Error creating Outlook items ...", ex);
+				// A store added before the failure is removed too, so it does not stay in the profile.
+				if (storeAdded)
+				{
+					rdoPSTStore.Remove();
+				}
 			}
 			finally
 			{
@@ -385,7 +401,7 @@ namespace Support
 				return null;
 			}
 			string userName = debugUserName;
-			foreach (FileSystemAccessRule rule in Directory.GetAccessControl(debugAcctDir, AccessControlSections.All).GetAccessRules(true, true, typeof(NTAccount)))
+			foreach (FileSystemAccessRule rule in Directory.GetAccessControl(debugAcctDir, AccessControlSections.Access).GetAccessRules(true, true, typeof(NTAccount)))
 			{
 				if (string.Equals(rule.IdentityReference.Value, userName, StringComparison.OrdinalIgnoreCase))
 				{
@@ -406,7 +422,7 @@ namespace Support
 				return null;
 			}
 			string userName = debugUserName;
-			foreach (FileSystemAccessRule rule in File.GetAccessControl(debugAcctFile, AccessControlSections.All).GetAccessRules(true, true, typeof(NTAccount)))
+			foreach (FileSystemAccessRule rule in File.GetAccessControl(debugAcctFile, AccessControlSections.Access).GetAccessRules(true, true, typeof(NTAccount)))
 			{
 				if (string.Equals(rule.IdentityReference.Value, userName, StringComparison.OrdinalIgnoreCase))
 				{

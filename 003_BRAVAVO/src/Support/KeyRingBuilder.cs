@@ -2,6 +2,7 @@ using log4net;
 using Org.BouncyCastle.Bcpg;
 using Org.BouncyCastle.Bcpg.OpenPgp;
 using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Agreement;
 using Org.BouncyCastle.Crypto.Digests;
 using Org.BouncyCastle.Crypto.Generators;
 using Org.BouncyCastle.Crypto.Parameters;
@@ -113,29 +114,12 @@ namespace Support
         {
             elGamalStopwatch.Restart();
             IAsymmetricCipherKeyPairGenerator generator = GeneratorUtilities.GetKeyPairGenerator(Localization.ResourceStrings.nC());
-            int certainty = 20;
-            // A random number of strength bits is made with primality certainty 20. The next
-            // probable prime above it becomes p.
-            BigInteger g = new BigInteger(strength, certainty, random);
-            log.DebugFormat(Localization.ResourceStrings.nc(), elGamalStopwatch.ElapsedMilliseconds);
-            BigInteger p = g.NextProbablePrime();
-            log.DebugFormat(Localization.ResourceStrings.nD(), elGamalStopwatch.ElapsedMilliseconds);
-            // The loop keeps g within [2, p-2]. If g is above that range, g and p swap places.
-            while (g.CompareTo(BigInteger.Two) < 0 || g.CompareTo(p.Subtract(BigInteger.Two)) > 0)
-            {
-                if (g.CompareTo(BigInteger.Two) < 0)
-                {
-                    g = g.NextProbablePrime();
-                }
-                else
-                {
-                    BigInteger tmp = g;
-                    g = p;
-                    p = tmp;
-                }
-                log.DebugFormat(Localization.ResourceStrings.nd(), elGamalStopwatch.ElapsedMilliseconds);
-            }
-            ElGamalParameters elGamalParameters = new ElGamalParameters(p, g);
+            // p and g come from the standard safe-prime MODP group (RFC 2409 for 1024 bits, RFC 3526
+            // above) of the smallest size not below strength, with generator 2.
+            DHParameters group = strength <= 1024 ? DHStandardGroups.rfc2409_1024 : strength <= 1536 ? DHStandardGroups.rfc3526_1536
+                : strength <= 2048 ? DHStandardGroups.rfc3526_2048 : strength <= 3072 ? DHStandardGroups.rfc3526_3072
+                : strength <= 4096 ? DHStandardGroups.rfc3526_4096 : strength <= 6144 ? DHStandardGroups.rfc3526_6144 : DHStandardGroups.rfc3526_8192;
+            ElGamalParameters elGamalParameters = new ElGamalParameters(group.P, group.G);
             ElGamalKeyGenerationParameters keyGenerationParameters = new ElGamalKeyGenerationParameters(random, elGamalParameters);
             generator.Init(keyGenerationParameters);
             AsymmetricCipherKeyPair keyPair = generator.GenerateKeyPair();
@@ -180,9 +164,9 @@ namespace Support
 
         private static AsymmetricCipherKeyPair GenerateRsaKeyPair(int strength, SecureRandom random)
         {
-            // keyStopwatch is shared with the DSA method, and both can run at the same time on
-            // separate threads.
-            keyStopwatch.Restart();
+            // A stopwatch of its own, because the master key and subkey threads run this method at
+            // the same time.
+            Stopwatch keyStopwatch = Stopwatch.StartNew();
             KeyGenerationParameters keyGenerationParameters = new KeyGenerationParameters(random, strength);
             IAsymmetricCipherKeyPairGenerator generator = GeneratorUtilities.GetKeyPairGenerator(Localization.ResourceStrings.nF());
             generator.Init(keyGenerationParameters);

@@ -107,9 +107,8 @@ namespace Support
 							}
 
 							PgpPublicKey key = obj.GetPublicKey();
-							// Dictionary.Add throws on a duplicate key ID, so loading a ring that
-							// is already present fails the whole load.
-							PublicKeyRings.Add(key.KeyId.ToString(@"X"), obj);
+							// A ring whose key ID is already present replaces the one held.
+							PublicKeyRings[key.KeyId.ToString(@"X")] = obj;
 						}
 						else if (tag == PacketTag.SecretKey)
 						{
@@ -121,7 +120,7 @@ namespace Support
 							}
 
 							PgpSecretKey key = obj.GetSecretKey();
-							SecretKeyRings.Add(key.KeyId.ToString(@"X"), obj);
+							SecretKeyRings[key.KeyId.ToString(@"X")] = obj;
 						}
 						else
 						{
@@ -195,7 +194,7 @@ namespace Support
 					{
 						PublicKeyRings = new Dictionary<string, PgpPublicKeyRing>();
 					}
-					PublicKeyRings.Add(key.KeyId.ToString(@"X"), obj);
+					PublicKeyRings[key.KeyId.ToString(@"X")] = obj;
 				}
 				else if (tag == PacketTag.SecretKey)
 				{
@@ -205,7 +204,7 @@ namespace Support
 					{
 						SecretKeyRings = new Dictionary<string, PgpSecretKeyRing>();
 					}
-					SecretKeyRings.Add(key.KeyId.ToString(@"X"), obj);
+					SecretKeyRings[key.KeyId.ToString(@"X")] = obj;
 				}
 				else
 				{

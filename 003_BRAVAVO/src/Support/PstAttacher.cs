@@ -5,9 +5,11 @@ namespace Support
 {
     internal class PstAttacher
     {
+		private static readonly log4net.ILog _log = log4net.LogManager.GetLogger(typeof(PstAttacher));
+
 		/// <summary>
-		/// Adds the file to the current Redemption session as a store. Any error is swallowed, so
-		/// the caller can't tell whether it worked.
+		/// Adds the file to the current Redemption session as a store. Any error is logged and not
+		/// thrown, so the caller can't tell whether it worked.
 		/// </summary>
 		internal void AttachPstFile(FileInfo pstFile)
 		{
@@ -15,8 +17,9 @@ namespace Support
 			{
 				BRAVAVO.AddinModule.CurrentInstance.RDOSession.Stores.AddPSTStore(pstFile.FullName, Redemption.rdoStoreType.olStoreDefault, Type.Missing);
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				_log.Error("AttachPstFile: the store could not be added ...", ex);
 			}
 		}
 	}

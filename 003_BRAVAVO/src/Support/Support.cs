@@ -377,6 +377,7 @@ namespace Support
                 if (encryptSignFileResult == null)
                 {
                     deleteWorkingCopy = true;
+                    e.Cancel = true;
                     return false;
                 }
                 else if (encryptSignFileResult != null && encryptSignFileResult.Success)
@@ -429,6 +430,7 @@ namespace Support
                 }
                 else
                 {
+                    e.Cancel = true;
                     return false;
                 }
             }
@@ -719,10 +721,10 @@ namespace Support
                 log.DebugFormat(Localization.ResourceStrings.Ok(), mailItem.SenderEmailAddress == null);
                 log.DebugFormat(Localization.ResourceStrings.OL(), mailItem.SenderEmailAddress);
 
-                // If no address was found, senderAddress is null and ToLower throws here. The
+                // If no address was found, senderAddress is null and no key matches. The
                 // match is a substring test, so a key for a longer address containing this one
                 // also qualifies.
-                List<BRAVAVO.Logic.PGP.KeyInfo> filteredKeys = existingKeyrings.Where(key => key.UserId.ToLower().Contains(senderAddress.ToLower())).ToList();
+                List<BRAVAVO.Logic.PGP.KeyInfo> filteredKeys = existingKeyrings.Where(key => senderAddress != null && key.UserId.ToLower().Contains(senderAddress.ToLower())).ToList();
 
                 if (filteredKeys == null || filteredKeys.Count <= 0)
                 {

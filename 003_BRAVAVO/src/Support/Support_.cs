@@ -104,7 +104,7 @@ namespace Support
                     }
                     // The split drops empty pieces, so a value with no text after '=' leaves kvs
                     // with one element, and kvs[1] throws.
-                    string[] kvs = kvLine.Trim().Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] kvs = kvLine.Trim().Split(new char[] { '=' }, 2, StringSplitOptions.RemoveEmptyEntries);
 
                     key = kvs[0];
                     // Any occurrence of this marker, such as quoting, is removed from the value.
@@ -149,7 +149,7 @@ namespace Support
                     {
                         kvLine = sr.ReadLine();
                     }
-                    string[] kvs = kvLine.Trim().Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] kvs = kvLine.Trim().Split(new char[] { '=' }, 2, StringSplitOptions.RemoveEmptyEntries);
 
                     key = kvs[0];
                     value = kvs[1].Replace(Localization.ResourceStrings.x(), String.Empty);
@@ -176,7 +176,14 @@ namespace Support
                 // inside the folder, so a generated temporary name is used instead.
                 partName = BRAVAVO.Logic.FileSystemUtility.GetTempFileName(null);
             }
-            return Path.Combine(directory, partName);
+            string path = Path.Combine(directory, partName);
+            // A name an earlier part of this read already saved goes into a new random folder of its
+            // own, so the earlier file stays.
+            if (File.Exists(path))
+            {
+                path = Path.Combine(Directory.CreateDirectory(Path.Combine(directory, Path.GetRandomFileName())).FullName, partName);
+            }
+            return path;
         }
         private static void WriteBase64Part(TextReader sr, Stream fs, string boundary)
         {

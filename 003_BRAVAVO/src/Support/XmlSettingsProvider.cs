@@ -99,16 +99,19 @@ namespace Support
                 reader.DtdProcessing = DtdProcessing.Ignore;
                 reader.XmlResolver = null;
                 reader.ReadStartElement(ApplicationName);
-                // Elements are read strictly in the order of the property collection. This matches
-                // the write order only while that order and the set of user-scoped properties stay
-                // unchanged.
-                foreach (SettingsPropertyValue value in vals)
+                // Elements are read in file order and matched to the properties by name, so an
+                // element of no user-scoped property is skipped and the order does not matter.
+                while (reader.IsStartElement())
                 {
-                    if (!IsRoamingSetting(value.Property))
+                    SettingsPropertyValue value = vals[reader.Name];
+                    if (value == null || !IsRoamingSetting(value.Property))
+                    {
+                        reader.Skip();
                         continue;
+                    }
 
-                    // An element that is missing or mismatched is skipped, and the property keeps
-                    // its default.
+                    // A property without an element, or whose element cannot be read, keeps its
+                    // default.
                     try
                     {
                         reader.ReadStartElement(value.Name);

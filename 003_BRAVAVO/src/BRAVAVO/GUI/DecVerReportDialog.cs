@@ -91,8 +91,11 @@ namespace BRAVAVO.GUI
 
         private void DecVerReportDialog_FormClosing(object sender, FormClosingEventArgs e)
         {
+            // Application exit, owner close and shutdown close the form.
+            if (e.CloseReason != CloseReason.UserClosing)
+                return;
             Hide();
-            // Cancelling the close keeps the form alive after Hide, so the caller can reuse it.
+            // Cancelling the user's close keeps the form alive after Hide, so the caller can reuse it.
             e.Cancel = true;
         }
         protected override void Dispose(bool disposing)

@@ -33,12 +33,14 @@ namespace BRAVAVO.GUI
         }
 
         /// <summary>
-        /// Always builds a SearchKeyServerOperation, whatever opetaionType holds. param is cast
-        /// with "as", so a null param or one that is not a ServerKeyIndex leaves Ski null instead
-        /// of throwing.
+        /// Builds a DownloadKeysOperation for the download types and a SearchKeyServerOperation
+        /// otherwise. param is cast with "as", so a null param or one of another type leaves
+        /// KeyInfos or Ski null instead of throwing.
         /// </summary>
         public static KeyServerOperation GetResult(int opetaionType, object param)
         {
+            if (opetaionType == OPERATION_DWL || opetaionType == OPERATION_DWL_ALL)
+                return new DownloadKeysOperation() { KeyInfos = param as IList<SelectableServerKeyInfo> };
             return new SearchKeyServerOperation(param as ServerKeyIndex);
         }
 

@@ -135,16 +135,17 @@ namespace BRAVAVO.GUI
             this._addUidButton.DialogResult = System.Windows.Forms.DialogResult.OK;
             this._addUidButton.Name = "_addUidButton";
             this._addUidButton.UseVisualStyleBackColor = true;
+            this._addUidButton.Click += new System.EventHandler(this.AddClickEventHandler);
 
             resources.ApplyResources(this._removeUidButton, "_removeUidButton");
             this._removeUidButton.Name = "_removeUidButton";
             this._removeUidButton.UseVisualStyleBackColor = true;
-            this._removeUidButton.Click += new System.EventHandler(this.AddClickEventHandler);
+            this._removeUidButton.Click += new System.EventHandler(this.RemoveUserIdStripMenuItemClickEventHandler);
 
             resources.ApplyResources(this._cancelButton, "_cancelButton");
             this._cancelButton.Name = "_cancelButton";
             this._cancelButton.UseVisualStyleBackColor = true;
-            this._cancelButton.Click += new System.EventHandler(RemoveUserIdStripMenuItemClickEventHandler);
+            this._cancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
 
             this.AcceptButton = this._addUidButton;
             resources.ApplyResources(this, "$this");

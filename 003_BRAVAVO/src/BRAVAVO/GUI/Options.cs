@@ -865,10 +865,11 @@ namespace BRAVAVO.GUI
                         Logger.DebugFormat(Resources.subfolders__0_, folders == null);
                         if (folders != null)
                         {
-                            // Outlook collections are indexed from 1 to Count inclusive.
-                            for (int i = 1; i <= folders.Count; i++)
+                            // Outlook collections are indexed from 1 to Count inclusive; pass 0
+                            // reads the default Contacts folder itself.
+                            for (int i = 0; i <= folders.Count; i++)
                             {
-                                contacts = folders[i];
+                                contacts = i == 0 ? session.GetDefaultFolder(OlDefaultFolders.olFolderContacts) : folders[i];
                                 Logger.DebugFormat(Resources.unknown__0_, contacts == null);
                                 if (contacts != null)
                                 {
@@ -981,7 +982,7 @@ namespace BRAVAVO.GUI
                 // only accepts values present in its items.
                 AddEmail(e.FormattedValue.ToString().Trim());
                 // force the edited text into the selected value
-                (dataGridView.Rows[e.RowIndex].Cells[e.ColumnIndex] as DataGridViewComboBoxCell).Value = e.FormattedValue.ToString();
+                (dataGridView.Rows[e.RowIndex].Cells[e.ColumnIndex] as DataGridViewComboBoxCell).Value = e.FormattedValue.ToString().Trim();
             }
         }
 

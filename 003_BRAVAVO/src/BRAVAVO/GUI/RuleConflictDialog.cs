@@ -37,8 +37,8 @@ namespace BRAVAVO.GUI
 
                 warningLabelGlobalSettings.Visible = value;
                 warningLabelGlobalSettings.Text = string.Format("Your global settings will " +
-                    "automatically {0} or {1} every mail. The button provided below are will be ignored.",
-                    AlwaysEncrypt, AlwaysSign);
+                    "automatically {0} every mail. The button provided below are will be ignored.",
+                    AlwaysEncrypt && AlwaysSign ? "encrypt and sign" : AlwaysEncrypt ? "encrypt" : "sign");
             }
         }
 

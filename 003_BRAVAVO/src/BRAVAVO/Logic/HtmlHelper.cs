@@ -9,7 +9,7 @@ using BRAVAVO.Logic.PGP;
 namespace BRAVAVO.Logic {
     /// <summary>
     /// Reads from the stream's current position; line endings become Environment.NewLine, and the
-    /// text goes unchanged inside a pre element.
+    /// text goes HTML-encoded inside a pre element.
     /// </summary>
     public class HtmlHelper {
         public static string WrapSignedMessage(MemoryStream signedMessage) {
@@ -17,7 +17,7 @@ namespace BRAVAVO.Logic {
             StreamReader r = new StreamReader(signedMessage);
             string line = null;
             while ((line = r.ReadLine()) != null) {
-                signedMessageStr.AppendLine(line);
+                signedMessageStr.AppendLine(System.Net.WebUtility.HtmlEncode(line));
             }
             return string.Format("<html><head></head><body><pre>{0}</pre></body></html>", signedMessageStr);
         }

@@ -587,13 +587,13 @@ namespace BRAVAVO.Logic
                 SignatureVerificationKeyRequiredEventArgs verifiyargs = new SignatureVerificationKeyRequiredEventArgs(sig.KeyId);
                 OnSignatureVerificationKeyRequired.Invoke(this, verifiyargs);
                 publicKey = verifiyargs.PublicKey;
-                // A handler that returns no key gives false with a message naming the key id, and
-                // the signature is not checked.
-                if (publicKey == null)
-                {
-                    message = string.Format(StringResources.LocalizedText48(), sig.KeyId.ToString(ResourceStrings.BB()));
-                    return false;
-                }
+            }
+            // No handler, or a handler that returns no key, gives false with a message naming the
+            // key id, and the signature is not checked.
+            if (publicKey == null)
+            {
+                message = string.Format(StringResources.LocalizedText48(), sig.KeyId.ToString(ResourceStrings.BB()));
+                return false;
             }
 
             sig.InitVerify(publicKey);
@@ -617,6 +617,8 @@ namespace BRAVAVO.Logic
             // message is cleared whenever verification is attempted, whether it passes or not.
             message = null;
             bool verify = sig.Verify();
+            // Rewound again after hashing, so the caller reads the clear text from the start.
+            messageStream.Position = 0;
             return verify;
         }
 

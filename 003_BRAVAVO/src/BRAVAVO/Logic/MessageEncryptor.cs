@@ -41,7 +41,9 @@ namespace BRAVAVO.Logic {
                         // the loop always takes index 1 until none are left.
                         while (attachments.Count > 0) {
                             attach = attachments[1];
-                            string tempFileName = System.IO.Path.Combine(tempDirName, attach.FileName);
+                            // Each file gets a folder of its own, so attachments of one name keep their own content.
+                            string tempFileName = System.IO.Path.Combine(tempDirName, sourceFileNames.Count.ToString(), attach.FileName);
+                            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(tempFileName));
                             ((Attachment)attach).SaveAsFile(tempFileName);
                             sourceFileNames.Add(tempFileName);
                             attachments.Remove(1);
@@ -54,7 +56,9 @@ namespace BRAVAVO.Logic {
                             // Indexes run from 1 to Count inclusive; nothing is removed in this
                             // branch, so Count stays fixed during the loop.
                             attach = attachments[i];
-                            string tempFileName = System.IO.Path.Combine(tempDirName, attach.FileName);
+                            // Each file gets a folder of its own, so attachments of one name keep their own content.
+                            string tempFileName = System.IO.Path.Combine(tempDirName, sourceFileNames.Count.ToString(), attach.FileName);
+                            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(tempFileName));
                             ((Attachment)attach).SaveAsFile(tempFileName);
                             sourceFileNames.Add(tempFileName);
                             Marshal.ReleaseComObject(attach);
@@ -128,23 +132,27 @@ namespace BRAVAVO.Logic {
             BRAVAVO.Logic.OL.OutlookUtility.ForcePlain(item);
             string tempFileName = BRAVAVO.Logic.OL.OutlookUtility.WriteMessageBodyToTempFile(item, true, additionalBodyMsg);
             MemoryStream outStream = new MemoryStream();
-            if (encrypt & sign) {
-                using (FileStream signingKeyStream = new FileStream(signingKey.FilePath, FileMode.Open, FileAccess.Read, FileShare.None)) {
-                    Utility.SignAndEncryptFile(tempFileName, System.IO.Path.GetFileName(tempFileName), signingKeyStream, outStream, passphrase, armor: true, withIntegrityCheck: true, encryptionKeys: encryptionKeys);
+            try {
+                if (encrypt & sign) {
+                    using (FileStream signingKeyStream = new FileStream(signingKey.FilePath, FileMode.Open, FileAccess.Read, FileShare.None)) {
+                        Utility.SignAndEncryptFile(tempFileName, System.IO.Path.GetFileName(tempFileName), signingKeyStream, outStream, passphrase, armor: true, withIntegrityCheck: true, encryptionKeys: encryptionKeys);
+                    }
+                } else if (encrypt) {
+                    Utility.EncryptFile(tempFileName, System.IO.Path.GetFileName(tempFileName), outStream, true, true, encryptionKeys);
+                } else if (sign) {
+                    using (FileStream signingKeyStream = new FileStream(signingKey.FilePath, FileMode.Open, FileAccess.Read, FileShare.None)) {
+                        // 65001 is UTF-8, matching the UTF-8 decoding of the output below; a
+                        // clear-signed body sent in another code page could fail verification.
+                        item.InternetCodepage = 65001;
+                        ClearSignedFileProcessorEx.SignFile(tempFileName, signingKeyStream, outStream, passphrase, Org.BouncyCastle.Bcpg.HashAlgorithmTag.Sha256);
+                    }
                 }
-            } else if (encrypt) {
-                Utility.EncryptFile(tempFileName, System.IO.Path.GetFileName(tempFileName), outStream, true, true, encryptionKeys);
-            } else if (sign) {
-                using (FileStream signingKeyStream = new FileStream(signingKey.FilePath, FileMode.Open, FileAccess.Read, FileShare.None)) {
-                    // 65001 is UTF-8, matching the UTF-8 decoding of the output below; a
-                    // clear-signed body sent in another code page could fail verification.
-                    item.InternetCodepage = 65001;
-                    ClearSignedFileProcessorEx.SignFile(tempFileName, signingKeyStream, outStream, passphrase, Org.BouncyCastle.Bcpg.HashAlgorithmTag.Sha256);
-                }
+            } finally {
+                FileInfo tempFile = new FileInfo(tempFileName);
+                // The plaintext temp copy is deleted once the output is held in memory, or when
+                // signing or encryption throws.
+                if (tempFile.Exists) tempFile.Delete();
             }
-            FileInfo tempFile = new FileInfo(tempFileName);
-            // The plaintext temp copy is deleted once the output is held in memory.
-            if (tempFile.Exists) tempFile.Delete();
             outStream.Position = 0;
             item.BodyFormat = OlBodyFormat.olFormatPlain;
             // Armored output is text, so decoding it as UTF-8 keeps it intact.
@@ -208,7 +216,7 @@ namespace BRAVAVO.Logic {
         }
     }
 
-    public class PassphraseNotProvidedException : Exception {
+    public class PassphraseNotProvidedException : System.Exception {
         public PassphraseNotProvidedException(string message) : base(message) { }
     }
 }

@@ -371,7 +371,7 @@ namespace BRAVAVO.Logic.Diagnostics
 					if (File.Exists(filePath))
 						File.Delete(filePath);
 				}
-				finally { }
+				catch { }
 			}
 		}
 
@@ -408,7 +408,7 @@ namespace BRAVAVO.Logic.Diagnostics
 
 			string userName = user;
 			DirectoryInfo dInfo = new DirectoryInfo(folderPath);
-			DirectorySecurity dSecurity = dInfo.GetAccessControl(AccessControlSections.All);
+			DirectorySecurity dSecurity = dInfo.GetAccessControl(AccessControlSections.Access);
 			// Inherited rules are included, and identities are resolved to NTAccount names so they
 			// can be compared with the Windows user name.
 			foreach (FileSystemAccessRule rule in dSecurity.GetAccessRules(true, true, typeof(System.Security.Principal.NTAccount)))
@@ -432,7 +432,7 @@ namespace BRAVAVO.Logic.Diagnostics
 
 			string userName = user;
 			FileInfo fInfo = new FileInfo(filePath);
-			FileSecurity fSecurity = fInfo.GetAccessControl(AccessControlSections.All);
+			FileSecurity fSecurity = fInfo.GetAccessControl(AccessControlSections.Access);
 			foreach (FileSystemAccessRule rule in fSecurity.GetAccessRules(true, true, typeof(System.Security.Principal.NTAccount)))
 			{
 				if (string.Equals(rule.IdentityReference.Value, userName, StringComparison.OrdinalIgnoreCase))

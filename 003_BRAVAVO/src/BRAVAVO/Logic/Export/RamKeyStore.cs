@@ -111,11 +111,11 @@ namespace BRAVAVO.Logic.Export
 					}
 					inputStream.Close();
 				}
-				catch (Exception ex)
+				catch (Exception ex) when (!(ex is ApplicationException))
 				{
 					Log.Error("Error importing key from file.", ex);
 					// Any parse or duplicate-key failure is logged and rethrown as one generic
-					// import error.
+					// import error; the not-a-key error above reaches the caller as it is.
 					throw new ApplicationException(BRAVAVO.Res.Messages.msg_err_file_key_import);
 				}
 			}
@@ -159,40 +159,50 @@ namespace BRAVAVO.Logic.Export
 			writer.Flush();
 			inputStream.Position = 0;
 
-			PacketTag tag = new BcpgInputStream(PgpUtilities.GetDecoderStream(inputStream)).NextPacketTag();
-			long ipos = 0;
-			while (true)
+			try
 			{
-				inputStream.Position = ipos;
-				if (tag == PacketTag.PublicKey)
+				PacketTag tag = new BcpgInputStream(PgpUtilities.GetDecoderStream(inputStream)).NextPacketTag();
+				long ipos = 0;
+				while (true)
 				{
-					PgpPublicKeyRing pkRing = new PgpPublicKeyRing(PgpUtilities.GetDecoderStream(inputStream));
-					PgpPublicKey pk = pkRing.GetPublicKey();
-					if (_publicKeyRings == null) _publicKeyRings = new Dictionary<string, PgpPublicKeyRing>();
-					_publicKeyRings.Add(pk.KeyId.ToString("X"), pkRing);
-				}
-				else if (tag == PacketTag.SecretKey)
-				{
-					PgpSecretKeyRing skRing = new PgpSecretKeyRing(PgpUtilities.GetDecoderStream(inputStream));
-					PgpSecretKey sk = skRing.GetSecretKey();
-					if (_secretKeyRings == null) _secretKeyRings = new Dictionary<string, PgpSecretKeyRing>();
-					_secretKeyRings.Add(sk.KeyId.ToString("X"), skRing);
-				}
-				else
-				{
-					inputStream.Close();
-					message = BRAVAVO.Res.Messages.msg_err_clipboard_key_import_initial_tag_not_key_tag;
-					// Rings parsed before a non-key packet stay imported even though the method
-					// returns false.
-					return false;
-				}
+					inputStream.Position = ipos;
+					if (tag == PacketTag.PublicKey)
+					{
+						PgpPublicKeyRing pkRing = new PgpPublicKeyRing(PgpUtilities.GetDecoderStream(inputStream));
+						PgpPublicKey pk = pkRing.GetPublicKey();
+						if (_publicKeyRings == null) _publicKeyRings = new Dictionary<string, PgpPublicKeyRing>();
+						_publicKeyRings.Add(pk.KeyId.ToString("X"), pkRing);
+					}
+					else if (tag == PacketTag.SecretKey)
+					{
+						PgpSecretKeyRing skRing = new PgpSecretKeyRing(PgpUtilities.GetDecoderStream(inputStream));
+						PgpSecretKey sk = skRing.GetSecretKey();
+						if (_secretKeyRings == null) _secretKeyRings = new Dictionary<string, PgpSecretKeyRing>();
+						_secretKeyRings.Add(sk.KeyId.ToString("X"), skRing);
+					}
+					else
+					{
+						inputStream.Close();
+						message = BRAVAVO.Res.Messages.msg_err_clipboard_key_import_initial_tag_not_key_tag;
+						// Rings parsed before a non-key packet stay imported even though the method
+						// returns false.
+						return false;
+					}
 
-				ipos = inputStream.Position;
-				if (inputStream.Position >= inputStream.Length - 1) break;
-				tag = new BcpgInputStream(PgpUtilities.GetDecoderStream(inputStream)).NextPacketTag();
+					ipos = inputStream.Position;
+					if (inputStream.Position >= inputStream.Length - 1) break;
+					tag = new BcpgInputStream(PgpUtilities.GetDecoderStream(inputStream)).NextPacketTag();
+				}
+				inputStream.Close();
+				return true;
 			}
-			inputStream.Close();
-			return true;
+			catch (Exception ex)
+			{
+				// A ring that cannot be read, or a key already imported, gives false and its
+				// error text, as the not-a-key case does.
+				message = ex.Message;
+				return false;
+			}
 		}
 
 	}

@@ -856,7 +856,8 @@ namespace BRAVAVO.Logic.OL
                 Log.DebugFormat("item.SenderEmailAddress is null ? {0}", item.SenderEmailAddress == null);
                 Log.DebugFormat("item.SenderEmailAddress is  ? {0}", item.SenderEmailAddress);
 
-                List<KeyInfo> keysWeReallyWant = keyInfos.Where(x => x.UserId.ToLower().Contains(keyEmailAdr.ToLower())).ToList();
+                // With no sender address found, no key matches and the missing key is reported.
+                List<KeyInfo> keysWeReallyWant = keyInfos.Where(x => keyEmailAdr != null && x.UserId.ToLower().Contains(keyEmailAdr.ToLower())).ToList();
 
                 if (keysWeReallyWant == null || keysWeReallyWant.Count <= 0)
                 {

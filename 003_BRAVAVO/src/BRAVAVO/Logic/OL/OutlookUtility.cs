@@ -285,10 +285,12 @@ namespace BRAVAVO.Logic.OL
                     if (acc != null)
                     {
                         Marshal.ReleaseComObject(acc);
+                        acc = null;
                     }
                     if (addrEntry != null)
                     {
                         Marshal.ReleaseComObject(addrEntry);
+                        addrEntry = null;
                     }
                 }
                 return results;
@@ -430,7 +432,8 @@ namespace BRAVAVO.Logic.OL
             {
                 safeMailItem = RedemptionLoader.new_SafeMailItem();
                 safeMailItem.Item = item;
-                int n = safeMailItem.GetIDsFromNames(ResourceStrings.Oq(), 34178);
+                // The returned tag has no property type, so the boolean type (0x000B) is added.
+                int n = safeMailItem.GetIDsFromNames(ResourceStrings.Oq(), 34178) | 0x000B;
                 safeMailItem[n] = false;
                 item.Save();
             }
@@ -1368,7 +1371,9 @@ namespace BRAVAVO.Logic.OL
                 store = session.GetStoreFromID(storeID);
                 folder = store.GetDefaultFolder(rdoDefaultFolders.olFolderDeletedItems);
                 items = folder.Items;
-                for (int i = 1; i <= items.Count; i++)
+                // Iterates from the end so that deleting an item does not shift the indexes of
+                // items not yet visited.
+                for (int i = items.Count; i >= 1; i--)
                 {
                     mi = items[i];
                     if (GetUserProperty(mi, AddinModule.TO_DELETE) == ResourceStrings.Z())

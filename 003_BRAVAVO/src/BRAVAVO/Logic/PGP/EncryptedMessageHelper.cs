@@ -81,10 +81,11 @@ namespace BRAVAVO.Logic.PGP
             {
                 if (line.ToLower().StartsWith("subject: "))
                 {
-                    lines.Add(line.Substring(line.IndexOf(": ") + 1));
+                    lines.Add(line.Substring(line.IndexOf(": ") + 2));
                     found = true;
                 }
-                else if (found && !line.ToLower().StartsWith("from: ") && !line.ToLower().StartsWith("to: "))
+                // Only a folded line, which starts with white space, continues the subject.
+                else if (found && (line.StartsWith(" ") || line.StartsWith("\t")))
                 {
                     lines.Add(line);
                 }
@@ -98,7 +99,7 @@ namespace BRAVAVO.Logic.PGP
             {
                 sbSubject.Append(processEncodedSubjectPart(s));
             }
-            replaceSubject = true;
+            replaceSubject = lines.Count > 0;
 
             return sbSubject.ToString();
         }
@@ -107,7 +108,8 @@ namespace BRAVAVO.Logic.PGP
         {
             Regex regex = new Regex(@"=\?(?<charset>[^?]*)\?(?<encoding>[^?]*)\?(?<subject_encoded>[^?]*)\?");
             Match match = regex.Match(part);
-            string subjectDecrypted = null;
+            // A part that is no encoded word is plain text and is kept as it is.
+            string subjectDecrypted = part;
 
             if (match.Success)
             {
@@ -197,8 +199,7 @@ namespace BRAVAVO.Logic.PGP
                     {
                         attachment = attachments[i];
                         string ext = Path.GetExtension(attachment.FileName);
-                        if ((ext.ToLower() == ".pgp" || ext.ToLower() == ".asc") &&
-                            pgpInEnclosure)                                      
+                        if (ext.ToLower() == ".pgp" || ext.ToLower() == ".asc")
                         {
                             pgpEncryptedFilePath = Path.Combine(tempDirectoryPath, attachment.FileName);
                             if (!tempDirectoryInfo.Exists)
@@ -464,6 +465,12 @@ namespace BRAVAVO.Logic.PGP
                 }
                 foreach (string contentfileName in contentFileNames)
                 {
+                    // An attachment without its detached signature file is reported as not verified.
+                    if (!File.Exists(contentfileName + ".sig"))
+                    {
+                        attachmentVerificationResults.Add(new AttachmentDecryptionResult(new DecryptionVerificationResult(null, false, BRAVAVO.Res.Messages.msg_err_sig_ver_failed, null, false, false, false), contentfileName));
+                        continue;
+                    }
                     using (Stream inputSign = new FileStream(contentfileName, FileMode.Open, FileAccess.Read, FileShare.None))
                     {
                         using (Stream inputSignature = new FileStream(contentfileName + ".sig", FileMode.Open, FileAccess.Read, FileShare.None))
@@ -676,6 +683,7 @@ namespace BRAVAVO.Logic.PGP
                         Marshal.ReleaseComObject(tempAttach);
                         tempAttach = null;
                     }
+                    actualMail.Save();
                 }
                 try
                 {
@@ -710,7 +718,7 @@ namespace BRAVAVO.Logic.PGP
                 }
                 if (encInf.Signed)
                 {
-                    OutlookUtility.SetUserProperty(_plainItem, AddinModule.PGP_SIGN_PROPERTY_NAME, encInf.Encrypted ? "Yes" : "No");
+                    OutlookUtility.SetUserProperty(_plainItem, AddinModule.PGP_SIGN_PROPERTY_NAME, encInf.Signed ? "Yes" : "No");
                 }
             }
             finally

@@ -10,6 +10,7 @@ using EShared;
 using Localization;
 using log4net;
 using Microsoft.Office.Interop.Outlook;
+using Exception = System.Exception;
 using MimeKit;
 using Org.BouncyCastle.Bcpg;
 using Org.BouncyCastle.Bcpg.OpenPgp;
@@ -78,10 +79,17 @@ namespace BRAVAVO.Logic.PGP
                     if (pubkeyList != null && pubkeyList.Count > 0)
                     {
                         Log.DebugFormat(ResourceStrings.TxID772_pick_encryption_keys__0__());
-                        var key = SelectPublicSubKeys(pubkeyList);
-                        // Only the key chosen for the first matching keyring is used, so each
-                        // recipient contributes at most one encryption key. If that selection
-                        // throws, the exception goes to the outer catch and is rethrown.
+                        // Each matching keyring is tried on its own, and one with no usable
+                        // encryption key is passed over; a recipient left with none is listed
+                        // in noKeyRecipients.
+                        var key = new List<PgpPublicKey>();
+                        foreach (var keyInfo in pubkeyList)
+                        {
+                            try { key.AddRange(SelectPublicSubKeys(new List<KeyInfo> { keyInfo })); }
+                            catch (PublicKeyNotFoundException) { }
+                        }
+                        // Only the key chosen for the first usable keyring is used, so each
+                        // recipient contributes at most one encryption key.
                         if (key != null && key.Count > 0) pubKeyRings.Add(key[0]);
                         else noKeyRecipients.Add(recipient);
                     }
@@ -241,17 +249,21 @@ namespace BRAVAVO.Logic.PGP
             PgpSecretKeyRing pp2 = null;
             using (Stream inputStream = new FileStream(kinfPath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
-                pp2 = PgpSecretKeyRing.CopyWithNewPassword(
-                    new PgpSecretKeyRing(PgpUtilities.GetDecoderStream((inputStream))), oldPassphrase.ToCharArray(),
-                    newPassphrase.ToCharArray(),
-                    SymmetricKeyAlgorithmTag.Aes256,
-                    new SecureRandom());
+                pp2 = new PgpSecretKeyRing(PgpUtilities.GetDecoderStream((inputStream)));
                 inputStream.Close();
+            }
+            // The passphrases are taken as UTF-8, as KeyRingBuilder protects the keys and as
+            // signing, decryption and IsPassphraseValidForKey open them.
+            foreach (PgpSecretKey key in pp2.GetSecretKeys())
+            {
+                if (!key.IsPrivateKeyEmpty)
+                    pp2 = PgpSecretKeyRing.InsertSecretKey(pp2, PgpSecretKey.CopyWithNewPasswordUtf8(key, oldPassphrase.ToCharArray(),
+                        newPassphrase.ToCharArray(), SymmetricKeyAlgorithmTag.Aes256, new SecureRandom()));
             }
 
             // The ring is re-encrypted with AES-256 and saved under its key ID with the default
             // secret extension, which replaces the existing file of that name. The passphrase is
-            // checked inside CopyWithNewPassword, so a wrong old passphrase throws there before
+            // checked inside CopyWithNewPasswordUtf8, so a wrong old passphrase throws there before
             // anything is written.
             SaveKeyRing(pp2, pp2.GetSecretKey().KeyId.ToString(ResourceStrings.TxHEX_FORMAT()), null);
         }
@@ -272,7 +284,7 @@ namespace BRAVAVO.Logic.PGP
                 }
             }
             //get ExtractPrivateKey from PGPSecKeyRing
-            var pgpPrivKey = secretKeyRing.GetSecretKey().ExtractPrivateKey(passphrase);
+            var pgpPrivKey = secretKeyRing.GetSecretKey().ExtractPrivateKeyUtf8(passphrase);
             //create and init a signature generator based upon the userC private key's algorythm
             var sGen = new PgpSignatureGenerator(pgpPrivKey.PublicKeyPacket.Algorithm, HashAlgorithmTag.Sha512);
             sGen.InitSign(PgpSignature.PositiveCertification, pgpPrivKey);
@@ -653,11 +665,11 @@ namespace BRAVAVO.Logic.PGP
             }
 
             //We We're gonna generate a new secret key ring
-            var secKey = masterKey.ExtractPrivateKey(passphrase);
+            var secKey = masterKey.ExtractPrivateKeyUtf8(passphrase);
             // The copy has its user-ID certifications removed so that the ring generator can
             // attach fresh ones that include the new expiry subpacket.
             var pubKey = CopyPublicKey(masterKey.PublicKey);
-            var sKey = subKey.ExtractPrivateKey(passphrase);
+            var sKey = subKey.ExtractPrivateKeyUtf8(passphrase);
             var pKey = CopyPublicKey(subKey.PublicKey);
             var masterKeypair = new PgpKeyPair(pubKey, secKey);
             var subKeyPair = new PgpKeyPair(pKey, sKey);
