@@ -251,9 +251,6 @@ namespace Localization
         internal static string nB() => "SHA256PRNG";
         internal static string nb() => "Key rings made in {0} ms";
         internal static string nC() => "ELGAMAL";
-        internal static string nc() => "ElGamal: number made in {0} ms";
-        internal static string nD() => "ElGamal: prime found in {0} ms";
-        internal static string nd() => "ElGamal: generator set in {0} ms";
         internal static string nE() => "ElGamal key made in {0} ms";
         internal static string ne() => "DSA key made in {0} ms";
         internal static string nF() => "RSA";
